@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "Databases/CampaignDefinitionDatabase")]
+public class CampaignDefinitionDatabase : ObjectDatabase<CampaignDefinition>
+{
+}

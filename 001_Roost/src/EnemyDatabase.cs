@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "Databases/EnemyDatabase")]
+public class EnemyDatabase : ObjectDatabase<EnemyDefinition>
+{
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "Databases/InputBindingDatabase")]
+public class InputBindingDatabase : ObjectDatabase<InputBinding>
+{
+}

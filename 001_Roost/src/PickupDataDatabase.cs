@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "Databases/PickupData Database")]
+public class PickupDataDatabase : ObjectDatabase<PickupData>
+{
+}

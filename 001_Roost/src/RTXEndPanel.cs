@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no fields; only the visibility handling inherited from Panel.
+/// </summary>
+public class RTXEndPanel : Panel 
+{
+}

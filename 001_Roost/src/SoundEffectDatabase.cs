@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "Databases/SoundEffectDatabase")]
+public class SoundEffectDatabase : ObjectDatabase<SoundEffect>
+{
+}
