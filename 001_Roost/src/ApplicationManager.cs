@@ -201,7 +201,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
     if (OnlineManager.Connected())
     {
       string oldPlayerName = Config.Find(Singleton_MonoBehaviour<ApplicationManager>.Instance.LocalPlayerProperties, "PlayerName", string.Empty);
-      OnlineUserData localUser = OnlineManager.GetLocalUser();
+      OnlineUserData localUser = OnlineManager.GetLocalUser(0);
       if (!string.IsNullOrEmpty(localUser.DisplayName) && string.Compare(oldPlayerName, localUser.DisplayName) != 0)
       {
         Config.Set(Singleton_MonoBehaviour<ApplicationManager>.Instance.LocalPlayerProperties, "PlayerName", localUser.DisplayName);
@@ -395,7 +395,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
 
     while (true)
     {
-      IList<OnlineUserData> friendsToQuery = OnlineManager.GetLocalUserFriends();
+      IList<OnlineUserData> friendsToQuery = OnlineManager.GetLocalUserFriends(0);
       Singleton_MonoBehaviour<ConnectionManager>.Instance.RefreshFriendsList(friendsToQuery);
       Timer updateCooldown = new Timer(60);
 
@@ -423,7 +423,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   /// <returns>a status-updated friends and games list.  If a problem is encountered, NULL will be returned.</returns>
   public IList<OnlineUserData> GetFriendsInGames()
   {
-    IList<OnlineUserData> friendsList = OnlineManager.Connected() ? OnlineManager.GetLocalUserFriends() : null;
+    IList<OnlineUserData> friendsList = OnlineManager.Connected() ? OnlineManager.GetLocalUserFriends(0) : null;
 
     // search the photon friends list for matching friends
     List<OnlineUserData> returnList = new List<OnlineUserData>();
@@ -787,11 +787,11 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   {
     ChangeLocalState(
       new GameState_MainMenu(
-        onPlayOnlineButtonClicked:MainMenuScreen_OnPlayOnline,
-        onPlayOfflineButtonClicked:MainMenuScreen_OnPlayOffline,
-        onOptionsButtonClicked:MainMenuScreen_OnOptions,
-        onExtrasButtonClicked:MainMenuScreen_OnExtras,
-        onExitButtonClicked:MainMenuScreen_OnExit
+        onPlayOnline:MainMenuScreen_OnPlayOnline,
+        onPlayOffline:MainMenuScreen_OnPlayOffline,
+        onOptions:MainMenuScreen_OnOptions,
+        onExtras:MainMenuScreen_OnExtras,
+        onExit:MainMenuScreen_OnExit
       )
     );
   }
@@ -799,10 +799,10 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   {
     ChangeLocalState(
       new GameState_PlayOnlineMenu(
-        onQuickGameButtonClicked: PlayOnline_QuickGame,
-        onCreateGameButtonClicked: PlayOnline_JoinNewGame,
-        onPlayFriendsButtonClicked: PlayOnline_PlayFriends,
-        onBackButtonClicked: PlayOnline_Back
+        onQuickGame: PlayOnline_QuickGame,
+        onJoinNewGame: PlayOnline_JoinNewGame,
+        onPlayFriends: PlayOnline_PlayFriends,
+        onBack: PlayOnline_Back
       )
     );
   }
@@ -814,7 +814,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   {
     ChangeLocalState(
       new GameState_Settings(
-        backBehaviour: TitleScreen_OnAction
+        onBack: TitleScreen_OnAction
       )
     );
   }
@@ -833,7 +833,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
     ChangeLocalState(
       new GameState_JoinRandomMatch(
         GameState_JoinRandomMatch.Pathway.Quick,
-        onFailureAction: PlayOnline_CreateNewGame_DefaultPublic
+        onJoinFailed: PlayOnline_CreateNewGame_DefaultPublic
       )
     );
   }
@@ -842,7 +842,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
     ChangeLocalState(
       new GameState_JoinRandomMatch(
         GameState_JoinRandomMatch.Pathway.JoinNew,
-        onFailureAction: PlayOnline_CreateNewGame_DefaultPublic
+        onJoinFailed: PlayOnline_CreateNewGame_DefaultPublic
       )
     );
   }
@@ -850,8 +850,8 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   {
     ChangeLocalState(
       new GameState_FriendsGamesList(
-        onSelect: FriendsGamesList_OnSelect,
-        onNewGame: PlayFriends_CreateLobby,
+        onSelectItem: FriendsGamesList_OnSelect,
+        onCreateLobby: PlayFriends_CreateLobby,
         onBack: FriendsGamesList_OnBack
       )
     );
@@ -871,8 +871,8 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
     ChangeLocalState(
       new GameState_CreateMatch(
         true,
-        roomPrivacyDefault: ConnectionManager.RoomPrivacy.Private,
-        onCancel: PlayOnline_PlayFriends
+        privacy: ConnectionManager.RoomPrivacy.Private,
+        onCreateFailed: PlayOnline_PlayFriends
       )
     );
   }
@@ -893,7 +893,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
       ChangeLocalState(
         new GameState_JoinTargetMatch(
           selection.CurrentRoom,
-          onBack: PlayOnline_PlayFriends)
+          onJoinFailed: PlayOnline_PlayFriends)
       );
     }
     else
@@ -943,8 +943,8 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   {
     ChangeLocalState(
       new GameState_PreGameLobby(
-        onSelectButtonClicked:PreGameLobbyScreen_OnStartGame, 
-        onBackButtonClicked:PreGameLobbyScreen_OnBack)
+        onStartGame:PreGameLobbyScreen_OnStartGame, 
+        onBack:PreGameLobbyScreen_OnBack)
     );
   }
   #endregion

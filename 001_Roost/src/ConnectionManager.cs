@@ -267,7 +267,7 @@ public class ConnectionManager : Singleton_MonoBehaviour<ConnectionManager>
 
         if (OnlineManager.Connected() == true)
         {
-            OnlineUserData localUser = OnlineManager.GetLocalUser();
+            OnlineUserData localUser = OnlineManager.GetLocalUser(0);
             string name = (localUser != null) ? localUser.DisplayName : string.Empty;
             result += name;
         }
@@ -359,7 +359,7 @@ public class ConnectionManager : Singleton_MonoBehaviour<ConnectionManager>
 
     public void PublishLocalPlayerNetworkProperties()
     {
-        OnlineUserData localUser = OnlineManager.GetLocalUser();
+        OnlineUserData localUser = OnlineManager.GetLocalUser(0);
         string name = (localUser != null) ? localUser.DisplayName : string.Empty;
         // An empty display name leaves the current Photon player name in place.
         if (string.IsNullOrEmpty(name) == false )

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using Roost;
+using Debug = Roost.Debug;
 using UnityEngine.UI;
 
 /// <summary>

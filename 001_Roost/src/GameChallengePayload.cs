@@ -123,7 +123,7 @@ public class GameChallengePayload : GameChallenge
             if (m_fuelSupply == 0 && m_payloadChallengeAction.RandomOutOfFuelMessage != null)
             {
                 CharacterMessageDefinition charMessage = RandomCharacterMessage.GetRandomCharacterMessage(
-                    m_payloadChallengeAction.RandomOutOfFuelMessage);
+                    m_payloadChallengeAction.RandomOutOfFuelMessage, null);
                 if (charMessage != null)
                 {
                     Singleton_MonoBehaviour<GameManager>.Instance.ShowCharacterMessage(charMessage, false);

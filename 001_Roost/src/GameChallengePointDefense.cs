@@ -186,7 +186,7 @@ public class GameChallengePointDefense : GameChallengeWaves
             // Flawless means the generator ended the wave at or above its health at wave start.
             if (m_generator.Stats.m_stats.curHealth >= m_startWavePointHealth)
             {
-                Singleton_MonoBehaviour<GameManager>.Instance.ApplyAwardAll(m_pointDefenseChallengeAction.Award_FlawlessWave);
+                Singleton_MonoBehaviour<GameManager>.Instance.ApplyAwardAll(m_pointDefenseChallengeAction.Award_FlawlessWave, null);
             }
         }
     }

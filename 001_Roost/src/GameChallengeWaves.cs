@@ -142,7 +142,7 @@ public class GameChallengeWaves : GameChallenge
         // complete bonus is given to all player
         if (m_waveChallengeAction.Award_WaveComplete != null)
         {
-            Singleton_MonoBehaviour<GameManager>.Instance.ApplyAwardAll(m_waveChallengeAction.Award_WaveComplete);
+            Singleton_MonoBehaviour<GameManager>.Instance.ApplyAwardAll(m_waveChallengeAction.Award_WaveComplete, null);
         }
 
         // MVP bonus is given to one or many players that got the highest score, needs more than one player

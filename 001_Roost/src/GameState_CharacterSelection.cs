@@ -1,9 +1,9 @@
 using UnityEngine;
 using Roost;
+using Debug = Roost.Debug;
 
 using UnityEngine.Events;
 
-using RoostInput;
 
 
 

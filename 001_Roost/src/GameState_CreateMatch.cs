@@ -1,9 +1,9 @@
 using System;
 using System.Collections;
 using Roost;
+using Debug = Roost.Debug;
 using UnityEngine;
 
-using RoostInput;
 
 
 /// <summary>

@@ -3,14 +3,13 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 
 using Roost;
+using Debug = Roost.Debug;
 
 using System.Collections;
 using System.Collections.Generic;
 
-using RoostInput;
 
 
-using ConnectionResult = ConnectionManager.CustomMatchData.ConnectionResult;
 
 /// <summary>
 /// Lists friends who are in games. The list is built from cached data on entry, and the Refresh

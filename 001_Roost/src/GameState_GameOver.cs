@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 using Roost;
+using Debug = Roost.Debug;
 
 /// <summary>
 /// Fades in the end panel, shows the scoreboard, waits, then on the server invokes the completion

@@ -37,8 +37,8 @@ public class GameState_PreGameLobby : GameState_OfflineShellUI
 		// Set initial toggle value (in UI) of the privacy from the connectionManager if you are the server.
 		if (ConnectionManager.Instance.IsServer)
 		{
-			// Anything other than Public shows the toggle as on; toggling writes Friends, so other
-			// privacy values become Friends once changed.
+			// Anything other than Public shows the toggle as on; toggling writes InviteOnly, so other
+			// privacy values become InviteOnly once changed.
 			m_lobbyPanel.PrivacyToggle.isOn = (ConnectionManager.Instance.RoomProperties.Privacy != ConnectionManager.RoomPrivacy.Public)
 				? true
 				: false;
@@ -53,7 +53,7 @@ public class GameState_PreGameLobby : GameState_OfflineShellUI
 				if (ConnectionManager.Instance.IsServer)
 				{
 					ConnectionManager.Instance.RoomProperties.Privacy =
-						(newValue) ? ConnectionManager.RoomPrivacy.Friends : ConnectionManager.RoomPrivacy.Public;
+						(newValue) ? ConnectionManager.RoomPrivacy.InviteOnly : ConnectionManager.RoomPrivacy.Public;
 					ConnectionManager.Instance.PublishRoomProperties();
 				}
 			}
@@ -173,7 +173,7 @@ public class GameState_PreGameLobby : GameState_OfflineShellUI
 
 						// Re-activate and clear the chat box's input field.
 						m_lobbyPanel.ChatBox.ActivateAndClearInputField();
-					}
+					}, null
 				);
 			}
 			

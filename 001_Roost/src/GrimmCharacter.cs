@@ -168,7 +168,7 @@ public abstract class GrimmCharacter : BaseCharacter {
 
 
     /// <summary>
-    /// Grimm only targets player characters and damage dummies.
+    /// Grimm only targets player characters and objective props.
     /// </summary>
     public override bool IsHostileTowards(BaseEntity baseEntity) {
         // Dead entities are never hostile targets, whatever their type.
@@ -180,7 +180,7 @@ public abstract class GrimmCharacter : BaseCharacter {
             if (baseEntity is Prop) {
                 Prop p = baseEntity as Prop;
 
-                if (p != null && p.PropType == Prop.Type.DmgDummy) {
+                if (p != null && p.PropType == Prop.PropTypeEnum.Objective) {
                     return true;
                 }
             }

@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using Roost;
+using Debug = Roost.Debug;
 
 /// <summary>
 /// Server-side application mode that resolves the level to play, publishes it in the room

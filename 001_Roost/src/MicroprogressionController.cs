@@ -228,7 +228,7 @@ public class MicroprogressionController
 
             if (DoesPlayerOwnUpgrade(node.Upgrade))
             {
-                state = isNodeSelected ? MicroprogressionNode.NodeState.OwnedSelected : MicroprogressionNode.NodeState.OwnedUnselected;
+                state = isNodeSelected ? MicroprogressionNode.NodeState.Equipped_On : MicroprogressionNode.NodeState.Equipped_Off;
             }
             else if (!DoesPlayerMeetPreclusionRequirements(node.Upgrade))
             {
@@ -236,15 +236,15 @@ public class MicroprogressionController
             }
             else if (!DoesPlayerMeetChallengeRequirements(node.Upgrade))
             {
-                state = isNodeSelected ? MicroprogressionNode.NodeState.UnavailableUnmetChallengeSelected : MicroprogressionNode.NodeState.UnavailableUnmetChallengeUnselected;
+                state = isNodeSelected ? MicroprogressionNode.NodeState.ChallengeLocked_On : MicroprogressionNode.NodeState.ChallengeLocked_Off;
             }
             else if (!DoesPlayerMeetDependencyRequirements(node.Upgrade))
             {
-                state = isNodeSelected ? MicroprogressionNode.NodeState.UnavailableUnmetDependencySelected : MicroprogressionNode.NodeState.UnavailableUnmetDependencyUnselected;
+                state = isNodeSelected ? MicroprogressionNode.NodeState.Locked_On : MicroprogressionNode.NodeState.Locked_Off;
             }
             else
             {
-                state = isNodeSelected ? MicroprogressionNode.NodeState.AvailableSelected : MicroprogressionNode.NodeState.AvailableUnselected;
+                state = isNodeSelected ? MicroprogressionNode.NodeState.Available_On : MicroprogressionNode.NodeState.Available_Off;
             }
 
             node.SetNodeState(state);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Audio;
 using Roost;
+using Debug = Roost.Debug;
 
 [PersistantSingleton]
 public class MusicManager : Singleton_MonoBehaviour<MusicManager>

@@ -97,7 +97,7 @@ public class NetworkListener : Photon.PunBehaviour
         base.OnCreatedRoom();
         Debug.Log(string.Format("Photon.OnCreatedRoom(): '{0}'", PhotonNetwork.room.ToStringFull()));
 
-        OnlineUserData[] localUser = new OnlineUserData[1] { OnlineManager.GetLocalUser() };
+        OnlineUserData[] localUser = new OnlineUserData[1] { OnlineManager.GetLocalUser(0) };
         // The new room is advertised through OnlineManager with the local user as its only player
         // before create listeners run.
         OnlineManager.AdvertiseOnlineGame(PhotonNetwork.lobby.Name, PhotonNetwork.room.name, localUser);
@@ -210,7 +210,7 @@ public class NetworkListener : Photon.PunBehaviour
                 // Only Photon friends whose name equals a local friend's display name are kept.
                 // Lobby, status and players come from the local record, while online and room
                 // state come from Photon.
-                IList<OnlineUserData> localFriendsList = OnlineManager.GetLocalUserFriends();
+                IList<OnlineUserData> localFriendsList = OnlineManager.GetLocalUserFriends(0);
 
                 List<OnlineUserData> friendList = new List<OnlineUserData>(PhotonNetwork.Friends.Count);
                 // With no local friends list this sends an empty list, not null. Null is sent only
@@ -232,8 +232,8 @@ public class NetworkListener : Photon.PunBehaviour
                                 photonFriend.IsOnline,
                                 photonFriend.IsInRoom,
                                 photonFriend.IsInRoom,
-                                friend:true,
-                                verified:true);
+                                inChatAllowed:true,
+                                inVoiceAllowed:true);
                             friendList.Add(newUserData);
                         }
                     }

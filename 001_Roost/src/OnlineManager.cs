@@ -12,15 +12,15 @@ public static class OnlineManager
 	public static bool Connected ()
 	{
 		// Unlike the other members, this does not check Ready before asking the interface.
-		bool result=Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.Connected();
+		bool result=((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Connected();
 		return result;
 	}
 	
 	public static OnlineUserData GetLocalUser(int userIndex)
 	{
 		OnlineUserData result = null;
-		if (Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.Ready())
-			result = Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.GetLocalUser(userIndex);
+		if (((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Ready())
+			result = ((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).GetLocalUser(userIndex);
 		return result;
 	}
 	
@@ -32,8 +32,8 @@ public static class OnlineManager
 		{
 			case ConnectionManager.RoomPrivacy.Public:
 			case ConnectionManager.RoomPrivacy.InviteOnly:
-				if (Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.Ready())
-					Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.AdvertiseOnlineGame(lobbyName,roomName,currentPlayers);
+				if (((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Ready())
+					((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).AdvertiseOnlineGame(lobbyName,roomName,currentPlayers);
 				break;
 			default:
 				break;
@@ -43,7 +43,7 @@ public static class OnlineManager
 	public static OnlineGameData GetLocalGameInfo ()
 	{
 		OnlineGameData result = null;
-		if (Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.Ready()) result = Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.GetLocalGameInfo();
+		if (((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Ready()) result = ((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).GetLocalGameInfo();
 		return result;
 	}
 	
@@ -54,7 +54,7 @@ public static class OnlineManager
 	public static IList<OnlineUserData> GetLocalUserFriends (int userIndex)
 	{
 		IList<OnlineUserData> result = null;
-		if (Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.Ready()) result = Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.GetLocalUserFriends(userIndex);
+		if (((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Ready()) result = ((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).GetLocalUserFriends(userIndex);
 		return result;
 	}
 	
@@ -64,17 +64,17 @@ public static class OnlineManager
 	/// </summary>
 	public static void InviteFriendToSession(int userIndex, OnlineUserData targetFriend, OnlineGameData targetGame)
 	{
-		if (Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.Ready()) Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.InviteFriendToSession(userIndex,targetFriend,targetGame);
+		if (((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Ready()) ((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).InviteFriendToSession(userIndex,targetFriend,targetGame);
 	}
 	
 	public static bool CloudStorageAvailableForUser(int userIndex)
 	{
-		return Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.Ready()?Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.CloudStorageAvailableForUser(userIndex):false;
+		return ((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Ready()?((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).CloudStorageAvailableForUser(userIndex):false;
 	}
 	
 	public static bool CloudStorageWrite(string key,string data, int userIndex)
 	{
-		return Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.Ready()?Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.CloudStorageWrite(key,data,userIndex):false;
+		return ((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Ready()?((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).CloudStorageWrite(key,data,userIndex):false;
 	}
 	
 	/// <summary>
@@ -83,6 +83,6 @@ public static class OnlineManager
 	/// </summary>
 	public static bool CloudStorageRead(string key, int userIndex, ref string data)
 	{
-		return Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.Ready()?Roost.Singleton_MonoBehaviour<SteamInterface>.Instance.CloudStorageRead(key,userIndex,ref data):false;
+		return ((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Ready()?((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).CloudStorageRead(key,userIndex,ref data):false;
 	}
 }

@@ -72,7 +72,7 @@ public class PlayerController
 		foreach (var abilitySlider in m_hudPanel.AbilitySliders)
 		{
 			Debug.Assert(abilitySlider != null);
-			abilitySlider.SetTargetValue(0f, snap: true);
+			abilitySlider.SetTargetValue(0f, immediate: true);
 		}
 
 		m_shieldRechargingSFX = Singleton_MonoBehaviour<UIManager>.Instance.CreateSFXHandle(Singleton_MonoBehaviour<UIManager>.Instance.UISounds.ShieldRechargeLoop);
@@ -588,7 +588,7 @@ public class PlayerController
 		{
 			// Keyboard and mouse keeps the sliders open. On gamepad they stay closed until the
 			// special modifier is held.
-			abilitySlider.SetTargetValue(Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.IsUsingKeyboardAndMouse ? 1f : 0f, snap: true);
+			abilitySlider.SetTargetValue(Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.IsUsingKeyboardAndMouse ? 1f : 0f, immediate: true);
 		}
 	}
 	#endregion // Callbacks

@@ -1,6 +1,5 @@
 using UnityEngine;
 using InControl;
-using MonsterLove.StateMachine;
 
 /// <summary>
 /// Maps keyboard, mouse and gamepad bindings to named actions and tracks which kind of device the

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using Roost;
+using Debug = Roost.Debug;
 using UnityEngine;
 
 /// <summary>
@@ -95,7 +96,7 @@ public class PlayerProfile
 		string encodedProfileData = String.Empty;
 
 		// A failed read and an empty read both lead to a new default ProfileData.
-		if(OnlineManager.CloudStorageRead(kProfileKey, 0, out encodedProfileData))
+		if(OnlineManager.CloudStorageRead(kProfileKey, 0, ref encodedProfileData))
 		{
 			if(!String.IsNullOrEmpty(encodedProfileData))
 			{
@@ -115,7 +116,7 @@ public class PlayerProfile
 
 		string encodedSettingsData = String.Empty;
 
-		if(OnlineManager.CloudStorageRead(kSettingsKey, 0, out encodedSettingsData))
+		if(OnlineManager.CloudStorageRead(kSettingsKey, 0, ref encodedSettingsData))
 		{
 			if(!String.IsNullOrEmpty(encodedSettingsData))
 			{

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Roost;
+using Debug = Roost.Debug;
 
 /// <summary>
 /// Damages a hostile character it touches, either that one target or everyone in the AOE sphere,

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Roost;
+using Debug = Roost.Debug;
 
 /// <summary>
 /// A third-person orbit camera around m_followTarget, with lock-on, pull-in when geometry blocks

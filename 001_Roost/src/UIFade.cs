@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using Roost;
+using Debug = Roost.Debug;
 
 /// <summary>
 /// Fades a CanvasGroup from start alpha to end alpha once, after an optional delay, shaping

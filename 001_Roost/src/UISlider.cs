@@ -1,5 +1,6 @@
 using UnityEngine;
 using Roost;
+using Debug = Roost.Debug;
 
 /// <summary>
 /// Moves the target between points A and B by a value where 0 is A and 1 is B, animating at a

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Roost;
+using Debug = Roost.Debug;
 using UnityEngine.UI;
 
 /// <summary>

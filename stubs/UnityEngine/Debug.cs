@@ -1,0 +1,34 @@
+// Stand-in for Unity's Debug: messages go to the console (Log and LogWarning to standard output, errors and
+// exceptions to standard error); a failed Assert logs an error and carries on, as in a Unity player.
+using System;
+
+namespace UnityEngine
+{
+    public class Debug
+    {
+        // A stand-in run is a development player build.
+        public static bool isDebugBuild { get { return true; } }
+
+        public static void Log(object message) { Console.Out.WriteLine(message); }
+        public static void Log(object message, Object context) { Log(message); }
+        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
+        public static void LogWarning(object message) { Console.Out.WriteLine("Warning: " + message); }
+        public static void LogWarning(object message, Object context) { LogWarning(message); }
+        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
+        public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
+        public static void LogError(object message, Object context) { LogError(message); }
+        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
+        public static void LogException(Exception exception) { Console.Error.WriteLine("Exception: " + exception); }
+        public static void LogException(Exception exception, Object context) { LogException(exception); }
+
+        public static void Assert(bool condition)
+        {
+            if (!condition) { LogError("Assertion failed"); }
+        }
+
+        public static void Assert(bool condition, object message)
+        {
+            if (!condition) { LogError("Assertion failed: " + message); }
+        }
+    }
+}
