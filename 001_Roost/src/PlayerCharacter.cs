@@ -196,7 +196,7 @@ public abstract class PlayerCharacter : BaseCharacter
                 m_queuedInput = pressed;
         }
 
-        if (m_comboWindowOpen && m_queuedInput != ActionInput.None)
+        if (m_queuedInput != ActionInput.None)
         {
             ActionInput queued = m_queuedInput;
             m_queuedInput = ActionInput.None;

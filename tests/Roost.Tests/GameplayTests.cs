@@ -1,0 +1,444 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// Placeholder bodies for the entity prefabs: a project's prefab carries these components beside the entity's own.
+[RequireComponent(typeof(PhotonView), typeof(CharacterController))]
+[RequireComponent(typeof(Animation), typeof(CharacterStats))]
+[RequireComponent(typeof(CharacterFX), typeof(RWBYAI))]
+public class TestBeowolf : Beowolf
+{
+}
+
+[RequireComponent(typeof(PhotonView), typeof(CharacterController))]
+[RequireComponent(typeof(Animation), typeof(CharacterStats))]
+[RequireComponent(typeof(CharacterFX), typeof(PlayerScript))]
+public class TestRuby : Ruby
+{
+}
+
+/// <summary>
+/// The game as a server in an offline Photon room: the boot scene (ApplicationManager with placeholder manager
+/// prefabs and a database of one level, one playable character and one enemy), and the level's scene (a
+/// GameManager and a LevelData with spawn points).
+/// </summary>
+public static class TestWorld
+{
+  public const string BootScene = "Boot";
+  public const string LevelScene = "TestLevel";
+
+  public static GameplayDatabase Database;
+  public static System.Action LevelObjects;
+  public static LevelDefinition Level;
+  public static PlayableCharacterDefinition Ruby;
+  public static EnemyDefinition Beowolf;
+
+  public static void Boot()
+  {
+    EngineHost.Reset();
+    LevelObjects = null;
+
+    Database = (GameplayDatabase)EngineHost.MakeBlankAsset(typeof(GameplayDatabase));
+    LevelDefinition menu = Asset<LevelDefinition>("Menu");
+    menu.SceneName = BootScene;
+    menu.IsMenuLevel = true;
+    Level = Asset<LevelDefinition>("TestLevel");
+    Level.SceneName = LevelScene;
+    Database.LevelDefinitionDatabase.SetData(new[] { menu, Level });
+    Ruby = Asset<PlayableCharacterDefinition>("Ruby");
+    Ruby.Prefab = EngineHost.MakePrefab<TestRuby>();
+    Database.PlayableCharacters.SetData(new[] { Ruby });
+    Beowolf = Asset<EnemyDefinition>("Beowolf");
+    Beowolf.Prefab = EngineHost.MakePrefab<TestBeowolf>();
+    Database.Enemies.SetData(new[] { Beowolf });
+
+    EngineHost.RegisterScene(BootScene, BuildBootScene);
+    EngineHost.RegisterScene(LevelScene, BuildLevelScene);
+    Application.LoadLevel(BootScene);
+    EngineHost.Run(2);
+  }
+
+  /// <summary>
+  /// Opens an offline room for the level and begins the match with the local player as Ruby.
+  /// </summary>
+  public static void BeginMatch()
+  {
+    PhotonNetwork.offlineMode = true;
+    PhotonNetwork.CreateRoom("TestRoom", new RoomOptions(), null);
+    ConnectionManager.Instance.RoomProperties.LevelDefinition = Level;
+    ConnectionManager.Instance.PublishRoomProperties();
+    ApplicationManager.Instance.BeginGameMode(false);
+    LocalPlayerData.CharacterDefinitionID = Ruby.ID;
+  }
+
+  public static PlayerData LocalPlayerData
+  {
+    get { return ApplicationManager.Instance.Data.GetPlayerDataFromPhotonPlayer(PhotonNetwork.player); }
+  }
+
+  public static T Asset<T>(string name) where T : DatabaseScriptableObject
+  {
+    T asset = (T)EngineHost.MakeBlankAsset(typeof(T));
+    asset.name = name;
+    asset.ID = name;
+    return asset;
+  }
+
+  public static void Set(object target, string field, object value)
+  {
+    for (System.Type type = target.GetType(); type != null; type = type.BaseType)
+    {
+      FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+      if (info != null)
+      {
+        info.SetValue(target, value);
+        return;
+      }
+    }
+    throw new System.MissingFieldException(target.GetType().Name, field);
+  }
+
+  static void BuildBootScene()
+  {
+    GameObject go = new GameObject("ApplicationManager");
+    go.SetActive(false);
+    ApplicationManager applicationManager = go.AddComponent<ApplicationManager>();
+    applicationManager.GetComponent<PhotonView>().viewID = 1;
+    Set(applicationManager, "m_prefabs", Prefabs(new ApplicationManager.Prefabs()));
+    Set(applicationManager, "m_gameplayDatabase", Database);
+    go.SetActive(true);
+    BuildLevelScene();
+  }
+
+  static void BuildLevelScene()
+  {
+    new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+    GameObject terrain = new GameObject("Terrain");
+    terrain.layer = LayerMask.NameToLayer("Terrain");
+    BoxCollider ground = terrain.AddComponent<BoxCollider>();
+    ground.center = new Vector3(0f, -1f, 0f);
+    ground.size = new Vector3(1000f, 2f, 1000f);
+
+    GameObject levelObject = new GameObject("LevelData");
+    levelObject.SetActive(false);
+    LevelData levelData = levelObject.AddComponent<LevelData>();
+    // Checkpoint c's players start at z = 30 c.
+    LevelData.SpawnPoints[] checkpoints = new LevelData.SpawnPoints[2];
+    for (int c = 0; c < checkpoints.Length; c++)
+    {
+      checkpoints[c] = new LevelData.SpawnPoints();
+      for (int i = 0; i < checkpoints[c].PlayerSpawnPoints.Length; i++)
+      {
+        checkpoints[c].PlayerSpawnPoints[i] = Point(levelObject.transform, "PlayerSpawnPoint" + c + i, new Vector3(2f * i, 0f, 30f * c));
+      }
+    }
+    Set(levelData, "m_defaultPlayerSpawnPoint", checkpoints[0].PlayerSpawnPoints[0]);
+    Set(levelData, "m_checkpointSpawnPoints", checkpoints);
+    Set(levelData, "m_enemySpawnPoints", new Transform[] { Point(levelObject.transform, "EnemySpawnPoint", new Vector3(0f, 0f, 20f)) });
+    Set(levelData, "m_cameraTransformStart", Point(levelObject.transform, "CameraStart", new Vector3(0f, 3f, -10f)));
+    Set(levelData, "m_cameraTransformMain", Point(levelObject.transform, "CameraMain", new Vector3(0f, 3f, -10f)));
+
+    GameObject managerObject = new GameObject("GameManager");
+    managerObject.SetActive(false);
+    GameManager gameManager = managerObject.AddComponent<GameManager>();
+    PhotonView view = managerObject.AddComponent<PhotonView>();
+    view.viewID = 2;
+    Set(gameManager, "m_photonView", view);
+    Set(gameManager, "m_prefabs", Prefabs(new GameManager.Prefabs()));
+
+    levelObject.SetActive(true);
+    managerObject.SetActive(true);
+    if (LevelObjects != null && Application.loadedLevelName == LevelScene)
+    {
+      LevelObjects();
+    }
+  }
+
+  static Transform Point(Transform parent, string name, Vector3 position)
+  {
+    Transform point = new GameObject(name).transform;
+    point.SetParent(parent, false);
+    point.localPosition = position;
+    return point;
+  }
+
+  static T Prefabs<T>(T prefabs)
+  {
+    foreach (FieldInfo field in typeof(T).GetFields())
+    {
+      field.SetValue(prefabs, EngineHost.MakePrefab(field.FieldType).GetComponent(field.FieldType));
+    }
+    return prefabs;
+  }
+}
+
+public class GameplayTests
+{
+  // ---- the match (GameMode) ----
+
+  [Fact]
+  public void TheMatchSpawnsTheChosenCharacterAndHandsItToItsPlayer()
+  {
+    PlayerCharacter ruby = StartMatch();
+
+    Assert.IsType<GameState_Main>(ApplicationManager.Instance.State);
+    Assert.Equal(TestWorld.LocalPlayerData, ruby.Data);
+    Assert.True(ruby.photonView.isMine);
+  }
+
+  [Fact]
+  public void ACheckpointIsRecordedAndClosesTheRoomAtTheLevelsCutOff()
+  {
+    StartMatch(() =>
+    {
+      TestWorld.Level.JoinInProgress = LevelDefinition.JoinInProgressCategory.Joinable_BestCase;
+      TestWorld.Level.JoinCheckpointCutoff = 1;
+    });
+    Assert.Equal(ConnectionManager.GameStatus.InProgress_Joinable_BestCase, ConnectionManager.Instance.RoomProperties.Status);
+
+    Action<CheckpointAction>(action => TestWorld.Set(action, "m_index", 1)).Activate(null);
+
+    Assert.Equal(1, GameManager.Instance.GameData.LastCheckpoint);
+    Assert.Equal(ConnectionManager.GameStatus.InProgress_NotJoinable, ConnectionManager.Instance.RoomProperties.Status);
+  }
+
+  [Fact]
+  public void ABossChallengeCompletesWhenTheBossDies()
+  {
+    PlayerCharacter ruby = StartMatch();
+    BossChallengeAction challenge = Action<BossChallengeAction>(action => action.BossSpawner = MakeSpawner(new Vector3(0f, 0f, 20f)));
+
+    challenge.Activate(null);
+    EngineHost.Run(3);
+    BaseEntity boss = GameManager.Instance.Entities.Single(entity => entity is Beowolf);
+    Assert.True(GameManager.Instance.GameData.ShowBossUI);
+
+    boss.photonView.RPC("Die", PhotonTargets.All, ruby.photonView.viewID, string.Empty);
+    EngineHost.Step();
+
+    Assert.True(challenge.IsComplete());
+    Assert.False(GameManager.Instance.GameData.ShowBossUI);
+  }
+
+  [Fact]
+  public void KillingAnEnemyGivesTheKillerItsAward()
+  {
+    PlayerCharacter ruby = StartMatch();
+    TestWorld.Beowolf.Award.Points = 100;
+    MakeSpawner(new Vector3(0f, 0f, 20f)).Spawn(false);
+    EngineHost.Run(3);
+    BaseEntity enemy = GameManager.Instance.Entities.Single(entity => entity is Beowolf);
+
+    enemy.photonView.RPC("Die", PhotonTargets.All, ruby.photonView.viewID, string.Empty);
+
+    Assert.Equal(1, ruby.Data.Transient.Kills);
+    Assert.Equal(100, ruby.Data.Transient.Score);
+    Assert.Equal(TestWorld.Beowolf.Award.Experience, ruby.Data.Transient.Experience);
+  }
+
+  [Fact]
+  public void ADefeatShowsTheGameOverAndRestartsFromTheLastCheckpoint()
+  {
+    StartMatch();
+    GameManager.Instance.Mode.Checkpoint(1);
+
+    Action<DefeatAction>(null).Activate(null);
+    Assert.IsType<GameState_GameOver>(ApplicationManager.Instance.State);
+
+    EngineHost.RunSeconds(15f);
+    Assert.IsType<GameState_Main>(ApplicationManager.Instance.State);
+    Assert.Equal(30f, GameManager.Instance.LocalPlayer.transform.position.z, 1);
+  }
+
+  // ---- level scripting (TriggeredAction) ----
+
+  [Fact]
+  public void AnActionRunsOnlyOnItsFirstActivation()
+  {
+    StartMatch();
+    CheckpointAction checkpoint = Action<CheckpointAction>(action => TestWorld.Set(action, "m_index", 1));
+
+    checkpoint.Activate(null);
+    GameManager.Instance.GameData.LastCheckpoint = 0;
+    checkpoint.Activate(null);
+
+    Assert.True(checkpoint.IsComplete());
+    Assert.Equal(0, GameManager.Instance.GameData.LastCheckpoint);
+  }
+
+  [Fact]
+  public void CompletingAnActionActivatesTheActionsAfterIt()
+  {
+    StartMatch();
+    CheckpointAction checkpoint = Action<CheckpointAction>(action => TestWorld.Set(action, "m_index", 1));
+    PassThruAction passThru = Action<PassThruAction>(action => TestWorld.Set(action, "m_onComplete", new TriggeredAction[] { checkpoint }));
+
+    passThru.Activate(null);
+
+    Assert.True(passThru.IsComplete());
+    Assert.True(checkpoint.IsComplete());
+    Assert.Equal(1, GameManager.Instance.GameData.LastCheckpoint);
+  }
+
+  [Fact]
+  public void AGateStartedWithTheMatchCompletesWhenTheActionsItWaitsForHave()
+  {
+    PassThruAction first = null;
+    PassThruAction second = null;
+    GateAction gate = null;
+    StartMatch(() => TestWorld.LevelObjects = () =>
+    {
+      first = Action<PassThruAction>(null);
+      second = Action<PassThruAction>(null);
+      gate = Action<GateAction>(action => TestWorld.Set(action, "m_actions", new TriggeredAction[] { first, second }));
+    });
+
+    first.Activate(null);
+    EngineHost.Step();
+    Assert.False(gate.IsComplete());
+
+    second.Activate(null);
+    EngineHost.Step();
+    Assert.True(gate.IsComplete());
+  }
+
+  [Fact]
+  public void ACloneRunsTheActionAgainAndGoesWhenComplete()
+  {
+    StartMatch();
+    PassThruAction original = Action<PassThruAction>(null);
+    original.Activate(null);
+
+    TriggeredAction clone = original.CloneAndActivate();
+    Assert.NotSame(original, clone);
+    Assert.True(clone.IsComplete());
+
+    EngineHost.Step();
+    Assert.True(clone == null);
+    Assert.True(original != null);
+  }
+
+  // ---- the enemies' AI (RWBYAI) ----
+
+  [Fact]
+  public void AnEnemyEngagesThePlayerInMeleeAndIdlesWhenItLosesHim()
+  {
+    PlayerCharacter ruby = StartMatch();
+    RWBYAI ai = SpawnEnemy(new Vector3(0f, 0f, 20f));
+    Assert.IsType<RWBYAI.MeleeCombatState>(ai.State);
+    Assert.Same(ruby, ((RWBYAI.CombatState)ai.State).Target);
+
+    ruby.transform.position = new Vector3(0f, 0f, -200f);
+    EngineHost.Run(2);
+    Assert.IsType<RWBYAI.IdleState>(ai.State);
+
+    ruby.transform.position = Vector3.zero;
+    EngineHost.Run(2);
+    Assert.IsType<RWBYAI.MeleeCombatState>(ai.State);
+  }
+
+  [Fact]
+  public void AnEnemyClosesInOnItsTarget()
+  {
+    StartMatch();
+    RWBYAI ai = SpawnEnemy(new Vector3(0f, 0f, 20f));
+
+    EngineHost.RunSeconds(5f);
+
+    Assert.InRange(ai.transform.position.z, 2f, 3f);
+  }
+
+  [Fact]
+  public void ARangedEnemySwitchesToMeleeWhenItsTargetComesClose()
+  {
+    PlayerCharacter ruby = StartMatch();
+    TestWorld.Set(TestWorld.Beowolf.Prefab.GetComponent<RWBYAI>(), "m_rangedScore", 5f);
+    RWBYAI ai = SpawnEnemy(new Vector3(0f, 0f, 20f));
+    Assert.IsType<RWBYAI.RangedCombatState>(ai.State);
+
+    ruby.transform.position = ai.transform.position - new Vector3(0f, 0f, 2f);
+    EngineHost.Run(2);
+
+    Assert.IsType<RWBYAI.MeleeCombatState>(ai.State);
+  }
+
+  [Fact]
+  public void AnEnemyWindsUpThenAttacksAndWaitsItsCoolDownBeforeTheNext()
+  {
+    StartMatch();
+    System.Console.WriteLine("==== attack test");
+    AIAbilityData dodge = (AIAbilityData)EngineHost.MakeBlankAsset(typeof(AIAbilityData));
+    dodge.CoroutineName = "Dodge";
+    TestWorld.Set(TestWorld.Beowolf.Prefab.GetComponent<RWBYAI>(), "m_abilities", new AIAbilityData[] { dodge });
+    RWBYAI ai = SpawnEnemy(new Vector3(0f, 0f, 2f));
+    float engagedTime = ai.Engagement.LastAttackTime;
+
+    float firstAttack = RunUntil(() => ai.IsWindingUp);
+    EngineHost.RunSeconds(0.55f);
+    Assert.True(((BaseCharacter)GameManager.Instance.Entities.Single(entity => entity is Beowolf)).InAction);
+    float secondAttack = RunUntil(() => ai.IsWindingUp);
+
+    Assert.InRange(firstAttack - engagedTime, 2f, 2.1f);
+    Assert.InRange(secondAttack - firstAttack, 2f, 2.1f);
+  }
+
+  // ---- helpers ----
+
+  static PlayerCharacter StartMatch(System.Action setUp = null)
+  {
+    var log = new System.IO.StreamWriter("/tmp/gameplay.log") { AutoFlush = true };
+    System.Console.SetOut(log); System.Console.SetError(log);
+    TestWorld.Boot();
+    if (setUp != null)
+    {
+      setUp();
+    }
+    TestWorld.BeginMatch();
+    EngineHost.RunSeconds(2f);
+    return GameManager.Instance.LocalPlayer;
+  }
+
+  // A level object carrying a triggered action of the level's script.
+  static T Action<T>(System.Action<T> setUp) where T : TriggeredAction
+  {
+    GameObject go = new GameObject(typeof(T).Name);
+    go.SetActive(false);
+    T action = go.AddComponent<T>();
+    if (setUp != null)
+    {
+      setUp(action);
+    }
+    go.SetActive(true);
+    return action;
+  }
+
+  static Spawner MakeSpawner(Vector3 position)
+  {
+    GameObject go = new GameObject("Spawner");
+    go.SetActive(false);
+    go.transform.position = position;
+    Spawner spawner = go.AddComponent<Spawner>();
+    TestWorld.Set(spawner, "m_enemyDefinition", TestWorld.Beowolf);
+    go.SetActive(true);
+    return spawner;
+  }
+
+  // Spawns a Beowolf and runs until its AI has taken a place in the fight.
+  static RWBYAI SpawnEnemy(Vector3 position)
+  {
+    MakeSpawner(position).Spawn(false);
+    EngineHost.Run(3);
+    return GameManager.Instance.Entities.Single(entity => entity is Beowolf).GetComponent<RWBYAI>();
+  }
+
+  static float RunUntil(System.Func<bool> condition)
+  {
+    for (int frame = 0; frame < 1000 && !condition(); frame++)
+    {
+      EngineHost.Step();
+    }
+    Assert.True(condition());
+    return Time.time;
+  }
+}
