@@ -196,7 +196,7 @@ public abstract class PlayerCharacter : BaseCharacter
                 m_queuedInput = pressed;
         }
 
-        if (m_queuedInput != ActionInput.None)
+        if (m_comboWindowOpen && m_queuedInput != ActionInput.None)
         {
             ActionInput queued = m_queuedInput;
             m_queuedInput = ActionInput.None;
@@ -470,9 +470,11 @@ public abstract class PlayerCharacter : BaseCharacter
         }
         else
         {
-            while (m_remoteChargeResult == null)
+            // Gives up when the move is cut short before the owner's word arrives.
+            int actionNumber = m_actionNumber;
+            while (m_remoteChargeResult == null && actionNumber == m_actionNumber)
                 yield return null;
-            m_abilityFullyCharged = m_remoteChargeResult.Value;
+            m_abilityFullyCharged = m_remoteChargeResult == true;
             m_remoteChargeResult = null;
         }
 
@@ -599,8 +601,6 @@ public abstract class PlayerCharacter : BaseCharacter
         gameObject.layer = OriginalLayer;
         Cancel();
         m_characterFX.SetVisibility(true);
-        if (m_baseAnimations.Idle != null)
-            StopAndCrossFadeAnimation(m_baseAnimations.Idle, 0.1f);
     }
 
     public void SecondWind()

@@ -97,6 +97,7 @@ namespace UnityEngine
                 }
             }
             Component c = (Component)Cloner.New(componentType);
+            Cloner.InitSerialized(c);
             Attach(c);
             EngineHost.Refresh(c);
             return c;

@@ -104,6 +104,28 @@ namespace UnityEngine
             return result;
         }
 
+        // As Unity's serializer does for a new component or asset: null strings, arrays, lists and [Serializable]
+        // plain classes of the project's own serialized fields start empty instead of null.
+        internal static void InitSerialized(object target, int depth = 0)
+        {
+            if (IsStandIn(target.GetType()) || depth > 7) { return; }
+            foreach (FieldInfo f in SerializedFields(target.GetType()))
+            {
+                Type t = f.FieldType;
+                if (f.GetValue(target) != null || typeof(Object).IsAssignableFrom(t)) { continue; }
+                if (t == typeof(string)) { f.SetValue(target, ""); }
+                else if (t.IsArray) { f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0)); }
+                else if (IsList(t)) { f.SetValue(target, Activator.CreateInstance(t)); }
+                else if (!t.IsValueType && !t.IsAbstract && !t.IsInterface && IsMarkedSerializable(t) && IsSerializable(t)
+                    && !IsStandIn(t) && t.Assembly != typeof(object).Assembly)
+                {
+                    object v = New(t);
+                    f.SetValue(target, v);
+                    InitSerialized(v, depth + 1);
+                }
+            }
+        }
+
         internal static void CopyFields(object from, object to, Dictionary<object, object> map)
         {
             foreach (FieldInfo f in SerializedFields(from.GetType())) { f.SetValue(to, Copy(f.GetValue(from), map)); }

@@ -15,6 +15,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             ScriptableObject so = (ScriptableObject)Cloner.New(type);
+            Cloner.InitSerialized(so);
             so.name = "";
             Messages.Send(so, "Awake");
             Messages.Send(so, "OnEnable");

@@ -33,6 +33,7 @@ public static class TestWorld
   public static LevelDefinition Level;
   public static PlayableCharacterDefinition Ruby;
   public static EnemyDefinition Beowolf;
+  public static HitInfo Hit;
 
   public static void Boot()
   {
@@ -48,15 +49,51 @@ public static class TestWorld
     Database.LevelDefinitionDatabase.SetData(new[] { menu, Level });
     Ruby = Asset<PlayableCharacterDefinition>("Ruby");
     Ruby.Prefab = EngineHost.MakePrefab<TestRuby>();
+    Ruby.MicroprogressionPanelHeaders = new string[0];
     Database.PlayableCharacters.SetData(new[] { Ruby });
     Beowolf = Asset<EnemyDefinition>("Beowolf");
     Beowolf.Prefab = EngineHost.MakePrefab<TestBeowolf>();
     Database.Enemies.SetData(new[] { Beowolf });
+    Hit = Asset<HitInfo>("Hit");
+    Database.HitInfo.SetData(new[] { Hit });
 
     EngineHost.RegisterScene(BootScene, BuildBootScene);
     EngineHost.RegisterScene(LevelScene, BuildLevelScene);
     Application.LoadLevel(BootScene);
     EngineHost.Run(2);
+
+    // The HUD's fixed-size arrays (three ability slots ...) hold blank widgets, as the real panel does; the world
+    // UI's widget prefabs are prefabs of their own (placeholder children would be live widgets without a target).
+    FillArrays(UIManager.Instance.PanelPrefabs.HUDPanel);
+    foreach (FieldInfo field in typeof(WorldUI).GetFields())
+    {
+      if (typeof(Component).IsAssignableFrom(field.FieldType) && field.FieldType != typeof(Transform))
+      {
+        field.SetValue(WorldUI.Instance, EngineHost.MakePrefab(field.FieldType).GetComponent(field.FieldType));
+      }
+    }
+  }
+
+  static void FillArrays(Component prefab)
+  {
+    foreach (FieldInfo field in prefab.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+    {
+      System.Array array = field.GetValue(prefab) as System.Array;
+      System.Type element = field.FieldType.GetElementType();
+      if (array == null || !typeof(Component).IsAssignableFrom(element))
+      {
+        continue;
+      }
+      for (int i = 0; i < array.Length; i++)
+      {
+        if (array.GetValue(i) == null)
+        {
+          GameObject child = (element == typeof(Transform)) ? new GameObject(field.Name + i) : Object.Instantiate(EngineHost.MakePrefab(element));
+          child.transform.SetParent(prefab.transform, false);
+          array.SetValue(child.GetComponent(element), i);
+        }
+      }
+    }
   }
 
   /// <summary>
@@ -214,7 +251,7 @@ public class GameplayTests
     BaseEntity boss = GameManager.Instance.Entities.Single(entity => entity is Beowolf);
     Assert.True(GameManager.Instance.GameData.ShowBossUI);
 
-    boss.photonView.RPC("Die", PhotonTargets.All, ruby.photonView.viewID, string.Empty);
+    boss.photonView.RPC("Die", PhotonTargets.All, ruby.photonView.viewID, TestWorld.Hit.ID);
     EngineHost.Step();
 
     Assert.True(challenge.IsComplete());
@@ -230,7 +267,7 @@ public class GameplayTests
     EngineHost.Run(3);
     BaseEntity enemy = GameManager.Instance.Entities.Single(entity => entity is Beowolf);
 
-    enemy.photonView.RPC("Die", PhotonTargets.All, ruby.photonView.viewID, string.Empty);
+    enemy.photonView.RPC("Die", PhotonTargets.All, ruby.photonView.viewID, TestWorld.Hit.ID);
 
     Assert.Equal(1, ruby.Data.Transient.Kills);
     Assert.Equal(100, ruby.Data.Transient.Score);
@@ -371,7 +408,7 @@ public class GameplayTests
     AIAbilityData dodge = (AIAbilityData)EngineHost.MakeBlankAsset(typeof(AIAbilityData));
     dodge.CoroutineName = "Dodge";
     TestWorld.Set(TestWorld.Beowolf.Prefab.GetComponent<RWBYAI>(), "m_abilities", new AIAbilityData[] { dodge });
-    RWBYAI ai = SpawnEnemy(new Vector3(0f, 0f, 2f));
+    RWBYAI ai = SpawnEnemy(new Vector3(0f, 0f, 4f));
     float engagedTime = ai.Engagement.LastAttackTime;
 
     float firstAttack = RunUntil(() => ai.IsWindingUp);
@@ -385,9 +422,9 @@ public class GameplayTests
 
   // ---- helpers ----
 
-  static PlayerCharacter StartMatch(System.Action setUp = null)
+  static PlayerCharacter StartMatch(System.Action setUp = null, [System.Runtime.CompilerServices.CallerMemberName] string test = "")
   {
-    var log = new System.IO.StreamWriter("/tmp/gameplay.log") { AutoFlush = true };
+    var log = System.IO.TextWriter.Synchronized(new System.IO.StreamWriter("/tmp/gp_" + test + ".log") { AutoFlush = true });
     System.Console.SetOut(log); System.Console.SetError(log);
     TestWorld.Boot();
     if (setUp != null)
@@ -440,5 +477,20 @@ public class GameplayTests
     }
     Assert.True(condition());
     return Time.time;
+  }
+}
+public class DebugProbe
+{
+  [Fact]
+  public void Probe()
+  {
+    var log = new System.IO.StreamWriter("/tmp/ai_probe.log") { AutoFlush = true };
+    TestWorld.Boot();
+    System.Console.SetOut(log);
+    HUDPanel hud = UIManager.Instance.PanelPrefabs.HUDPanel;
+    var f = typeof(UISlider).GetField("m_positionA", BindingFlags.Instance | BindingFlags.NonPublic);
+    log.WriteLine("prefab slider A " + ((Object)f.GetValue(hud.AbilitySliders[0]) == null) + " go " + hud.AbilitySliders[0].gameObject.name + " parent " + hud.AbilitySliders[0].transform.parent.name);
+    HUDPanel inst = Object.Instantiate(hud);
+    log.WriteLine("inst: slider " + (inst.AbilitySliders[0] == null) + " A " + ((Object)f.GetValue(inst.AbilitySliders[0]) == null) + " same " + ReferenceEquals(inst.AbilitySliders[0], hud.AbilitySliders[0]));
   }
 }

@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The game as examples/Boot starts it, driven by Boot's typed commands, in a new empty working folder each test.
+public class BootTests : IDisposable
+{
+    readonly string m_previousFolder = Directory.GetCurrentDirectory();
+    readonly string m_folder = Path.Combine(Path.GetTempPath(), "roost-boot-" + Guid.NewGuid().ToString("N"));
+
+    public BootTests()
+    {
+        Directory.CreateDirectory(m_folder);
+        Directory.SetCurrentDirectory(m_folder);
+        PlayerPrefs.DeleteAll();
+        Start();
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        Directory.SetCurrentDirectory(m_previousFolder);
+        Directory.Delete(m_folder, true);
+    }
+
+    // A new process: engine, quality level and game restart; the working folder's files stay.
+    static void Start()
+    {
+        EngineHost.Reset();
+        QualitySettings.SetQualityLevel(3);
+        Boot.Start();
+    }
+
+    static string Run(params string[] lines)
+    {
+        StringWriter output = new StringWriter();
+        foreach (string line in lines)
+        {
+            Program.Execute(line, output);
+        }
+        return output.ToString() + Program.PrintScreen();
+    }
+
+    [Fact]
+    public void BootShowsTheTitleLogoThenTheMainMenu()
+    {
+        Assert.IsType<GameState_Title>(ApplicationManager.Instance.State);
+        Assert.Contains("[LoadingScreen] Title Tip BlackBackground Logo", Run());
+
+        string screen = Run("wait 3");
+
+        Assert.IsType<GameState_MainMenu>(ApplicationManager.Instance.State);
+        Assert.Contains("[MainMenuPanel] PlayOnlineButton PlayOfflineButton OptionsButton ExtrasButton ExitButton", screen);
+        Assert.Contains("PRE-PRE-ALPHA BUILD", screen);
+        Assert.Contains("Photon: Disconnected", screen);
+    }
+
+    [Fact]
+    public void AnOptionsChangeIsSavedInTheProfileAndShownAfterARestart()
+    {
+        string screen = Run("wait 3", "click OptionsButton", "click SubtitlesButton", "click QualityButton", "click ApplyGraphicsButton", "wait 6");
+        Assert.Contains("SubtitlesToggle[on]", screen);
+        Assert.Contains("QUALITY: BEAUTIFUL", screen);
+        Assert.IsType<GameState_Settings>(ApplicationManager.Instance.State);
+
+        Start();
+        screen = Run("wait 3", "click OptionsButton");
+
+        Assert.IsType<GameState_Settings>(ApplicationManager.Instance.State);
+        Assert.Contains("SubtitlesToggle[on]", screen);
+        Assert.Contains("QUALITY: BEAUTIFUL", screen);
+        Run("click BackButton");
+        Assert.IsType<GameState_MainMenu>(ApplicationManager.Instance.State);
+    }
+
+    [Fact]
+    public void ExitAsksFirstNoReturnsToTheMenuAndYesQuits()
+    {
+        string screen = Run("wait 3", "click ExitButton");
+        Assert.Contains("LEAVING SO SOON?", screen);
+        Assert.DoesNotContain("[MainMenuPanel]", screen);
+
+        screen = Run("click NoButton");
+        Assert.DoesNotContain("LEAVING SO SOON?", screen);
+        Assert.Contains("[MainMenuPanel]", screen);
+        Assert.False(EngineHost.QuitRequested);
+
+        Run("click ExitButton", "click YesButton");
+        Assert.True(EngineHost.QuitRequested);
+    }
+}
