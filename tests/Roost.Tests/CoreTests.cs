@@ -82,6 +82,10 @@ public class CoreTests
         try
         {
             GlobalSettings.GameSetup = ApplicationManager.GameSetup.Default;
+            GlobalSettings.OneHitKillMode = false;
+            GlobalSettings.DebugPlayerCount = 4;
+            GlobalSettings.MaxSFXdB = 0f;
+            GlobalSettings.DebugEnemyID = "Beowolf";
             InFolder("", "RWBY.txt",
                 "GodMode=true\nStartingSkillPoints=3\nCameraHeight=2.5\nWatermarkMessage=Hello\nGameSetup=developersolo\n" +
                 "OneHitKillMode=maybe\nDebugPlayerCount=lots\nMaxSFXdB=loud\nDebugEnemyID=\n",
@@ -95,7 +99,7 @@ public class CoreTests
             Assert.False(GlobalSettings.OneHitKillMode);
             Assert.Equal(4, GlobalSettings.DebugPlayerCount);
             Assert.Equal(0f, GlobalSettings.MaxSFXdB);
-            Assert.Equal(string.Empty, GlobalSettings.DebugEnemyID);
+            Assert.Equal("Beowolf", GlobalSettings.DebugEnemyID);
             Assert.Null(Config.FindGlobal("LevelID"));
         }
         finally

@@ -404,7 +404,6 @@ public class GameplayTests
   public void AnEnemyWindsUpThenAttacksAndWaitsItsCoolDownBeforeTheNext()
   {
     StartMatch();
-    System.Console.WriteLine("==== attack test");
     AIAbilityData dodge = (AIAbilityData)EngineHost.MakeBlankAsset(typeof(AIAbilityData));
     dodge.CoroutineName = "Dodge";
     TestWorld.Set(TestWorld.Beowolf.Prefab.GetComponent<RWBYAI>(), "m_abilities", new AIAbilityData[] { dodge });
@@ -422,10 +421,9 @@ public class GameplayTests
 
   // ---- helpers ----
 
-  static PlayerCharacter StartMatch(System.Action setUp = null, [System.Runtime.CompilerServices.CallerMemberName] string test = "")
+  // Boots, lets the test set up the data or the level, begins the match and runs until the player plays.
+  static PlayerCharacter StartMatch(System.Action setUp = null)
   {
-    var log = System.IO.TextWriter.Synchronized(new System.IO.StreamWriter("/tmp/gp_" + test + ".log") { AutoFlush = true });
-    System.Console.SetOut(log); System.Console.SetError(log);
     TestWorld.Boot();
     if (setUp != null)
     {
@@ -477,20 +475,5 @@ public class GameplayTests
     }
     Assert.True(condition());
     return Time.time;
-  }
-}
-public class DebugProbe
-{
-  [Fact]
-  public void Probe()
-  {
-    var log = new System.IO.StreamWriter("/tmp/ai_probe.log") { AutoFlush = true };
-    TestWorld.Boot();
-    System.Console.SetOut(log);
-    HUDPanel hud = UIManager.Instance.PanelPrefabs.HUDPanel;
-    var f = typeof(UISlider).GetField("m_positionA", BindingFlags.Instance | BindingFlags.NonPublic);
-    log.WriteLine("prefab slider A " + ((Object)f.GetValue(hud.AbilitySliders[0]) == null) + " go " + hud.AbilitySliders[0].gameObject.name + " parent " + hud.AbilitySliders[0].transform.parent.name);
-    HUDPanel inst = Object.Instantiate(hud);
-    log.WriteLine("inst: slider " + (inst.AbilitySliders[0] == null) + " A " + ((Object)f.GetValue(inst.AbilitySliders[0]) == null) + " same " + ReferenceEquals(inst.AbilitySliders[0], hud.AbilitySliders[0]));
   }
 }

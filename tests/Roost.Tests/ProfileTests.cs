@@ -169,10 +169,12 @@ public class ProfileTests : IDisposable
         sp.Spawn(false);
         EngineHost.Run(3);
         BaseEntity enemy = GameManager.Instance.Entities.Single(entity => entity is Beowolf);
-        enemy.photonView.RPC("Die", PhotonTargets.All, ruby.photonView.viewID, string.Empty);
+        TestWorld.Database.HitInfo.SetData(new[] { TestWorld.Asset<HitInfo>("Melee") });
+        enemy.photonView.RPC("Die", PhotonTargets.All, ruby.photonView.viewID, "Melee");
         EngineHost.Run(2);
         m_out.WriteLine("state " + ApplicationManager.Instance.State + " kills " + ApplicationManager.Instance.Profile.GetStat(Stat.Database.Stat_Enemy_Kills_Total) + " unlocked " + ApplicationManager.Instance.Profile.DidPlayerUnlockAchievement(first));
         m_out.WriteLine(Program.PrintScreen());
+        foreach (var tm in UnityEngine.Object.FindObjectsOfType<TitleMessage>()) m_out.WriteLine("TM " + tm.name + " " + tm.Title.text + " parent " + tm.transform.parent.name + " texts " + string.Join("|", tm.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.name + "=" + t.text)));
         EngineHost.RunSeconds(6f);
         m_out.WriteLine(string.Join(";", Directory.GetFiles(m_folder, "*", SearchOption.AllDirectories)));
         m_out.WriteLine(File.ReadAllText(Path.Combine(m_folder, "cloud", "RWBY.SteamCloud.Profile.json")));
