@@ -614,7 +614,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
     {
       EndApplicationMode();
     }
-    ChangeLocalState(new GameState_Null());
+    ChangeLocalState(new GameState_ReturnToShell());
 
     bool finishedDisconnecting = false;
     Singleton_MonoBehaviour<ConnectionManager>.Instance.Disconnect(() => { finishedDisconnecting = true; }); // async

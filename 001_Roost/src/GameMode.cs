@@ -125,6 +125,8 @@ public class GameMode : ApplicationMode
     Debug.Assert(ConnectionManager.Instance.IsServer);
 
     GameData.LastCheckpoint = checkpointIndex;
+    // a new host after a migration restarts from this checkpoint with the progress cached here
+    ApplicationManager.Instance.CacheGameData();
     PublishGameStatus();
   }
 
@@ -307,6 +309,11 @@ public class GameMode : ApplicationMode
       if (newLevel == progressionCurve.MaxLevel - 1)
       {
         playerData.Transient.SkillPoints += PlayerController.MaxLevelSkillPointBonus;
+        PlayableCharacterDefinition characterDefinition = GameplayDatabase.PlayableCharacters.Find(playerData.CharacterDefinitionID);
+        if (characterDefinition != null)
+        {
+          GameManager.Instance.AwardStat(playerData, characterDefinition.Stat_MaxLevel, 1);
+        }
       }
       GameManager.Instance.LevelUp(playerData, newLevel - oldLevel);
     }

@@ -39,17 +39,17 @@ public class RWBYAI : BaseCharacterController
   }
 
   /// <summary>
-  /// Waits for an aggro target and reports it; a dead AI releases itself.
+  /// Waits for an aggro target and reports it. It never calls the release callback: an idle AI is
+  /// already unallocated, and the manager does not release an AI twice without allocating it in
+  /// between (a dead idle AI simply sees nothing any more).
   /// </summary>
   public class IdleState : AIState
   {
-    private readonly Action<RWBYAI> m_release;
     private readonly Action<RWBYAI, BaseEntity> m_enemySpotted;
     private bool m_done;
 
     public IdleState(RWBYAI ai, Action<RWBYAI> release, Action<RWBYAI, BaseEntity> enemySpotted) : base(ai)
     {
-      m_release = release;
       m_enemySpotted = enemySpotted;
     }
 
@@ -60,16 +60,9 @@ public class RWBYAI : BaseCharacterController
 
     public override void Update()
     {
-      // Each callback hands the AI back to the manager, which gives it its next state.
+      // The callback hands the AI back to the manager, which gives it its next state.
       if (m_done)
       {
-        return;
-      }
-
-      if (m_ai.m_base.IsDead)
-      {
-        m_done = true;
-        m_release(m_ai);
         return;
       }
 
@@ -83,8 +76,9 @@ public class RWBYAI : BaseCharacterController
   }
 
   /// <summary>
-  /// Fights one target: leaves (through the leave callback) when the AI dies, reports the enemy
-  /// lost when the target dies or gets out of lock range, and otherwise keeps its distance.
+  /// Fights one target: reports the enemy lost when the target dies or gets out of lock range,
+  /// leaves (the leave callback) when the AI dies or the state no longer suits the distance, and
+  /// otherwise keeps its fighting distance.
   /// </summary>
   public abstract class CombatState : AIState
   {
@@ -128,7 +122,7 @@ public class RWBYAI : BaseCharacterController
         return;
       }
 
-      if (m_ai.m_base.IsDead || ShouldLeave())
+      if (m_ai.m_base.IsDead)
       {
         m_done = true;
         m_leave(m_ai);
@@ -137,6 +131,11 @@ public class RWBYAI : BaseCharacterController
       {
         m_done = true;
         m_enemyLost(m_ai);
+      }
+      else if (ShouldLeave())
+      {
+        m_done = true;
+        m_leave(m_ai);
       }
       else
       {

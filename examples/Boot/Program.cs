@@ -1,5 +1,8 @@
 // The start: boots the game (see Boot) and reads typed lines from standard input, one command a line:
 //   click NAME       click the on-screen button (or toggle) of that name (the panel's field name, e.g. OptionsButton)
+//   type NAME TEXT   types TEXT into the input field NAME (e.g. the chat box's m_input) and presses Return
+//   host NAME ROOM   a friend NAME opens a public pre-game lobby in room ROOM on the Photon server
+//   join ROOM        on the friends' games list, selects a friend's game in room ROOM
 //   press KEY        key down for one frame (a UnityEngine.KeyCode name: Escape, Return, W, Mouse0 ...)
 //   hold KEY         key down until released          release KEY   key up
 //   wait SECONDS     run the game for that many seconds of game time
@@ -12,6 +15,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
@@ -70,6 +74,28 @@ public static class Program
             }
             EngineHost.Step();
         }
+        else if (command == "type" && argument.Length > 0)
+        {
+            string[] field = argument.Split((char[])null, 2, StringSplitOptions.RemoveEmptyEntries);
+            if (!UIHost.SetInputText(field[0], field.Length > 1 ? field[1] : string.Empty) || !UIHost.SubmitInput(field[0]))
+            {
+                output.WriteLine("No input field '" + field[0] + "' on screen.");
+            }
+            EngineHost.Run(2);
+        }
+        else if (command == "host" && argument.Split(' ').Length == 2)
+        {
+            HostFriendsLobby(argument.Split(' ')[0], argument.Split(' ')[1]);
+            EngineHost.Step();
+        }
+        else if (command == "join" && argument.Length > 0)
+        {
+            if (!SelectFriendsGame(argument))
+            {
+                output.WriteLine("The friends' games list is not on screen.");
+            }
+            EngineHost.Step();
+        }
         else if ((command == "press" || command == "hold" || command == "release") && Enum.TryParse(argument, true, out key))
         {
             if (command == "press") { EngineHost.TapKey(key); }
@@ -79,8 +105,35 @@ public static class Program
         }
         else
         {
-            output.WriteLine("Commands: click NAME | press KEY | hold KEY | release KEY | wait SECONDS | print | quit");
+            output.WriteLine("Commands: click NAME | type NAME TEXT | host NAME ROOM | join ROOM | press KEY | hold KEY | release KEY | wait SECONDS | print | quit");
         }
+        return true;
+    }
+
+    // A friend's game as another copy of the game would open it on the Photon server: a public pre-game lobby on the
+    // configured level, with the game's own room properties, in the game's lobby.
+    static void HostFriendsLobby(string friend, string room)
+    {
+        ConnectionManager.CustomRoomProperties properties = new ConnectionManager.CustomRoomProperties();
+        properties.Privacy = ConnectionManager.RoomPrivacy.Public;
+        properties.Status = ConnectionManager.GameStatus.Lobby;
+        properties.LevelDefinition = ApplicationManager.Instance.GetInitialLevelDefinition();
+        RoomOptions options = new RoomOptions() { maxPlayers = (byte)GlobalSettings.MaxPlayersInRoom, customRoomProperties = properties.GetCustomRoomPropertyHashtable() };
+        options.customRoomPropertiesForLobby = options.customRoomProperties.Keys.Cast<string>().ToArray();
+        PhotonNetwork.SimulateRemoteCreateRoom(friend, room, options, new TypedLobby(ConnectionManager.Instance.GetDesiredLobbyName(), LobbyType.Default));
+    }
+
+    // Selects, on the friends' games list, a friend's game in that room, as its row does (the Steam stand-in has no
+    // friends, so the list itself stays empty).
+    static bool SelectFriendsGame(string room)
+    {
+        GameState_FriendsGamesList list = ApplicationManager.Instance.State as GameState_FriendsGamesList;
+        if (list == null)
+        {
+            return false;
+        }
+        Action<OnlineUserData> select = (Action<OnlineUserData>)typeof(GameState_FriendsGamesList).GetField("m_onSelectItem", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(list);
+        select(new OnlineUserData(room, "Friend", ConnectionManager.Instance.GetDesiredLobbyName(), room, "Lobby", string.Empty, true, true, true, true, false));
         return true;
     }
 
@@ -99,7 +152,8 @@ public static class Program
                     Toggle toggle = part.GetComponent<Toggle>();
                     Scrollbar scrollbar = part.GetComponent<Scrollbar>();
                     screen.Append(" " + part.name + (toggle != null ? (toggle.isOn ? "[on]" : "[off]") : "")
-                        + (scrollbar != null ? "[" + scrollbar.value.ToString("0.00", CultureInfo.InvariantCulture) + "]" : ""));
+                        + (scrollbar != null ? "[" + scrollbar.value.ToString("0.00", CultureInfo.InvariantCulture) + "]" : "")
+                        + (part.GetComponent<Bar>() != null ? "[" + BootMatch.Fullness(part.GetComponent<Bar>()) + "]" : ""));
                 }
             }
             screen.AppendLine();
@@ -108,6 +162,7 @@ public static class Program
         {
             screen.AppendLine("  " + text.Trim().Replace("\n", "\n  "));
         }
+        screen.Append(BootMatch.Describe());
         return screen.ToString();
     }
 }

@@ -106,7 +106,7 @@ public static class PhotonNetwork
             {
                 ArriveOnMaster();
             }
-        });
+        }, 15); // connecting takes a round trip of about half a second
         return true;
     }
 
@@ -561,11 +561,13 @@ public static class PhotonNetwork
         }
     }
 
-    // The server's answer to an operation sent now: dispatched on a later frame.
-    static void Answer(Action answer)
+    // The server's answer to an operation sent now: dispatched on a later frame (laterFrames more for a longer trip).
+    static void Answer(Action answer, int laterFrames = 0)
     {
         EnsureHandler();
-        answers.Add(new KeyValuePair<int, Action>(Time.frameCount, answer));
+        int frame = Time.frameCount + laterFrames;
+        int at = answers.FindIndex(a => a.Key > frame);
+        answers.Insert(at < 0 ? answers.Count : at, new KeyValuePair<int, Action>(frame, answer));
     }
 
     static void Callback(string message, object arg = null)

@@ -376,6 +376,21 @@ public class GameplayTests
   }
 
   [Fact]
+  public void AnIdleEnemyWaitsUntilThePlayerComesIntoSight()
+  {
+    PlayerCharacter ruby = StartMatch();
+    MakeSpawner(new Vector3(0f, 0f, 20f)).Spawn(true);
+    EngineHost.Run(3);
+    RWBYAI ai = GameManager.Instance.Entities.Single(entity => entity is Beowolf).GetComponent<RWBYAI>();
+    Assert.IsType<RWBYAI.IdleState>(ai.State);
+
+    ruby.transform.position = ai.transform.position - new Vector3(0f, 0f, 8f);
+    EngineHost.Step();
+
+    Assert.IsType<RWBYAI.MeleeCombatState>(ai.State);
+  }
+
+  [Fact]
   public void AnEnemyClosesInOnItsTarget()
   {
     StartMatch();

@@ -1,0 +1,341 @@
+// Unity's part for a match (the assets a project's scenes and prefabs carry): every entity prefab gets the components
+// its code requires (PhotonView, CharacterController, Animation, CharacterStats, CharacterFX, and PlayerScript for a
+// playable character or RWBYAI for a Grimm), a blank clip for every clip it plays, held by its Animation; the UI
+// prefabs get their slots (a character button per playable character, a scoreboard row per player, a skill column per
+// panel header with its node slots, the HUD's fixed widgets), the world UI its widget prefabs; a level has a floor
+// on the "Terrain" layer.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+public static class BootMatch
+{
+    const int SkillNodesPerRow = 5;   // MicroprogressionController's kColumnWidth
+    const int ArtSlots = 10;          // an empty list of clips, sounds or effect points gets this many blanks (moves index them)
+
+    static readonly HashSet<object> s_filled = new HashSet<object>();
+
+    public static void BuildEntityPrefabs(GameplayDatabase database)
+    {
+        s_filled.Clear();
+        IEnumerable<EntityDefinition> entities = database.PlayableCharacters.GetData().Cast<EntityDefinition>().Concat(database.Enemies.GetData());
+        foreach (BaseEntity prefab in entities.Select(entity => entity.Prefab).Where(prefab => prefab != null).Distinct())
+        {
+            GameObject go = prefab.gameObject;
+            Type controller = prefab is PlayerCharacter ? typeof(PlayerScript) : typeof(RWBYAI);
+            foreach (Type type in new Type[] { typeof(PhotonView), typeof(CharacterController), typeof(Animation), typeof(CharacterStats), typeof(CharacterFX), controller })
+            {
+                if (go.GetComponent(type) == null)
+                {
+                    go.AddComponent(type);
+                }
+            }
+            foreach (MonoBehaviour behaviour in go.GetComponents<MonoBehaviour>())
+            {
+                Fill(behaviour, go);
+            }
+            Animation animation = go.GetComponent<Animation>();
+            foreach (AnimationClip clip in Clips(go))
+            {
+                if (animation.GetClip(clip.name) == null)
+                {
+                    animation.AddClip(clip, clip.name);
+                }
+            }
+            // The idle clip plays at start and, with the run clip, loops.
+            foreach (AnimationClip clip in Clips(go).Where(clip => clip.name == "Idle" || clip.name == "Run"))
+            {
+                clip.wrapMode = WrapMode.Loop;
+            }
+            animation.clip = Clips(go).FirstOrDefault(clip => clip.name == "Idle");
+            PlayerScript playerScript = go.GetComponent<PlayerScript>();
+            if (playerScript != null)
+            {
+                Set(playerScript, "m_inputCurve", new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)));
+            }
+        }
+    }
+
+    public static void BuildUIPrefabs(ApplicationManager.Prefabs prefabs, GameplayDatabase database)
+    {
+        PanelDatabase panels = prefabs.UIManager.PanelPrefabs;
+        if (prefabs.UIManager.GetComponent<Canvas>() == null)
+        {
+            prefabs.UIManager.gameObject.AddComponent<Canvas>();   // the UI prefab's root is its canvas
+        }
+        PlayableCharacterDefinition[] characters = database.PlayableCharacters.GetOrderedPlayableCharacterDefinitions();
+        Slots(panels.CharacterSelectionPanel, "SelectionItems", characters.Length, i => characters[i].ID);
+        foreach (CharacterSelectionItem item in panels.CharacterSelectionPanel.SelectionItems)
+        {
+            item.Button.name = item.name;   // "click Ruby" (or its label, RUBY) chooses her
+        }
+        Slots(panels.Scoreboard, "Entries", GlobalSettings.MaxPlayersInRoom, i => "Entry" + i);
+        int columns = characters.Max(character => character.MicroprogressionPanelHeaders.Length);
+        int rows = database.CharacterUpgradeDatabase.GetData().Max(upgrade => upgrade.Y) + 1;
+        Slots(panels.MicroprogressionOverlay, "Columns", columns, i => "Column" + i);
+        foreach (MicroprogressionColumn column in panels.MicroprogressionOverlay.Columns)
+        {
+            Slots(column, "NodeTransforms", rows * SkillNodesPerRow, i => "Node" + i);
+        }
+        foreach (FieldInfo field in typeof(PanelDatabase).GetFields().Where(field => typeof(Panel).IsAssignableFrom(field.FieldType)))
+        {
+            Panel panel = (Panel)field.GetValue(panels);
+            if (panel != null)
+            {
+                Slots(panel, null, 0, i => null);
+            }
+        }
+
+        // The world UI's widgets are prefabs of their own, instantiated per target.
+        foreach (FieldInfo field in typeof(WorldUI).GetFields())
+        {
+            if (typeof(Component).IsAssignableFrom(field.FieldType) && field.FieldType != typeof(Transform))
+            {
+                Component old = (Component)field.GetValue(prefabs.WorldUI);
+                if (old != null)
+                {
+                    Object.DestroyImmediate(old.gameObject);
+                }
+                field.SetValue(prefabs.WorldUI, EngineHost.MakePrefab(field.FieldType).GetComponent(field.FieldType));
+            }
+        }
+    }
+
+    // For print, in a match: the local player's character (where, facing, health, aura, level, moves) and the
+    // camera; then each other entity with its health.
+    public static string Describe()
+    {
+        GameManager game = GameManager.Instance;
+        if (game == null || game.LocalPlayer == null)
+        {
+            return string.Empty;
+        }
+        PlayerCharacter player = game.LocalPlayer;
+        PlayerData data = game.GameData.GetPlayerData(player);
+        Animation animation = player.GetComponent<Animation>();
+        string playing = string.Join(",", Clips(player.gameObject).Select(clip => clip.name).Distinct().Where(animation.IsPlaying));
+        Transform camera = RWBYCamera.Instance.transform;
+        string text = string.Format(CultureInfo.InvariantCulture, "<{0}> at {1} facing {2:0} health {3}/{4} aura {5}/{6} level {7} exp {8} skill points {9}{10}{11} playing {12}\n<camera> at {13} looking {14:0}\n",
+            player.PlayableCharacterDefinition.Name, player.transform.position.ToString("0.0"), player.transform.eulerAngles.y,
+            player.Stats.m_stats.curHealth, player.Stats.m_stats.maxHealth, player.Stats.CurrentSpecial, player.Stats.MaxSpecial,
+            data != null ? game.GameplayDatabase.DefaultProgressionCurve.GetLevel(data.Transient.Experience) + 1 : 0,
+            data != null ? data.Transient.Experience : 0, data != null ? data.Transient.SkillPoints : 0,
+            player.IsGrounded ? "" : " in the air", player.IsDead ? " DOWN" : "", playing.Length > 0 ? playing : "-", camera.position.ToString("0.0"), camera.eulerAngles.y);
+        if (data != null && data.Transient.PurchasedCharacterUpgrades.Count > 0)
+        {
+            text += "<upgrades> " + string.Join(", ", data.Transient.PurchasedCharacterUpgrades) + "\n";
+        }
+        foreach (BaseEntity entity in game.Entities.Where(entity => entity != player && entity.Stats != null))
+        {
+            // A Grimm's health bar over its head (world UI) shows once it is hurt.
+            WorldWidget bar = entity is GrimmCharacter ? (WorldWidget)Get(typeof(GrimmCharacter), entity, "m_healthBar") : null;
+            CanvasGroup group = bar != null ? (CanvasGroup)Get(typeof(WorldWidget), bar, "m_canvasGroup") : null;
+            text += string.Format(CultureInfo.InvariantCulture, "<{0}> at {1} health {2}/{3}{4}{5}\n", entity.name, entity.transform.position.ToString("0.0"),
+                entity.Stats.m_stats.curHealth, entity.Stats.m_stats.maxHealth, entity.IsDead ? " DEAD" : "", group != null && group.alpha > 0f ? " [health bar shown]" : "");
+        }
+        return text;
+    }
+
+    // A HUD bar's fullness (its scrollbar's size), for print.
+    public static string Fullness(Bar bar)
+    {
+        Scrollbar scrollbar = (Scrollbar)Get(typeof(Bar), bar, "m_scrollbar");
+        return scrollbar != null ? scrollbar.size.ToString("0.00", CultureInfo.InvariantCulture) : "-";
+    }
+
+    public static void BuildFloor()
+    {
+        GameObject floor = new GameObject("Terrain");
+        floor.layer = LayerMask.NameToLayer("Terrain");
+        BoxCollider collider = floor.AddComponent<BoxCollider>();
+        collider.center = new Vector3(0f, -0.5f, 0f);
+        collider.size = new Vector3(1000f, 1f, 1000f);
+    }
+
+    // Gives the named component array count slots (when it is empty), and every null slot of the owner's component
+    // arrays a placeholder child.
+    static void Slots(Component owner, string arrayField, int count, Func<int, string> name)
+    {
+        foreach (FieldInfo field in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            Type element = field.FieldType.GetElementType();
+            Array array = field.GetValue(owner) as Array;
+            if (array == null || !typeof(Component).IsAssignableFrom(element) && element != typeof(GameObject))
+            {
+                continue;
+            }
+            bool named = field.Name == arrayField && array.Length == 0;
+            if (named)
+            {
+                array = Array.CreateInstance(element, count);
+                field.SetValue(owner, array);
+            }
+            for (int i = 0; i < array.Length; i++)
+            {
+                if (array.GetValue(i) as Object == null)
+                {
+                    GameObject child = element == typeof(Transform) || element == typeof(GameObject) ? new GameObject(field.Name + i) : Object.Instantiate(EngineHost.MakePrefab(element));
+                    child.name = named ? name(i) : field.Name + i;
+                    child.transform.SetParent(owner.transform, false);
+                    array.SetValue(element == typeof(GameObject) ? (object)child : child.GetComponent(element), i);
+                }
+            }
+        }
+    }
+
+    // The blank clips the entity's own components hold, in their fields, [Serializable] parts and arrays.
+    static List<AnimationClip> Clips(GameObject go)
+    {
+        List<AnimationClip> clips = new List<AnimationClip>();
+        foreach (MonoBehaviour behaviour in go.GetComponents<MonoBehaviour>())
+        {
+            CollectClips(behaviour, clips, 0);
+        }
+        return clips;
+    }
+
+    static void CollectClips(object target, List<AnimationClip> clips, int depth)
+    {
+        foreach (FieldInfo field in SerializedFields(target.GetType()))
+        {
+            object value = field.GetValue(target);
+            if (value is AnimationClip)
+            {
+                clips.Add((AnimationClip)value);
+            }
+            else if (value is AnimationClip[])
+            {
+                clips.AddRange(((AnimationClip[])value).Where(clip => clip != null));
+            }
+            else if (value != null && depth < 2 && field.FieldType.IsClass && field.FieldType.IsDefined(typeof(SerializableAttribute), false) && !(value is Object))
+            {
+                CollectClips(value, clips, depth + 1);
+            }
+        }
+    }
+
+    // As the placeholders fill a prefab made of a type: each null reference of an added component (and of its
+    // [Serializable] parts) gets a blank asset or a child carrying that component; null slots of asset arrays get blank
+    // assets named after the field and index.
+    static void Fill(object target, GameObject owner, bool intoAssets = true)
+    {
+        foreach (FieldInfo field in SerializedFields(target.GetType()))
+        {
+            object value = field.GetValue(target);
+            Type type = field.FieldType;
+            if (type.IsArray && typeof(Object).IsAssignableFrom(type.GetElementType()) && value != null)
+            {
+                Array array = (Array)value;
+                if (array.Length == 0 && (type == typeof(AnimationClip[]) || type == typeof(AudioClip[]) || type == typeof(Transform[])))
+                {
+                    array = Array.CreateInstance(type.GetElementType(), ArtSlots);
+                    field.SetValue(target, array);
+                }
+                for (int i = 0; i < array.Length; i++)
+                {
+                    if (array.GetValue(i) as Object == null)
+                    {
+                        array.SetValue(Blank(type.GetElementType(), field.Name + i, owner), i);
+                    }
+                    Complete(array.GetValue(i), intoAssets);
+                }
+            }
+            else if (typeof(Projectile).IsAssignableFrom(type) && value as Object != null && owner != null && ((Component)value).transform.parent == owner.transform)
+            {
+                // A projectile is fired from a prefab of its own; as a placeholder child it would fly off with no owner.
+                Object.DestroyImmediate(((Component)value).gameObject);
+                field.SetValue(target, value = EngineHost.MakePrefab(type).GetComponent(type));
+            }
+            else if (typeof(Object).IsAssignableFrom(type) && value as Object == null)
+            {
+                field.SetValue(target, value = Blank(type, field.Name, owner));
+            }
+            else if (value != null && type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly == typeof(BaseEntity).Assembly)
+            {
+                Fill(value, owner, intoAssets);
+            }
+            if (!type.IsArray)
+            {
+                Complete(value, intoAssets);
+            }
+        }
+    }
+
+    // What the code needs beside a referenced part: a projectile flies as a trigger with a Rigidbody, a beam that
+    // follows its target (OrbitalFollow) is a projectile; an asset of the character's own (its sound set, its
+    // ability data) is filled as well.
+    static void Complete(object value, bool intoAssets)
+    {
+        if (intoAssets && value is ScriptableObject && value.GetType().Assembly == typeof(BaseEntity).Assembly && s_filled.Add(value))
+        {
+            Fill(value, null, false);
+        }
+        GameObject go = value is Component ? ((Component)value).gameObject : value as GameObject;
+        if (go == null || !s_filled.Add(go))
+        {
+            return;
+        }
+        if (go.GetComponent<OrbitalFollow>() != null && go.GetComponent<Projectile>() == null)
+        {
+            Fill(go.AddComponent<Projectile>(), go, false);
+        }
+        if (go.GetComponent<Projectile>() != null && go.GetComponent<Rigidbody>() == null)
+        {
+            go.AddComponent<Rigidbody>().useGravity = false;
+            go.AddComponent<SphereCollider>().isTrigger = true;
+        }
+    }
+
+    static object Blank(Type type, string name, GameObject owner)
+    {
+        if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
+        {
+            Object asset = EngineHost.MakeBlankAsset(type) as Object;
+            if (asset != null)
+            {
+                asset.name = name;
+            }
+            return asset;
+        }
+        if (type.IsAbstract || type == typeof(Component))
+        {
+            return null;
+        }
+        if (owner == null)
+        {
+            return type == typeof(GameObject) ? (object)EngineHost.MakePrefab(typeof(Transform)) : EngineHost.MakePrefab(type).GetComponent(type);
+        }
+        GameObject child = new GameObject(name);
+        child.transform.SetParent(owner.transform, false);
+        return type == typeof(GameObject) ? (object)child : child.GetComponent(type) ?? child.AddComponent(type);
+    }
+
+    static IEnumerable<FieldInfo> SerializedFields(Type type)
+    {
+        for (; type != null && type.Assembly == typeof(BaseEntity).Assembly; type = type.BaseType)
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (field.IsPublic || field.IsDefined(typeof(SerializeField), false))
+                {
+                    yield return field;
+                }
+            }
+        }
+    }
+
+    static object Get(Type type, object target, string field)
+    {
+        return type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+    }
+
+    static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+    }
+}

@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The online shell flows, through the game's own states and ConnectionManager as examples/Boot starts and drives
+// them, against the in-process Photon server, in a new empty working folder each test.
+public class OnlineFlowTests : IDisposable
+{
+    readonly string m_previousFolder = Directory.GetCurrentDirectory();
+    readonly string m_folder = Path.Combine(Path.GetTempPath(), "roost-online-" + Guid.NewGuid().ToString("N"));
+
+    public OnlineFlowTests()
+    {
+        Directory.CreateDirectory(m_folder);
+        Directory.SetCurrentDirectory(m_folder);
+        PlayerPrefs.DeleteAll();
+        EngineHost.Reset();
+        Boot.Start();
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        GlobalSettings.GameSetup = ApplicationManager.GameSetup.Default;
+        Directory.SetCurrentDirectory(m_previousFolder);
+        Directory.Delete(m_folder, true);
+    }
+
+    static string Run(params string[] lines)
+    {
+        StringWriter output = new StringWriter();
+        foreach (string line in lines)
+        {
+            Program.Execute(line, output);
+        }
+        return output.ToString() + Program.PrintScreen();
+    }
+
+    static string RoomProperty(string key)
+    {
+        return (string)PhotonNetwork.room.customProperties[key];
+    }
+
+    [Fact]
+    public void QuickGameFindsNoRoomSoCreatesAPublicLobbyAsServer()
+    {
+        string screen = Run("wait 3", "click PlayOnlineButton", "wait 1", "click QuickGameButton", "wait 2");
+
+        Assert.IsType<GameState_PreGameLobby>(ApplicationManager.Instance.State);
+        Assert.True(ConnectionManager.Instance.IsServer);
+        Assert.Equal("Public", RoomProperty(ConnectionManager.kRoomPropertyKey_Privacy));
+        Assert.Equal("Lobby", RoomProperty(ConnectionManager.kRoomPropertyKey_GameStatus));
+        Assert.Equal(GlobalSettings.LevelID, RoomProperty(ConnectionManager.kRoomPropertyKey_LevelDefinitionID));
+        Assert.Contains("[LobbyPanel]", screen);
+        Assert.Contains("  " + OnlineManager.GetLocalUser(0).DisplayName + "\n", screen);
+
+        Run("click PrivacyButton");
+        Assert.Equal("InviteOnly", RoomProperty(ConnectionManager.kRoomPropertyKey_Privacy));
+    }
+
+    [Fact]
+    public void AChatLineSentInTheLobbyAppearsInTheChatLog()
+    {
+        Run("wait 3", "click PlayOnlineButton", "wait 1", "click JoinNewGameButton", "wait 2");
+
+        string screen = Run("type m_input hello team");
+
+        Assert.Contains(OnlineManager.GetLocalUser(0).DisplayName + ": hello team", screen);
+    }
+
+    [Fact]
+    public void JoiningAFriendsRoomThatNoLongerExistsFailsBackToTheFriendsList()
+    {
+        string screen = Run("wait 3", "click PlayOnlineButton", "wait 1", "click PlayFriendsButton", "wait 1");
+        Assert.Contains("[GameListPanel] EmptyListPanel", screen);
+
+        screen = Run("join GoneRoom", "wait 1");
+
+        Assert.IsType<GameState_FriendsGamesList>(ApplicationManager.Instance.State);
+        Assert.False(PhotonNetwork.inRoom);
+        Assert.Contains("[GameListPanel] EmptyListPanel", screen);
+    }
+
+    [Fact]
+    public void DeveloperSoloGoesStraightIntoAPrivateMatch()
+    {
+        string settings = File.ReadAllText(Path.Combine(BootData.FindDataFolder(), "RWBY.txt"));
+        File.WriteAllText("RWBY.txt", settings.Replace("GameSetup=Default", "GameSetup=DeveloperSolo"));
+        EngineHost.Reset();
+        Boot.Start();
+
+        Run("wait 2");
+
+        Assert.IsType<GameState_CharacterSelection>(ApplicationManager.Instance.State);
+        Assert.True(ConnectionManager.Instance.IsServer);
+        Assert.Equal("Private", RoomProperty(ConnectionManager.kRoomPropertyKey_Privacy));
+    }
+}
