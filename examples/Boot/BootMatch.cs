@@ -1,9 +1,10 @@
 // Unity's part for a match (the assets a project's scenes and prefabs carry): every entity prefab gets the components
 // its code requires (PhotonView, CharacterController, Animation, CharacterStats, CharacterFX, and PlayerScript for a
-// playable character or RWBYAI for a Grimm), a blank clip for every clip it plays, held by its Animation; the UI
-// prefabs get their slots (a character button per playable character, a scoreboard row per player, a skill column per
-// panel header with its node slots, the HUD's fixed widgets), the world UI its widget prefabs; a level has a floor
-// on the "Terrain" layer.
+// playable character or RWBYAI for a Grimm), a blank clip for every clip it plays, held by its Animation, and its
+// player's input curve; the UI prefabs get their slots (a character button per playable character, a scoreboard row
+// per player, a skill column per panel header with its node slots, aura pips, the HUD's fixed widgets, its widget
+// groups), the UI's alerts, the world UI its widget prefabs; a level has a floor on the "Terrain" layer. Also, for
+// Boot's commands: the match's state for print (Describe) and a second player joining the match (Teammate).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -69,6 +70,11 @@ public static class BootMatch
             prefabs.UIManager.gameObject.AddComponent<Canvas>();   // the UI prefab's root is its canvas
         }
         PlayableCharacterDefinition[] characters = database.PlayableCharacters.GetOrderedPlayableCharacterDefinitions();
+        // The UI's alerts are the database's alert messages of the same names.
+        foreach (FieldInfo field in typeof(UIManager.UIAlertDatabase).GetFields())
+        {
+            field.SetValue(prefabs.UIManager.UIAlerts, database.AlertMessages.Find(field.Name) ?? field.GetValue(prefabs.UIManager.UIAlerts));
+        }
         Slots(panels.CharacterSelectionPanel, "SelectionItems", characters.Length, i => characters[i].ID);
         foreach (CharacterSelectionItem item in panels.CharacterSelectionPanel.SelectionItems)
         {
@@ -88,8 +94,16 @@ public static class BootMatch
             if (panel != null)
             {
                 Slots(panel, null, 0, i => null);
+                // A pip bar (aura, ability costs) holds as many pips as a character has aura.
+                foreach (PipBar pipBar in panel.GetComponentsInChildren<PipBar>(true))
+                {
+                    Slots(pipBar, "m_pips", new CharacterStats.Stats().maxSpecial, i => "Pip" + i);
+                }
             }
         }
+
+        Group(panels.HUDPanel);
+        Group(panels.MicroprogressionOverlay);
 
         // The world UI's widgets are prefabs of their own, instantiated per target.
         foreach (FieldInfo field in typeof(WorldUI).GetFields())
@@ -126,6 +140,8 @@ public static class BootMatch
             data != null ? game.GameplayDatabase.DefaultProgressionCurve.GetLevel(data.Transient.Experience) + 1 : 0,
             data != null ? data.Transient.Experience : 0, data != null ? data.Transient.SkillPoints : 0,
             player.IsGrounded ? "" : " in the air", player.IsDead ? " DOWN" : "", playing.Length > 0 ? playing : "-", camera.position.ToString("0.0"), camera.eulerAngles.y);
+        int blips = Object.FindObjectsOfType<MinimapBlip>().Count(blip => blip.gameObject.activeInHierarchy);
+        text += "<minimap> " + blips + " blip" + (blips == 1 ? "" : "s") + "\n";
         if (data != null && data.Transient.PurchasedCharacterUpgrades.Count > 0)
         {
             text += "<upgrades> " + string.Join(", ", data.Transient.PurchasedCharacterUpgrades) + "\n";
@@ -139,6 +155,35 @@ public static class BootMatch
                 entity.Stats.m_stats.curHealth, entity.Stats.m_stats.maxHealth, entity.IsDead ? " DEAD" : "", group != null && group.alpha > 0f ? " [health bar shown]" : "");
         }
         return text;
+    }
+
+    // A second player joins the match as another copy of the game would: it joins the room, then its client tells the
+    // master that it has loaded the level and which character it chose (the messages its ApplicationManager sends).
+    // Its character is spawned by the match and handed to that player; no one plays it here.
+    public static bool Teammate(string name, string character)
+    {
+        if (GameManager.Instance == null || GameManager.Instance.Mode == null || GameManager.Instance.GameplayDatabase.PlayableCharacters.Find(character) == null)
+        {
+            return false;
+        }
+        PhotonPlayer remote = PhotonNetwork.SimulateRemotePlayerJoin(name);
+        for (int frame = 0; frame < 30 && ApplicationManager.Instance.Data.GetPlayerDataFromPhotonPlayer(remote) == null; frame++)
+        {
+            EngineHost.Step();
+        }
+        foreach (KeyValuePair<string, object[]> message in new Dictionary<string, object[]>
+            { { "SignalGameLoadedAndReady_RPC", new object[] { remote.ID } }, { "SelectCharacterDefinition_RPC", new object[] { remote.ID, character } } })
+        {
+            typeof(ApplicationManager).GetMethod(message.Key, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ApplicationManager.Instance, message.Value);
+        }
+        return true;
+    }
+
+    // A pip bar's full pips of its shown ones (the aura), for print.
+    public static string Fullness(PipBar pipBar)
+    {
+        Pip[] pips = ((Pip[])Get(typeof(PipBar), pipBar, "m_pips")).Where(pip => pip.gameObject.activeSelf).ToArray();
+        return pips.Count(pip => pip.Full.activeSelf) + "/" + pips.Length;
     }
 
     // A HUD bar's fullness (its scrollbar's size), for print.
@@ -157,11 +202,40 @@ public static class BootMatch
         collider.size = new Vector3(1000f, 1f, 1000f);
     }
 
+    // A panel's widget groups, as its [Header] sections lay them out: the parts that follow a group object (a
+    // GameObject or RectTransform field, e.g. the HUD's ReviveWidget) in its section sit inside it, so hiding the group
+    // hides them.
+    static void Group(Panel panel)
+    {
+        Transform group = null;
+        foreach (FieldInfo field in panel.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
+        {
+            if (field.IsDefined(typeof(HeaderAttribute), false))
+            {
+                group = null;
+            }
+            Object value = field.GetValue(panel) as Object;
+            Transform part = value is GameObject ? ((GameObject)value).transform : value is Component ? ((Component)value).transform : null;
+            if (part == null || part.parent != panel.transform)
+            {
+                continue;
+            }
+            if (field.FieldType == typeof(GameObject) || field.FieldType == typeof(RectTransform))
+            {
+                group = part;
+            }
+            else if (group != null)
+            {
+                part.SetParent(group, false);
+            }
+        }
+    }
+
     // Gives the named component array count slots (when it is empty), and every null slot of the owner's component
     // arrays a placeholder child.
     static void Slots(Component owner, string arrayField, int count, Func<int, string> name)
     {
-        foreach (FieldInfo field in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+        foreach (FieldInfo field in SerializedFields(owner.GetType()))
         {
             Type element = field.FieldType.GetElementType();
             Array array = field.GetValue(owner) as Array;

@@ -1,6 +1,7 @@
 // The start: boots the game (see Boot) and reads typed lines from standard input, one command a line:
 //   click NAME       click the on-screen button (or toggle) of that name (the panel's field name, e.g. OptionsButton)
 //   type NAME TEXT   types TEXT into the input field NAME (e.g. the chat box's m_input) and presses Return
+//   teammate NAME CHARACTER   in a match, a second player NAME joins and plays CHARACTER (Weiss ...); no one steers it
 //   host NAME ROOM   a friend NAME opens a public pre-game lobby in room ROOM on the Photon server
 //   join ROOM        on the friends' games list, selects a friend's game in room ROOM
 //   press KEY        key down for one frame (a UnityEngine.KeyCode name: Escape, Return, W, Mouse0 ...)
@@ -96,6 +97,14 @@ public static class Program
             }
             EngineHost.Step();
         }
+        else if (command == "teammate" && argument.Split(' ').Length == 2)
+        {
+            if (!BootMatch.Teammate(argument.Split(' ')[0], argument.Split(' ')[1]))
+            {
+                output.WriteLine("No match to join, or no character '" + argument.Split(' ')[1] + "'.");
+            }
+            EngineHost.Step();
+        }
         else if ((command == "press" || command == "hold" || command == "release") && Enum.TryParse(argument, true, out key))
         {
             if (command == "press") { EngineHost.TapKey(key); }
@@ -105,7 +114,7 @@ public static class Program
         }
         else
         {
-            output.WriteLine("Commands: click NAME | type NAME TEXT | host NAME ROOM | join ROOM | press KEY | hold KEY | release KEY | wait SECONDS | print | quit");
+            output.WriteLine("Commands: click NAME | type NAME TEXT | host NAME ROOM | join ROOM | teammate NAME CHARACTER | press KEY | hold KEY | release KEY | wait SECONDS | print | quit");
         }
         return true;
     }
@@ -153,7 +162,8 @@ public static class Program
                     Scrollbar scrollbar = part.GetComponent<Scrollbar>();
                     screen.Append(" " + part.name + (toggle != null ? (toggle.isOn ? "[on]" : "[off]") : "")
                         + (scrollbar != null ? "[" + scrollbar.value.ToString("0.00", CultureInfo.InvariantCulture) + "]" : "")
-                        + (part.GetComponent<Bar>() != null ? "[" + BootMatch.Fullness(part.GetComponent<Bar>()) + "]" : ""));
+                        + (part.GetComponent<Bar>() != null ? "[" + BootMatch.Fullness(part.GetComponent<Bar>()) + "]" : "")
+                        + (part.GetComponent<PipBar>() != null ? "[" + BootMatch.Fullness(part.GetComponent<PipBar>()) + "]" : ""));
                 }
             }
             screen.AppendLine();

@@ -248,6 +248,6 @@ public class CoreTests
         EngineHost.Step();
 
         Assert.NotNull(PersistentTestManager.Instance);
-        Assert.Null(TestManager.Instance);
+        Assert.True(TestManager.Instance == null);
     }
 }

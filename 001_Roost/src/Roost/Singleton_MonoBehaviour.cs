@@ -10,17 +10,10 @@ namespace Roost
     {
         private static T s_instance;
 
+        // A destroyed instance compares equal to null (and a new one can take over), as Unity's objects do.
         public static T Instance
         {
-            get
-            {
-                // A destroyed instance compares equal to null; forget it so a new one can take over.
-                if (s_instance == null)
-                {
-                    s_instance = null;
-                }
-                return s_instance;
-            }
+            get { return s_instance; }
         }
 
         /// <summary>

@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// A match as examples/Boot starts it with RWBY.txt's GameSetup=DeveloperSolo (a private room on the level, up to the
+// character selection), driven by Boot's typed commands, in a new empty working folder each test.
+public class MatchTests : IDisposable
+{
+    readonly string m_previousFolder = Directory.GetCurrentDirectory();
+    readonly string m_folder = Path.Combine(Path.GetTempPath(), "roost-match-" + Guid.NewGuid().ToString("N"));
+
+    public MatchTests()
+    {
+        Directory.CreateDirectory(m_folder);
+        Directory.SetCurrentDirectory(m_folder);
+        string settings = File.ReadAllText(Path.Combine(BootData.FindDataFolder(), "RWBY.txt"));
+        File.WriteAllText("RWBY.txt", settings.Replace("GameSetup=Default", "GameSetup=DeveloperSolo"));
+        PlayerPrefs.DeleteAll();
+        EngineHost.Reset();
+        Boot.Start();
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        GlobalSettings.GameSetup = ApplicationManager.GameSetup.Default;   // read once at start, as a static
+        Directory.SetCurrentDirectory(m_previousFolder);
+        Directory.Delete(m_folder, true);
+    }
+
+    static string Run(params string[] lines)
+    {
+        StringWriter output = new StringWriter();
+        foreach (string line in lines)
+        {
+            Program.Execute(line, output);
+        }
+        return output.ToString() + Program.PrintScreen();
+    }
+
+    static PlayerData LocalPlayerData
+    {
+        get { return ApplicationManager.Instance.Data.GetPlayerDataFromPhotonPlayer(PhotonNetwork.player); }
+    }
+
+    // Ruby chosen, spawned and playing, with a Beowolf spawned beside her (the debug key B).
+    static BaseEntity PlayRubyBesideABeowolf()
+    {
+        Run("wait 3", "click Ruby", "wait 1", "press B", "wait 1");
+        return GameManager.Instance.Entities.Single(entity => entity is Beowolf);
+    }
+
+    [Fact]
+    public void TheChosenCharacterSpawnsAtTheSpawnPointAsTheLocalPlayer()
+    {
+        string screen = Run("wait 3");
+        Assert.IsType<GameState_CharacterSelection>(ApplicationManager.Instance.State);
+        Assert.Contains("[CharacterSelectionPanel] FirstSelected Ruby Weiss Blake Yang", screen);
+        Assert.Contains("WEISS", screen);
+
+        screen = Run("click Weiss", "wait 1");
+
+        Assert.Equal("Weiss", LocalPlayerData.CharacterDefinitionID);
+        Assert.IsType<GameState_Main>(ApplicationManager.Instance.State);
+        PlayerCharacter player = GameManager.Instance.LocalPlayer;
+        Assert.IsType<Weiss>(player);
+        Assert.True(player.IsControlledLocally);
+        Transform spawnPoint = GameManager.Instance.LevelData.GetPlayerSpawnPoint(0, LocalPlayerData.PlayerIndex);
+        Assert.Equal(spawnPoint.position.x, player.transform.position.x, 2);
+        Assert.Equal(spawnPoint.position.z, player.transform.position.z, 2);
+        Assert.Contains("[HUDPanel]", screen);
+        Assert.Contains("Nova", screen);
+    }
+
+    [Fact]
+    public void AComboHitLowersTheEnemysHealth()
+    {
+        BaseEntity beowolf = PlayRubyBesideABeowolf();
+        int health = beowolf.Stats.m_stats.curHealth;
+
+        string screen = Run("press Mouse0", "wait 0.4");
+
+        Assert.True(beowolf.Stats.m_stats.curHealth < health);
+        Assert.Contains("[health bar shown]", screen);
+    }
+
+    [Fact]
+    public void ExperienceLevelsUpAndASkillPointBuysAnUpgrade()
+    {
+        Run("wait 3", "click Ruby", "wait 1");
+
+        string screen = Run("press L", "wait 1");   // the debug award: 100 experience
+        Assert.Contains("LEVEL 2", screen);
+        Assert.Equal(1, LocalPlayerData.Transient.SkillPoints);
+
+        screen = Run("press C", "wait 0.5");
+        Assert.Contains("[MicroprogressionOverlay]", screen);
+        Assert.Contains("POINTS: 1", screen);
+        screen = Run("press Return", "wait 0.5");
+
+        Assert.Contains("POINTS: 0", screen);
+        Assert.Contains("RubyQuickReap", LocalPlayerData.Transient.PurchasedCharacterUpgrades);
+    }
+
+    [Fact]
+    public void QuitAsksFirstAndYesReturnsToTheShell()
+    {
+        Run("wait 3", "click Ruby", "wait 1");
+        string screen = Run("press Escape", "click ExitButton");
+        Assert.Contains("Are you sure you want to exit this game?", screen);
+
+        screen = Run("click NoButton");
+        Assert.Contains("[InGameMenuPanel]", screen);
+        Assert.IsType<GameState_Main>(ApplicationManager.Instance.State);
+
+        Run("click ExitButton", "click YesButton");
+        Assert.IsType<GameState_ReturnToShell>(ApplicationManager.Instance.State);
+        screen = Run("wait 1");
+        Assert.IsType<GameState_MainMenu>(ApplicationManager.Instance.State);
+        Assert.Contains("[MainMenuPanel]", screen);
+    }
+
+    [Fact]
+    public void GameOverShowsTheEndPanelThenRestartsFromTheCheckpoint()
+    {
+        Run("wait 3", "click Ruby", "wait 1");
+
+        string screen = Run("press Comma", "wait 2.5");   // the debug key for GameMode.GameOver
+        Assert.IsType<GameState_GameOver>(ApplicationManager.Instance.State);
+        Assert.Contains("[RTXEndPanel]", screen);
+        Assert.Contains("[Scoreboard] FirstSelected Entry0", screen);
+
+        Run("wait 11");
+        Assert.IsType<GameState_Main>(ApplicationManager.Instance.State);
+        Assert.IsType<Ruby>(GameManager.Instance.LocalPlayer);
+    }
+}
