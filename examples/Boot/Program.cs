@@ -8,6 +8,7 @@
 //   hold KEY         key down until released          release KEY   key up
 //   wait SECONDS     run the game for that many seconds of game time
 //   print            the screen: visible panels with their active parts, then the visible texts
+//   profile          the player profile: its stats and unlocked achievements (kept in cloud/ across runs)
 //   quit             end (also when the input ends, or when the game quits)
 // Game time advances only by the commands (a frame after each), so a script of lines runs the same way every time.
 // The game's files (profile, PlayerPrefs, cloud) go to the working folder, set to the user's data folder "Roost".
@@ -63,6 +64,10 @@ public static class Program
         {
             output.Write(PrintScreen());
         }
+        else if (command == "profile")
+        {
+            output.Write(PrintProfile());
+        }
         else if (command == "wait" && float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
         {
             EngineHost.RunSeconds(seconds);
@@ -114,7 +119,7 @@ public static class Program
         }
         else
         {
-            output.WriteLine("Commands: click NAME | type NAME TEXT | host NAME ROOM | join ROOM | teammate NAME CHARACTER | press KEY | hold KEY | release KEY | wait SECONDS | print | quit");
+            output.WriteLine("Commands: click NAME | type NAME TEXT | host NAME ROOM | join ROOM | teammate NAME CHARACTER | press KEY | hold KEY | release KEY | wait SECONDS | print | profile | quit");
         }
         return true;
     }
@@ -144,6 +149,20 @@ public static class Program
         Action<OnlineUserData> select = (Action<OnlineUserData>)typeof(GameState_FriendsGamesList).GetField("m_onSelectItem", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(list);
         select(new OnlineUserData(room, "Friend", ConnectionManager.Instance.GetDesiredLobbyName(), room, "Lobby", string.Empty, true, true, true, true, false));
         return true;
+    }
+
+    // The ApplicationManager's profile as PlayerProfile tells it: each stat counted so far, then the unlocked achievements.
+    static string PrintProfile()
+    {
+        PlayerProfile profile = ApplicationManager.Instance.Profile;
+        if (!profile.Initialized)
+        {
+            return "No profile (not connected to the online service).\n";
+        }
+        GameplayDatabase database = ApplicationManager.Instance.GameplayDatabase;
+        IEnumerable<string> stats = database.StatDatabase.GetData().Where(s => profile.GetStat(s) > 0).Select(s => s.ID + " " + profile.GetStat(s));
+        IEnumerable<string> achievements = database.AchievementDatabase.GetData().Where(profile.DidPlayerUnlockAchievement).Select(a => a.Name);
+        return "Profile stats: " + string.Join(", ", stats) + "\nProfile achievements: " + string.Join(", ", achievements) + "\n";
     }
 
     // Each visible panel with its active parts (toggles and scrollbars with their values), then the visible texts.
