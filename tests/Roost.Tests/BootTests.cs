@@ -4,24 +4,11 @@ using UnityEngine;
 using Xunit;
 
 // The game as examples/Boot starts it, driven by Boot's typed commands, in a new empty working folder each test.
-public class BootTests : IDisposable
+public class BootTests : BootSession
 {
-    readonly string m_previousFolder = Directory.GetCurrentDirectory();
-    readonly string m_folder = Path.Combine(Path.GetTempPath(), "roost-boot-" + Guid.NewGuid().ToString("N"));
-
     public BootTests()
     {
-        Directory.CreateDirectory(m_folder);
-        Directory.SetCurrentDirectory(m_folder);
-        PlayerPrefs.DeleteAll();
         Start();
-    }
-
-    public void Dispose()
-    {
-        EngineHost.Reset();
-        Directory.SetCurrentDirectory(m_previousFolder);
-        Directory.Delete(m_folder, true);
     }
 
     // A new process: engine, quality level and game restart; the working folder's files stay.
@@ -30,16 +17,6 @@ public class BootTests : IDisposable
         EngineHost.Reset();
         QualitySettings.SetQualityLevel(3);
         Boot.Start();
-    }
-
-    static string Run(params string[] lines)
-    {
-        StringWriter output = new StringWriter();
-        foreach (string line in lines)
-        {
-            Program.Execute(line, output);
-        }
-        return output.ToString() + Program.PrintScreen();
     }
 
     [Fact]

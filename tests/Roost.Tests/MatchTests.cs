@@ -6,38 +6,13 @@ using Xunit;
 
 // A match as examples/Boot starts it with RWBY.txt's GameSetup=DeveloperSolo (a private room on the level, up to the
 // character selection), driven by Boot's typed commands, in a new empty working folder each test.
-public class MatchTests : IDisposable
+public class MatchTests : BootSession
 {
-    readonly string m_previousFolder = Directory.GetCurrentDirectory();
-    readonly string m_folder = Path.Combine(Path.GetTempPath(), "roost-match-" + Guid.NewGuid().ToString("N"));
-
     public MatchTests()
     {
-        Directory.CreateDirectory(m_folder);
-        Directory.SetCurrentDirectory(m_folder);
-        string settings = File.ReadAllText(Path.Combine(BootData.FindDataFolder(), "RWBY.txt"));
-        File.WriteAllText("RWBY.txt", settings.Replace("GameSetup=Default", "GameSetup=DeveloperSolo"));
-        PlayerPrefs.DeleteAll();
+        UseGameSetup("DeveloperSolo");
         EngineHost.Reset();
         Boot.Start();
-    }
-
-    public void Dispose()
-    {
-        EngineHost.Reset();
-        GlobalSettings.GameSetup = ApplicationManager.GameSetup.Default;   // read once at start, as a static
-        Directory.SetCurrentDirectory(m_previousFolder);
-        Directory.Delete(m_folder, true);
-    }
-
-    static string Run(params string[] lines)
-    {
-        StringWriter output = new StringWriter();
-        foreach (string line in lines)
-        {
-            Program.Execute(line, output);
-        }
-        return output.ToString() + Program.PrintScreen();
     }
 
     static PlayerData LocalPlayerData

@@ -5,36 +5,12 @@ using Xunit;
 
 // The online shell flows, through the game's own states and ConnectionManager as examples/Boot starts and drives
 // them, against the in-process Photon server, in a new empty working folder each test.
-public class OnlineFlowTests : IDisposable
+public class OnlineFlowTests : BootSession
 {
-    readonly string m_previousFolder = Directory.GetCurrentDirectory();
-    readonly string m_folder = Path.Combine(Path.GetTempPath(), "roost-online-" + Guid.NewGuid().ToString("N"));
-
     public OnlineFlowTests()
     {
-        Directory.CreateDirectory(m_folder);
-        Directory.SetCurrentDirectory(m_folder);
-        PlayerPrefs.DeleteAll();
         EngineHost.Reset();
         Boot.Start();
-    }
-
-    public void Dispose()
-    {
-        EngineHost.Reset();
-        GlobalSettings.GameSetup = ApplicationManager.GameSetup.Default;
-        Directory.SetCurrentDirectory(m_previousFolder);
-        Directory.Delete(m_folder, true);
-    }
-
-    static string Run(params string[] lines)
-    {
-        StringWriter output = new StringWriter();
-        foreach (string line in lines)
-        {
-            Program.Execute(line, output);
-        }
-        return output.ToString() + Program.PrintScreen();
     }
 
     static string RoomProperty(string key)
@@ -85,8 +61,7 @@ public class OnlineFlowTests : IDisposable
     [Fact]
     public void DeveloperSoloGoesStraightIntoAPrivateMatch()
     {
-        string settings = File.ReadAllText(Path.Combine(BootData.FindDataFolder(), "RWBY.txt"));
-        File.WriteAllText("RWBY.txt", settings.Replace("GameSetup=Default", "GameSetup=DeveloperSolo"));
+        UseGameSetup("DeveloperSolo");
         EngineHost.Reset();
         Boot.Start();
 
