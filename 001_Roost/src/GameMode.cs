@@ -104,11 +104,24 @@ public class GameMode : ApplicationMode
   {
     Debug.Assert(gameChallenge != null);
 
-    CompleteGameChallenge();
+    EndGameChallenge();
     m_gameChallenge = gameChallenge;
   }
 
+  /// <summary>
+  /// The running challenge ends, won (its action complete) or lost; once every challenge of the
+  /// level is won, so is the match.
+  /// </summary>
   public void CompleteGameChallenge()
+  {
+    EndGameChallenge();
+    if (m_matchStarted && Object.FindObjectsOfType<GameChallengeAction>().All(action => action.IsComplete()))
+    {
+      Victory();
+    }
+  }
+
+  private void EndGameChallenge()
   {
     if (m_gameChallenge != null)
     {
@@ -193,7 +206,7 @@ public class GameMode : ApplicationMode
 
   private void CleanUpLevel()
   {
-    CompleteGameChallenge();
+    EndGameChallenge();
     if (m_levelGameManager != null)
     {
       m_levelGameManager.event_OnEntityKilled -= OnEntityKilled;

@@ -1,10 +1,12 @@
 // Unity's part for a match (the assets a project's scenes and prefabs carry): every entity prefab gets the components
 // its code requires (PhotonView, CharacterController, Animation, CharacterStats, CharacterFX, and PlayerScript for a
 // playable character or RWBYAI for a Grimm), a blank clip for every clip it plays, held by its Animation, and its
-// player's input curve; the UI prefabs get their slots (a character button per playable character, a scoreboard row
-// per player, a skill column per panel header with its node slots, aura pips, the HUD's fixed widgets, its widget
-// groups), the UI's alerts, the world UI its widget prefabs; a level has a floor on the "Terrain" layer. Also, for
-// Boot's commands: the match's state for print (Describe) and a second player joining the match (Teammate).
+// player's input curve, and a Grimm the parts its attacks use (a hit point's own view, stats and collider, projectiles on
+// their own layer, the Deathstalker's acid spawn point, the Boarbatusk's spin clip); the UI prefabs get their slots (a
+// character button per playable character, a scoreboard row per player, a skill column per panel header with its node
+// slots, aura pips, the HUD's fixed widgets, its widget groups), the UI's alerts, the world UI its widget prefabs; a level
+// has a floor on the "Terrain" layer. Also, for Boot's commands: the match's state for print (Describe) and a second
+// player joining the match (Teammate).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -39,6 +41,41 @@ public static class BootMatch
             foreach (MonoBehaviour behaviour in go.GetComponents<MonoBehaviour>())
             {
                 Fill(behaviour, go);
+            }
+            // A hit point (a boss's weak spot, e.g. the Deathstalker's stinger) is an entity of its own, listed by its owner.
+            foreach (HitPoint hitPoint in go.GetComponentsInChildren<HitPoint>(true).Where(part => part != prefab))
+            {
+                foreach (Type type in new Type[] { typeof(PhotonView), typeof(CharacterStats), typeof(SphereCollider) })
+                {
+                    if (hitPoint.GetComponent(type) == null)
+                    {
+                        hitPoint.gameObject.AddComponent(type);
+                    }
+                }
+                if (!prefab.HitPoints.Contains(hitPoint))
+                {
+                    prefab.HitPoints.Add(hitPoint);
+                    hitPoint.transform.localPosition = new Vector3(0f, 2.5f, -2f);   // raised behind the body, as a tail's stinger
+                }
+            }
+            // A Grimm fires its projectiles from prefabs of their own (the data's): a placeholder child left over would fly off.
+            foreach (Projectile stray in prefab is GrimmCharacter ? go.GetComponentsInChildren<Projectile>(true) : new Projectile[0])
+            {
+                Object.DestroyImmediate(stray.gameObject);
+            }
+            // The Deathstalker spits its acid from its raised stinger, above its body.
+            if (prefab is Deathstalker)
+            {
+                ((Deathstalker.DeathstalkerSpawns)Get(typeof(Deathstalker), prefab, "m_deathSpawns")).AcidProjectileSpawn.localPosition = new Vector3(0f, 3f, 0f);
+            }
+            // The Boarbatusk's spin effect plays its "SonicSpin" clip on its "Spin" part.
+            Transform spinEffect = prefab is Boarbatusk ? (Transform)Get(typeof(Boarbatusk), prefab, "m_spinEffect") : null;
+            if (spinEffect != null && spinEffect.Find("Spin") == null)
+            {
+                new GameObject("Spin").transform.SetParent(spinEffect, false);
+                AnimationClip sonicSpin = (AnimationClip)EngineHost.MakeBlankAsset(typeof(AnimationClip));
+                sonicSpin.name = "SonicSpin";
+                (spinEffect.GetComponent<Animation>() ?? spinEffect.gameObject.AddComponent<Animation>()).AddClip(sonicSpin, sonicSpin.name);
             }
             Animation animation = go.GetComponent<Animation>();
             foreach (AnimationClip clip in Clips(go))
@@ -146,13 +183,20 @@ public static class BootMatch
         {
             text += "<upgrades> " + string.Join(", ", data.Transient.PurchasedCharacterUpgrades) + "\n";
         }
-        foreach (BaseEntity entity in game.Entities.Where(entity => entity != player && entity.Stats != null))
+        foreach (BaseEntity entity in game.Entities.Where(entity => entity != player && entity.Stats != null && !(entity is HitPoint)))
         {
             // A Grimm's health bar over its head (world UI) shows once it is hurt.
             WorldWidget bar = entity is GrimmCharacter ? (WorldWidget)Get(typeof(GrimmCharacter), entity, "m_healthBar") : null;
             CanvasGroup group = bar != null ? (CanvasGroup)Get(typeof(WorldWidget), bar, "m_canvasGroup") : null;
-            text += string.Format(CultureInfo.InvariantCulture, "<{0}> at {1} health {2}/{3}{4}{5}\n", entity.name, entity.transform.position.ToString("0.0"),
-                entity.Stats.m_stats.curHealth, entity.Stats.m_stats.maxHealth, entity.IsDead ? " DEAD" : "", group != null && group.alpha > 0f ? " [health bar shown]" : "");
+            // A Grimm's AI: idle, or fighting its target in melee or from range, and the clips it plays (its attacks).
+            RWBYAI ai = entity.IsDead ? null : entity.GetComponent<RWBYAI>();
+            RWBYAI.CombatState combat = ai != null ? ai.State as RWBYAI.CombatState : null;
+            string mind = ai == null ? "" : combat != null && combat.Target != null ? (combat is RWBYAI.RangedCombatState ? " ranged" : " melee") + " on " + combat.Target.name
+                : ai.State is RWBYAI.IdleState ? " idle" : "";
+            string clips = ai != null ? string.Join(",", Clips(entity.gameObject).Select(clip => clip.name).Distinct().Where(entity.GetComponent<Animation>().IsPlaying)) : "";
+            text += string.Format(CultureInfo.InvariantCulture, "<{0}> at {1} health {2}/{3}{4}{5}{6}{7}\n", entity.name, entity.transform.position.ToString("0.0"),
+                entity.Stats.m_stats.curHealth, entity.Stats.m_stats.maxHealth, entity.IsDead ? " DEAD" : "", group != null && group.alpha > 0f ? " [health bar shown]" : "",
+                mind, clips.Length > 0 ? " playing " + clips : "");
         }
         return text;
     }
@@ -362,6 +406,11 @@ public static class BootMatch
         {
             go.AddComponent<Rigidbody>().useGravity = false;
             go.AddComponent<SphereCollider>().isTrigger = true;
+        }
+        // A projectile flies on a layer of its own, which no attack's layer mask holds: projectiles never hit each other.
+        foreach (Transform part in go.GetComponent<Projectile>() != null ? go.GetComponentsInChildren<Transform>(true) : new Transform[0])
+        {
+            part.gameObject.layer = LayerMask.NameToLayer("Projectile");
         }
     }
 

@@ -192,6 +192,7 @@ public static class Program
             screen.AppendLine("  " + text.Trim().Replace("\n", "\n  "));
         }
         screen.Append(BootMatch.Describe());
+        screen.Append(BootLevel.Describe());
         return screen.ToString();
     }
 }

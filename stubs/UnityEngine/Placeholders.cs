@@ -1,4 +1,4 @@
-// Blank placeholders for missing art and prefabs (DESIGN "Missing art and prefabs"): a prefab of a component type whose
+// Stand-in for Unity's imported assets: blank placeholders for missing art and prefabs (DESIGN "Missing art and prefabs"): a prefab of a component type whose
 // serialized references that are still null get a blank object of the field's type (a child GameObject named after the
 // field carrying that component, or a blank asset), down through [Serializable] classes and ScriptableObject assets;
 // project component types get their own references filled the same way. Null arrays and lists become empty, null strings
