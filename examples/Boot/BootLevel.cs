@@ -102,9 +102,8 @@ public static class BootLevel
                 + (action.IsComplete() ? "complete" : (bool)activated.GetValue(action) ? "active" : "waiting") + "\n"));
     }
 
-    class Level
+    class Level : BootData.Loader
     {
-        public string Path;
         public readonly Dictionary<string, GameObject> Objects = new Dictionary<string, GameObject>();
 
         public GameObject Find(string name)
@@ -123,85 +122,7 @@ public static class BootLevel
             return found.gameObject;
         }
 
-        public Type GameType(string name)
-        {
-            Type type = typeof(ApplicationManager).Assembly.GetType(name) ?? typeof(Object).Assembly.GetType("UnityEngine." + name) ?? typeof(PhotonView).Assembly.GetType(name);
-            if (type == null)
-            {
-                throw new InvalidDataException(Path + ": no type named " + name);
-            }
-            return type;
-        }
-
-        public Vector3 Vector(JToken token, Vector3 otherwise)
-        {
-            return token == null ? otherwise : new Vector3((float)token[0], (float)token[1], (float)token[2]);
-        }
-
-        public void Fill(object target, JObject json)
-        {
-            foreach (JProperty property in json.Properties())
-            {
-                FieldInfo field = null;
-                for (Type type = target.GetType(); type != null && field == null; type = type.BaseType)
-                {
-                    field = type.GetField(property.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                }
-                // An engine component's settings are properties (a collider's isTrigger, center, size ...).
-                PropertyInfo setting = field == null ? target.GetType().GetProperty(property.Name) : null;
-                if (field == null && (setting == null || !setting.CanWrite))
-                {
-                    throw new InvalidDataException(Path + ": " + target.GetType().Name + " has no field " + property.Name);
-                }
-                if (field != null)
-                {
-                    field.SetValue(target, Value(field.FieldType, property.Value, field.GetValue(target)));
-                }
-                else
-                {
-                    setting.SetValue(target, Value(setting.PropertyType, property.Value, null));
-                }
-            }
-        }
-
-        object Value(Type type, JToken token, object current)
-        {
-            if (token.Type == JTokenType.Null)
-            {
-                return null;
-            }
-            if (typeof(Object).IsAssignableFrom(type))
-            {
-                return Reference(type, (string)token);
-            }
-            if (type == typeof(Vector3) && token is JArray)
-            {
-                return Vector(token, Vector3.zero);
-            }
-            Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
-            if (element != null)
-            {
-                JArray items = (JArray)token;
-                IList old = current as IList;
-                IList list = type.IsArray ? Array.CreateInstance(element, items.Count) : (IList)Activator.CreateInstance(type);
-                for (int i = 0; i < items.Count; i++)
-                {
-                    // An entry of a [Serializable] class keeps what the file does not set (e.g. a checkpoint's spawn points).
-                    object item = Value(element, items[i], old != null && i < old.Count && element.IsClass ? old[i] : null);
-                    if (type.IsArray) { list[i] = item; } else { list.Add(item); }
-                }
-                return list;
-            }
-            if (token is JObject && type.IsClass && !type.IsGenericType)
-            {
-                object nested = current ?? Activator.CreateInstance(type);
-                Fill(nested, (JObject)token);
-                return nested;
-            }
-            return token.ToObject(type);
-        }
-
-        object Reference(Type type, string name)
+        protected override object Reference(Type type, string name)
         {
             Object found;
             if (name.StartsWith("@"))
