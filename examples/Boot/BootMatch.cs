@@ -22,6 +22,7 @@ public static class BootMatch
     const int ArtSlots = 10;          // an empty list of clips, sounds or effect points gets this many blanks (moves index them)
 
     static readonly HashSet<object> s_filled = new HashSet<object>();
+    static int s_opponents;   // the layer mask of the other side, for the projectiles of the entity being built
 
     public static void BuildEntityPrefabs(GameplayDatabase database)
     {
@@ -31,6 +32,10 @@ public static class BootMatch
         {
             GameObject go = prefab.gameObject;
             Type controller = prefab is PlayerCharacter ? typeof(PlayerScript) : typeof(RWBYAI);
+            // Players are on the Character layer, the Grimm on the Enemy layer; a projectile hits the other side's.
+            string side = prefab is PlayerCharacter ? "Character" : "Enemy";
+            s_opponents = 1 << LayerMask.NameToLayer(prefab is PlayerCharacter ? "Enemy" : "Character");
+            go.layer = LayerMask.NameToLayer(side);
             foreach (Type type in new Type[] { typeof(PhotonView), typeof(CharacterController), typeof(Animation), typeof(CharacterStats), typeof(CharacterFX), controller })
             {
                 if (go.GetComponent(type) == null)
@@ -52,6 +57,7 @@ public static class BootMatch
                         hitPoint.gameObject.AddComponent(type);
                     }
                 }
+                hitPoint.gameObject.layer = go.layer;
                 if (!prefab.HitPoints.Contains(hitPoint))
                 {
                     prefab.HitPoints.Add(hitPoint);
@@ -401,6 +407,12 @@ public static class BootMatch
         if (go.GetComponent<OrbitalFollow>() != null && go.GetComponent<Projectile>() == null)
         {
             Fill(go.AddComponent<Projectile>(), go, false);
+        }
+        Projectile projectile = go.GetComponent<Projectile>();
+        Attack attack = projectile != null ? (Attack)Get(typeof(Projectile), projectile, "m_attack") : null;
+        if (attack != null && attack.RangedLayerMask.value == 0)
+        {
+            attack.RangedLayerMask = s_opponents;
         }
         if (go.GetComponent<Projectile>() != null && go.GetComponent<Rigidbody>() == null)
         {
