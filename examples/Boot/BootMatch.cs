@@ -23,10 +23,12 @@ public static class BootMatch
 
     static readonly HashSet<object> s_filled = new HashSet<object>();
     static int s_opponents;   // the layer mask of the other side, for the projectiles of the entity being built
+    static GameplayDatabase s_database;
 
     public static void BuildEntityPrefabs(GameplayDatabase database)
     {
         s_filled.Clear();
+        s_database = database;
         IEnumerable<EntityDefinition> entities = database.PlayableCharacters.GetData().Cast<EntityDefinition>().Concat(database.Enemies.GetData());
         foreach (BaseEntity prefab in entities.Select(entity => entity.Prefab).Where(prefab => prefab != null).Distinct())
         {
@@ -413,6 +415,7 @@ public static class BootMatch
         if (attack != null && attack.RangedLayerMask.value == 0)
         {
             attack.RangedLayerMask = s_opponents;
+            attack.HitInfo = s_database.HitInfo.Find("Ranged") ?? attack.HitInfo;   // a blank attack hits as the data's Ranged
         }
         if (go.GetComponent<Projectile>() != null && go.GetComponent<Rigidbody>() == null)
         {

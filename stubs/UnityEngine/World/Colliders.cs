@@ -239,6 +239,7 @@ namespace UnityEngine
         bool m_UseGravity = true;
         bool m_IsKinematic;
         [NonSerialized] Vector3 m_Velocity;
+        [NonSerialized] internal Vector3 m_LastStep;   // how far this frame's Update moved the body (the contact pass sweeps it)
 
         public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
         public float mass { get { return m_Mass; } set { m_Mass = value; } }
@@ -271,6 +272,7 @@ namespace UnityEngine
 
         void Update()
         {
+            m_LastStep = Vector3.zero;
             if (m_IsKinematic)
             {
                 return;
@@ -284,7 +286,8 @@ namespace UnityEngine
             {
                 m_Velocity *= Math.Max(0f, 1f - m_Drag * dt);
             }
-            transform.position += m_Velocity * dt;
+            m_LastStep = m_Velocity * dt;
+            transform.position += m_LastStep;
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's physics queries and contact messages (Physics, RaycastHit, Collision): no physics engine, only
 // plain geometry on the enabled colliders' world shapes (sphere, capsule, axis-aligned box). Each frame, just before
-// LateUpdate, overlapping collider pairs send OnTriggerEnter/Stay/Exit (a trigger involved, and a Rigidbody or
+// LateUpdate, overlapping collider pairs (a moving Rigidbody's sphere swept over its move) send OnTriggerEnter/Stay/Exit (a trigger involved, and a Rigidbody or
 // CharacterController on one side) or OnCollisionEnter (two solid colliders, a moving Rigidbody on one side).
 using System;
 using System.Collections.Generic;
@@ -297,6 +297,12 @@ namespace UnityEngine
             for (int i = 0; i < live.Count; i++)
             {
                 shapes[i] = live[i].WorldShape();
+                // A fast body's sphere is swept over this frame's move, so it cannot pass through a collider unseen.
+                Rigidbody body = live[i].attachedRigidbody;
+                if (body != null && !shapes[i].box && shapes[i].a == shapes[i].b && body.m_LastStep != Vector3.zero)
+                {
+                    shapes[i] = Shape.Capsule(shapes[i].a - body.m_LastStep, shapes[i].b, shapes[i].r);
+                }
             }
             var now = new Dictionary<long, Contact>();
             var messages = new List<KeyValuePair<Contact, string>>();
