@@ -166,7 +166,7 @@ public static class BootLevel
         static Object Asset(string name)
         {
             GameplayDatabase database = ApplicationManager.Instance.GameplayDatabase;
-            if (s_assetsOf != database)
+            if (!ReferenceEquals(s_assetsOf, database))
             {
                 s_assets.Clear();
                 s_prefabs.Clear();

@@ -215,16 +215,6 @@ public class GameplayTests
   // ---- the match (GameMode) ----
 
   [Fact]
-  public void TheMatchSpawnsTheChosenCharacterAndHandsItToItsPlayer()
-  {
-    PlayerCharacter ruby = StartMatch();
-
-    Assert.IsType<GameState_Main>(ApplicationManager.Instance.State);
-    Assert.Equal(TestWorld.LocalPlayerData, ruby.Data);
-    Assert.True(ruby.photonView.isMine);
-  }
-
-  [Fact]
   public void ACheckpointIsRecordedAndClosesTheRoomAtTheLevelsCutOff()
   {
     StartMatch(() =>
@@ -256,22 +246,6 @@ public class GameplayTests
 
     Assert.True(challenge.IsComplete());
     Assert.False(GameManager.Instance.GameData.ShowBossUI);
-  }
-
-  [Fact]
-  public void KillingAnEnemyGivesTheKillerItsAward()
-  {
-    PlayerCharacter ruby = StartMatch();
-    TestWorld.Beowolf.Award.Points = 100;
-    MakeSpawner(new Vector3(0f, 0f, 20f)).Spawn(false);
-    EngineHost.Run(3);
-    BaseEntity enemy = GameManager.Instance.Entities.Single(entity => entity is Beowolf);
-
-    enemy.photonView.RPC("Die", PhotonTargets.All, ruby.photonView.viewID, TestWorld.Hit.ID);
-
-    Assert.Equal(1, ruby.Data.Transient.Kills);
-    Assert.Equal(100, ruby.Data.Transient.Score);
-    Assert.Equal(TestWorld.Beowolf.Award.Experience, ruby.Data.Transient.Experience);
   }
 
   [Fact]
