@@ -8,13 +8,14 @@ using UnityEngine;
 
 namespace InControl
 {
-    public class OneAxisInputControl
+    // A control's value, read once a frame; the previous frame's value is kept for WasPressed and HasChanged.
+    public abstract class FrameValue<T>
     {
         private int m_frame = -1;
-        private float m_value;
-        private float m_lastValue;
+        protected T m_value;
+        protected T m_lastValue;
 
-        protected virtual float ReadValue()
+        protected virtual T ReadValue()
         {
             return m_value;
         }
@@ -28,7 +29,10 @@ namespace InControl
                 m_value = ReadValue();
             }
         }
+    }
 
+    public class OneAxisInputControl : FrameValue<float>
+    {
         public float Value
         {
             get
@@ -59,27 +63,8 @@ namespace InControl
     {
     }
 
-    public class TwoAxisInputControl
+    public class TwoAxisInputControl : FrameValue<Vector2>
     {
-        private int m_frame = -1;
-        private Vector2 m_value;
-        private Vector2 m_lastValue;
-
-        protected virtual Vector2 ReadValue()
-        {
-            return m_value;
-        }
-
-        internal void Refresh()
-        {
-            if (m_frame != Time.frameCount)
-            {
-                m_frame = Time.frameCount;
-                m_lastValue = m_value;
-                m_value = ReadValue();
-            }
-        }
-
         public float X
         {
             get
