@@ -102,7 +102,7 @@ public static class BootMatch
             PlayerScript playerScript = go.GetComponent<PlayerScript>();
             if (playerScript != null)
             {
-                Set(playerScript, "m_inputCurve", new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)));
+                Boot.Set(playerScript, "m_inputCurve", new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)));
             }
         }
     }
@@ -472,8 +472,4 @@ public static class BootMatch
         return type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
     }
 
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-    }
 }

@@ -124,16 +124,7 @@ public static class TestWorld
 
   public static void Set(object target, string field, object value)
   {
-    for (System.Type type = target.GetType(); type != null; type = type.BaseType)
-    {
-      FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-      if (info != null)
-      {
-        info.SetValue(target, value);
-        return;
-      }
-    }
-    throw new System.MissingFieldException(target.GetType().Name, field);
+    global::Boot.Set(target, field, value);
   }
 
   static void BuildBootScene()
@@ -167,14 +158,14 @@ public static class TestWorld
       checkpoints[c] = new LevelData.SpawnPoints();
       for (int i = 0; i < checkpoints[c].PlayerSpawnPoints.Length; i++)
       {
-        checkpoints[c].PlayerSpawnPoints[i] = Point(levelObject.transform, "PlayerSpawnPoint" + c + i, new Vector3(2f * i, 0f, 30f * c));
+        checkpoints[c].PlayerSpawnPoints[i] = global::Boot.Point(levelObject.transform, "PlayerSpawnPoint" + c + i, new Vector3(2f * i, 0f, 30f * c));
       }
     }
     Set(levelData, "m_defaultPlayerSpawnPoint", checkpoints[0].PlayerSpawnPoints[0]);
     Set(levelData, "m_checkpointSpawnPoints", checkpoints);
-    Set(levelData, "m_enemySpawnPoints", new Transform[] { Point(levelObject.transform, "EnemySpawnPoint", new Vector3(0f, 0f, 20f)) });
-    Set(levelData, "m_cameraTransformStart", Point(levelObject.transform, "CameraStart", new Vector3(0f, 3f, -10f)));
-    Set(levelData, "m_cameraTransformMain", Point(levelObject.transform, "CameraMain", new Vector3(0f, 3f, -10f)));
+    Set(levelData, "m_enemySpawnPoints", new Transform[] { global::Boot.Point(levelObject.transform, "EnemySpawnPoint", new Vector3(0f, 0f, 20f)) });
+    Set(levelData, "m_cameraTransformStart", global::Boot.Point(levelObject.transform, "CameraStart", new Vector3(0f, 3f, -10f)));
+    Set(levelData, "m_cameraTransformMain", global::Boot.Point(levelObject.transform, "CameraMain", new Vector3(0f, 3f, -10f)));
 
     GameObject managerObject = new GameObject("GameManager");
     managerObject.SetActive(false);
@@ -190,14 +181,6 @@ public static class TestWorld
     {
       LevelObjects();
     }
-  }
-
-  static Transform Point(Transform parent, string name, Vector3 position)
-  {
-    Transform point = new GameObject(name).transform;
-    point.SetParent(parent, false);
-    point.localPosition = position;
-    return point;
   }
 
   static T Prefabs<T>(T prefabs)

@@ -153,9 +153,9 @@ public class PlayerCharacterTests
             typeof(Singleton_MonoBehaviour<ApplicationManager>)
                 .GetMethod("InitializeSingletonInstance", BindingFlags.NonPublic | BindingFlags.Static)
                 .Invoke(null, new object[] { applicationManager });
-            Set(applicationManager, "m_playerInput", new PlayerInput());
-            Set(applicationManager, "m_state", new PlayingState());
-            Set(applicationManager, "m_gameplayDatabase", EngineHost.MakeBlankAsset(typeof(GameplayDatabase)));
+            Boot.Set(applicationManager, "m_playerInput", new PlayerInput());
+            Boot.Set(applicationManager, "m_state", new PlayingState());
+            Boot.Set(applicationManager, "m_gameplayDatabase", EngineHost.MakeBlankAsset(typeof(GameplayDatabase)));
 
             new GameObject("LevelData").AddComponent<LevelData>();
             GameObject gameObject = new GameObject("GameManager");
@@ -163,8 +163,8 @@ public class PlayerCharacterTests
             GameManager gameManager = gameObject.AddComponent<GameManager>();
             PhotonView gameManagerView = gameObject.AddComponent<PhotonView>();
             gameManagerView.viewID = 2;
-            Set(gameManager, "m_photonView", gameManagerView);
-            Set(gameManager, "m_prefabs", new GameManager.Prefabs { SFXManager = EngineHost.MakePrefab<SFXManager>(), FXManager = EngineHost.MakePrefab<FXManager>() });
+            Boot.Set(gameManager, "m_photonView", gameManagerView);
+            Boot.Set(gameManager, "m_prefabs", new GameManager.Prefabs { SFXManager = EngineHost.MakePrefab<SFXManager>(), FXManager = EngineHost.MakePrefab<FXManager>() });
             gameObject.SetActive(true);
             Object.Instantiate(EngineHost.MakePrefab<WorldUI>());
 
@@ -203,11 +203,6 @@ public class PlayerCharacterTests
             EngineHost.Step();
             EngineHost.ReleaseKey(KeyCode.LeftShift);
             EngineHost.Step();
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
         }
 
         /// <summary>

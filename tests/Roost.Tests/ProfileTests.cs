@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -108,11 +107,11 @@ public class ProfileTests : IDisposable
         GameManager gameManager = EngineHost.MakePrefab<GameManager>();
         PhotonView view = gameManager.gameObject.AddComponent<PhotonView>();
         view.viewID = 2;
-        Set(gameManager, "m_photonView", view);
+        Boot.Set(gameManager, "m_photonView", view);
         UnityEngine.Object.Instantiate(gameManager);
         ApplicationManager applicationManager = EngineHost.MakePrefab<ApplicationManager>();
         applicationManager.GetComponent<PhotonView>().viewID = 1;
-        Set(applicationManager, "m_gameplayDatabase", m_database);
+        Boot.Set(applicationManager, "m_gameplayDatabase", m_database);
         UnityEngine.Object.Instantiate(applicationManager);
         EngineHost.Run(2);
         return ApplicationManager.Instance;
@@ -143,10 +142,5 @@ public class ProfileTests : IDisposable
         asset.name = id;
         asset.ID = id;
         return asset;
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     }
 }
