@@ -1,6 +1,6 @@
 // Example of the 002_Utilities library without Unity: a GUIDebugMenu with one submenu (a bool toggle, a numeric
 // slider, an enum and a text entry) is drawn for a few IMGUI passes of the Unity stand-in while the host clicks its
-// controls, then one DebugCommandExecutor command string is run.
+// controls, then one DebugCommandExecutor command string is run on the game's MathFX.Sinerp.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -55,7 +55,7 @@ public static class Program
         Console.WriteLine("After:  " + Values());
         Console.WriteLine("Panel: " + string.Join(" | ", Controls()));
 
-        string command = "DebugCommandExecutor.CommandStringTerminated say; ;";
+        string command = "MathFX.Sinerp, 0, 10, 0.5;";
         int resultCode;
         object result = DebugCommandExecutor.Execute(command, out resultCode);
         Console.WriteLine(string.Format("Execute(\"{0}\") = {1}, result code {2}", command, result, resultCode));
