@@ -82,8 +82,7 @@ public static class Config
     }
 
     /// <summary>
-    /// The working folder first, then 001_Roost/data in the working folder or the program's folder
-    /// or any folder above them.
+    /// The working folder first, then the data folder.
     /// </summary>
     private static string FindFile(string fileName)
     {
@@ -92,13 +91,21 @@ public static class Config
         {
             return local;
         }
+        string dataFolder = FindDataFolder();
+        return dataFolder != null && File.Exists(Path.Combine(dataFolder, fileName)) ? Path.Combine(dataFolder, fileName) : null;
+    }
 
+    /// <summary>
+    /// 001_Roost/data in the working folder or the program's folder or any folder above them; null when there is none.
+    /// </summary>
+    public static string FindDataFolder()
+    {
         foreach (string start in new string[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
         {
             for (DirectoryInfo folder = new DirectoryInfo(start); folder != null; folder = folder.Parent)
             {
-                string candidate = Path.Combine(folder.FullName, "001_Roost", "data", fileName);
-                if (File.Exists(candidate))
+                string candidate = Path.Combine(folder.FullName, "001_Roost", "data");
+                if (Directory.Exists(candidate))
                 {
                     return candidate;
                 }
