@@ -2,7 +2,8 @@
 // rebuilt). Operations answer on a later frame through a hidden DontDestroyOnLoad object ("PhotonMono") whose Update
 // dispatches the server's answers while isMessageQueueRunning; callbacks reach scripts as PUN's messages
 // (EngineHost.Broadcast). offlineMode works as in PUN: connected at once, rooms made locally at once.
-// The Simulate* calls let the host stand for remote players doing what they would on the server.
+// The Simulate* calls let the host stand for remote players doing what they would on the server; RpcToRemotePlayer
+// tells the host what reaches them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -376,18 +377,55 @@ public static class PhotonNetwork
 
     // ---- host side: remote players doing what they would do on the server ----
 
-    // A remote client creates a room on the server (its host is the master client there).
-    public static Room SimulateRemoteCreateRoom(string hostName, string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
+    // A remote client creates a room on the server (its host is the master client there): that host player, or null
+    // if a room of that name exists.
+    public static PhotonPlayer SimulateRemoteCreateRoom(string hostName, string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
     {
         roomName = string.IsNullOrEmpty(roomName) ? Guid.NewGuid().ToString() : roomName;
         if (FindRoom(roomName) != null)
         {
-            throw new InvalidOperationException("A game with the specified id already exist: " + roomName);
+            return null;
         }
         Room created = new Room(roomName, roomOptions, (typedLobby ?? TypedLobby.Default).Name);
-        created.Add(new PhotonPlayer(false, hostName));
+        PhotonPlayer host = new PhotonPlayer(false, hostName);
+        created.Add(host);
         rooms.Add(created);
-        return created;
+        return host;
+    }
+
+    // What this process sends to a remote player's copy: an RPC (that player, the view, the method, its arguments).
+    public static event Action<PhotonPlayer, PhotonView, string, object[]> RpcToRemotePlayer;
+
+    internal static void SendToRemote(PhotonPlayer remote, PhotonView view, string methodName, object[] parameters)
+    {
+        if (RpcToRemotePlayer != null)
+        {
+            RpcToRemotePlayer(remote, view, methodName, parameters);
+        }
+    }
+
+    // A remote player's copy calls an RPC that reaches this process (on a later frame, while the queue runs).
+    public static void SimulateRemoteRpc(PhotonPlayer sender, PhotonView view, string methodName, params object[] parameters)
+    {
+        Answer(() =>
+        {
+            if (view != null && inRoom)
+            {
+                view.ExecuteRpc(methodName, parameters, sender);
+            }
+        });
+    }
+
+    // A remote player's copy sends what its view wrote (PhotonStream.ToArray()); this process's view reads it.
+    public static void SimulateRemoteSerialize(PhotonPlayer sender, PhotonView view, object[] data)
+    {
+        Answer(() =>
+        {
+            if (view != null && inRoom)
+            {
+                view.Serialize(new PhotonStream(false, data), sender);
+            }
+        });
     }
 
     // A remote player joins the local player's room (OnPhotonPlayerConnected on a later frame); null if it is full.

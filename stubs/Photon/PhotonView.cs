@@ -1,6 +1,6 @@
 // Stand-in for PUN's PhotonView: view ids registered with PhotonNetwork, ownership, RPCs run by reflection on the
-// [PunRPC] methods of the GameObject's scripts for targets that are this process's player, and the observed scripts'
-// OnPhotonSerializeView.
+// [PunRPC] methods of the GameObject's scripts for targets that are this process's player (those for remote players
+// are handed to the host: PhotonNetwork.RpcToRemotePlayer), and the observed scripts' OnPhotonSerializeView.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -55,12 +55,12 @@ public class PhotonView : Photon.MonoBehaviour
     {
         bool here = target == PhotonTargets.All || target == PhotonTargets.AllBuffered
             || (target == PhotonTargets.MasterClient && PhotonNetwork.isMasterClient);
-        Send(methodName, here, parameters);
+        Send(methodName, here, PhotonNetwork.playerList.Where(p => !p.isLocal && (target != PhotonTargets.MasterClient || p.isMasterClient)), parameters);
     }
 
     public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters)
     {
-        Send(methodName, targetPlayer == PhotonNetwork.player, parameters);
+        Send(methodName, targetPlayer == PhotonNetwork.player, new PhotonPlayer[] { targetPlayer }.Where(p => p != null && !p.isLocal), parameters);
     }
 
     void Awake()
@@ -74,8 +74,8 @@ public class PhotonView : Photon.MonoBehaviour
         PhotonNetwork.Unregister(this);
     }
 
-    // Only this process's player runs anything: the other players have no peer here.
-    void Send(string methodName, bool runHere, object[] parameters)
+    // Only this process's player runs anything: what reaches the other players goes to the host (RpcToRemotePlayer).
+    void Send(string methodName, bool runHere, IEnumerable<PhotonPlayer> remotes, object[] parameters)
     {
         if (!PhotonNetwork.inRoom)
         {
@@ -91,11 +91,15 @@ public class PhotonView : Photon.MonoBehaviour
         {
             ExecuteRpc(methodName, parameters ?? new object[0]);
         }
+        foreach (PhotonPlayer remote in remotes.ToArray())
+        {
+            PhotonNetwork.SendToRemote(remote, this, methodName, parameters ?? new object[0]);
+        }
     }
 
-    void ExecuteRpc(string methodName, object[] args)
+    internal void ExecuteRpc(string methodName, object[] args, PhotonPlayer sender = null)
     {
-        PhotonMessageInfo info = new PhotonMessageInfo(PhotonNetwork.player, PhotonNetwork.time, this);
+        PhotonMessageInfo info = new PhotonMessageInfo(sender ?? PhotonNetwork.player, PhotonNetwork.time, this);
         bool found = false;
         foreach (UnityEngine.MonoBehaviour script in GetComponents<UnityEngine.MonoBehaviour>())
         {
@@ -119,9 +123,9 @@ public class PhotonView : Photon.MonoBehaviour
     }
 
     // Calls OnPhotonSerializeView on every observed script.
-    internal void Serialize(PhotonStream stream)
+    internal void Serialize(PhotonStream stream, PhotonPlayer sender = null)
     {
-        PhotonMessageInfo info = new PhotonMessageInfo(PhotonNetwork.player, PhotonNetwork.time, this);
+        PhotonMessageInfo info = new PhotonMessageInfo(sender ?? PhotonNetwork.player, PhotonNetwork.time, this);
         foreach (UnityEngine.MonoBehaviour script in ObservedComponents.OfType<UnityEngine.MonoBehaviour>())
         {
             MethodInfo method = (script == null) ? null : FindMethod(script.GetType(), "OnPhotonSerializeView", m => m.GetParameters().Length == 2);
