@@ -1,9 +1,11 @@
 // Stand-in for Steamworks.NET's SteamUser, SteamFriends, SteamMatchmaking, SteamUtils and SteamRemoteStorage: one
-// signed-in local user (persona name from ROOST_STEAM_NAME, else the login name), no friends, lobbies and rich
+// signed-in local user (persona name from ROOST_STEAM_NAME, else the login name), the friends the host adds
+// (SteamFriends.SimulateFriend: online, playing this game, with the rich presence their copies set), lobbies and rich
 // presence kept in this process, cloud files in the folder "cloud" under the current working folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 namespace Steamworks
@@ -26,6 +28,8 @@ namespace Steamworks
         internal readonly List<object> Handlers = new List<object>();
         internal readonly Dictionary<CSteamID, Lobby> Lobbies = new Dictionary<CSteamID, Lobby>();
         internal readonly Dictionary<string, string> RichPresence = new Dictionary<string, string>();
+        internal readonly Dictionary<CSteamID, string> FriendNames = new Dictionary<CSteamID, string>();
+        internal readonly Dictionary<CSteamID, Dictionary<string, string>> FriendPresence = new Dictionary<CSteamID, Dictionary<string, string>>();
         internal uint NextLobbyAccount = 1;
         internal ulong NextApiCall = 1;
         private readonly List<KeyValuePair<int, Action>> m_pending = new List<KeyValuePair<int, Action>>();
@@ -128,32 +132,56 @@ namespace Steamworks
             return EPersonaState.k_EPersonaStateOnline;
         }
 
+        // Host side: NAME becomes a friend of the local user (once), online and playing this game; returns its id.
+        public static CSteamID SimulateFriend(string name)
+        {
+            SteamSession session = SteamSession.Current;
+            foreach (KeyValuePair<CSteamID, string> friend in session.FriendNames)
+            {
+                if (friend.Value == name)
+                {
+                    return friend.Key;
+                }
+            }
+            CSteamID id = CSteamID.Make((uint)session.FriendNames.Count + 2, 1, CSteamID.AccountTypeIndividual);
+            session.FriendNames[id] = name;
+            session.FriendPresence[id] = new Dictionary<string, string>();
+            return id;
+        }
+
+        // Host side: the friend's copy sets a rich presence key, as SetRichPresence does for the local user.
+        public static void SimulateFriendRichPresence(CSteamID steamIDFriend, string pchKey, string pchValue)
+        {
+            SteamSession.Current.FriendPresence[steamIDFriend][pchKey] = pchValue ?? string.Empty;
+        }
+
         public static string GetFriendPersonaName(CSteamID steamIDFriend)
         {
-            return steamIDFriend == SteamSession.LocalUser ? SteamSession.PersonaName : "[unknown]";
+            string name;
+            return steamIDFriend == SteamSession.LocalUser ? SteamSession.PersonaName
+                : SteamSession.Current.FriendNames.TryGetValue(steamIDFriend, out name) ? name : "[unknown]";
         }
 
         public static EPersonaState GetFriendPersonaState(CSteamID steamIDFriend)
         {
-            return steamIDFriend == SteamSession.LocalUser ? EPersonaState.k_EPersonaStateOnline : EPersonaState.k_EPersonaStateOffline;
+            return IsUserOrFriend(steamIDFriend) ? EPersonaState.k_EPersonaStateOnline : EPersonaState.k_EPersonaStateOffline;
         }
 
-        // The local user has no friends here.
         public static int GetFriendCount(EFriendFlags iFriendFlags)
         {
-            return 0;
+            return SteamSession.Current.FriendNames.Count;
         }
 
         public static CSteamID GetFriendByIndex(int iFriend, EFriendFlags iFriendFlags)
         {
-            return CSteamID.Nil;
+            return iFriend >= 0 && iFriend < GetFriendCount(iFriendFlags) ? SteamSession.Current.FriendNames.Keys.ElementAt(iFriend) : CSteamID.Nil;
         }
 
-        // Known only for the local user: this game, and the lobby the user is in.
+        // Known for the local user and the friends: this game, and the lobby the user is in.
         public static bool GetFriendGamePlayed(CSteamID steamIDFriend, out FriendGameInfo_t pFriendGameInfo)
         {
             pFriendGameInfo = new FriendGameInfo_t();
-            if (steamIDFriend != SteamSession.LocalUser)
+            if (!IsUserOrFriend(steamIDFriend))
             {
                 return false;
             }
@@ -188,15 +216,25 @@ namespace Steamworks
 
         public static string GetFriendRichPresence(CSteamID steamIDFriend, string pchKey)
         {
+            Dictionary<string, string> presence;
             string value;
-            if (steamIDFriend == SteamSession.LocalUser && SteamSession.Current.RichPresence.TryGetValue(pchKey, out value))
+            if (steamIDFriend == SteamSession.LocalUser)
             {
-                return value;
+                presence = SteamSession.Current.RichPresence;
             }
-            return string.Empty;
+            else if (!SteamSession.Current.FriendPresence.TryGetValue(steamIDFriend, out presence))
+            {
+                return string.Empty;
+            }
+            return presence.TryGetValue(pchKey, out value) ? value : string.Empty;
         }
 
-        // Nothing to fetch: the only presence known is the local user's own.
+        static bool IsUserOrFriend(CSteamID steamID)
+        {
+            return steamID == SteamSession.LocalUser || SteamSession.Current.FriendNames.ContainsKey(steamID);
+        }
+
+        // Nothing to fetch: the friends' presence is known as soon as their copies set it.
         public static void RequestFriendRichPresence(CSteamID steamIDFriend)
         {
         }
