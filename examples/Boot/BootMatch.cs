@@ -5,8 +5,7 @@
 // their own layer, the Deathstalker's acid spawn point, the Boarbatusk's spin clip); the UI prefabs get their slots (a
 // character button per playable character, a scoreboard row per player, a skill column per panel header with its node
 // slots, aura pips, the HUD's fixed widgets, its widget groups), the UI's alerts, the world UI its widget prefabs; a level
-// has a floor on the "Terrain" layer. Also, for Boot's commands: the match's state for print (Describe) and a second
-// player joining the match (Teammate).
+// has a floor on the "Terrain" layer. Also, for Boot's print: the match's state (Describe).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -207,28 +206,6 @@ public static class BootMatch
                 mind, clips.Length > 0 ? " playing " + clips : "");
         }
         return text;
-    }
-
-    // A second player joins the match as another copy of the game would: it joins the room, then its client tells the
-    // master that it has loaded the level and which character it chose (the messages its ApplicationManager sends).
-    // Its character is spawned by the match and handed to that player; no one plays it here.
-    public static bool Teammate(string name, string character)
-    {
-        if (GameManager.Instance == null || GameManager.Instance.Mode == null || GameManager.Instance.GameplayDatabase.PlayableCharacters.Find(character) == null)
-        {
-            return false;
-        }
-        PhotonPlayer remote = PhotonNetwork.SimulateRemotePlayerJoin(name);
-        for (int frame = 0; frame < 30 && ApplicationManager.Instance.Data.GetPlayerDataFromPhotonPlayer(remote) == null; frame++)
-        {
-            EngineHost.Step();
-        }
-        foreach (KeyValuePair<string, object[]> message in new Dictionary<string, object[]>
-            { { "SignalGameLoadedAndReady_RPC", new object[] { remote.ID } }, { "SelectCharacterDefinition_RPC", new object[] { remote.ID, character } } })
-        {
-            typeof(ApplicationManager).GetMethod(message.Key, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ApplicationManager.Instance, message.Value);
-        }
-        return true;
     }
 
     // A pip bar's full pips of its shown ones (the aura), for print.

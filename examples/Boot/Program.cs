@@ -2,8 +2,8 @@
 //   click NAME       click the on-screen button (or toggle) of that name (the panel's field name, e.g. OptionsButton)
 //   type NAME TEXT   types TEXT into the input field NAME (e.g. the chat box's m_input) and presses Return
 //   teammate NAME CHARACTER   in a match, a second player NAME joins and plays CHARACTER (Weiss ...); no one steers it
-//   host NAME ROOM   a friend NAME opens a public pre-game lobby in room ROOM on the Photon server
-//   join ROOM        on the friends' games list, selects a friend's game in room ROOM
+//   host NAME ROOM   a Steam friend NAME opens a public pre-game lobby in room ROOM on the Photon server
+//   down NAME        the player NAME's character falls        leave NAME   the player NAME leaves its room
 //   press KEY        key down for one frame (a UnityEngine.KeyCode name: Escape, Return, W, Mouse0 ...)
 //   hold KEY         key down until released          release KEY   key up
 //   wait SECONDS     run the game for that many seconds of game time
@@ -17,7 +17,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
@@ -89,24 +88,14 @@ public static class Program
             }
             EngineHost.Run(2);
         }
-        else if (command == "host" && argument.Split(' ').Length == 2)
+        else if ((command == "host" || command == "teammate") && argument.Split(' ').Length == 2 || (command == "down" || command == "leave") && argument.Length > 0)
         {
-            HostFriendsLobby(argument.Split(' ')[0], argument.Split(' ')[1]);
-            EngineHost.Step();
-        }
-        else if (command == "join" && argument.Length > 0)
-        {
-            if (!SelectFriendsGame(argument))
+            string[] names = argument.Split(' ');
+            string problem = command == "host" ? BootPeer.Host(names[0], names[1]) : command == "teammate" ? BootPeer.Teammate(names[0], names[1])
+                : command == "down" ? BootPeer.Down(argument) : BootPeer.Leave(argument);
+            if (problem != null)
             {
-                output.WriteLine("The friends' games list is not on screen.");
-            }
-            EngineHost.Step();
-        }
-        else if (command == "teammate" && argument.Split(' ').Length == 2)
-        {
-            if (!BootMatch.Teammate(argument.Split(' ')[0], argument.Split(' ')[1]))
-            {
-                output.WriteLine("No match to join, or no character '" + argument.Split(' ')[1] + "'.");
+                output.WriteLine(problem);
             }
             EngineHost.Step();
         }
@@ -119,35 +108,8 @@ public static class Program
         }
         else
         {
-            output.WriteLine("Commands: click NAME | type NAME TEXT | host NAME ROOM | join ROOM | teammate NAME CHARACTER | press KEY | hold KEY | release KEY | wait SECONDS | print | profile | quit");
+            output.WriteLine("Commands: click NAME | type NAME TEXT | host NAME ROOM | teammate NAME CHARACTER | down NAME | leave NAME | press KEY | hold KEY | release KEY | wait SECONDS | print | profile | quit");
         }
-        return true;
-    }
-
-    // A friend's game as another copy of the game would open it on the Photon server: a public pre-game lobby on the
-    // configured level, with the game's own room properties, in the game's lobby.
-    static void HostFriendsLobby(string friend, string room)
-    {
-        ConnectionManager.CustomRoomProperties properties = new ConnectionManager.CustomRoomProperties();
-        properties.Privacy = ConnectionManager.RoomPrivacy.Public;
-        properties.Status = ConnectionManager.GameStatus.Lobby;
-        properties.LevelDefinition = ApplicationManager.Instance.GetInitialLevelDefinition();
-        RoomOptions options = new RoomOptions() { maxPlayers = (byte)GlobalSettings.MaxPlayersInRoom, customRoomProperties = properties.GetCustomRoomPropertyHashtable() };
-        options.customRoomPropertiesForLobby = options.customRoomProperties.Keys.Cast<string>().ToArray();
-        PhotonNetwork.SimulateRemoteCreateRoom(friend, room, options, new TypedLobby(ConnectionManager.Instance.GetDesiredLobbyName(), LobbyType.Default));
-    }
-
-    // Selects, on the friends' games list, a friend's game in that room, as its row does (the Steam stand-in has no
-    // friends, so the list itself stays empty).
-    static bool SelectFriendsGame(string room)
-    {
-        GameState_FriendsGamesList list = ApplicationManager.Instance.State as GameState_FriendsGamesList;
-        if (list == null)
-        {
-            return false;
-        }
-        Action<OnlineUserData> select = (Action<OnlineUserData>)typeof(GameState_FriendsGamesList).GetField("m_onSelectItem", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(list);
-        select(new OnlineUserData(room, "Friend", ConnectionManager.Instance.GetDesiredLobbyName(), room, "Lobby", string.Empty, true, true, true, true, false));
         return true;
     }
 
