@@ -80,6 +80,34 @@ public class MatchTests : BootSession
     }
 
     [Fact]
+    public void HoldingInteractBesideAFallenTeammateRevivesIt()
+    {
+        Run("wait 3", "click Ruby", "wait 1", "teammate Ann Weiss", "wait 1", "down Ann", "wait 0.5");
+        Weiss weiss = GameManager.Instance.Entities.OfType<Weiss>().Single();
+        Assert.True(weiss.IsDead);
+
+        Run("hold E", "wait 3.5", "release E", "wait 0.5");
+
+        Assert.True(weiss.IsAlive);
+        Assert.Equal(1, ApplicationManager.Instance.Profile.GetStat(Stat.Database.Stat_Revives_Total));
+        Assert.Equal(GameManager.Instance.GameplayDatabase.AwardDefinitionDatabase.ReviveAward.Experience, LocalPlayerData.Transient.Experience);
+    }
+
+    [Fact]
+    public void ATeammateLeavingTheMatchFreesItsSlotAndItsCharacterGoes()
+    {
+        Run("wait 3", "click Ruby", "wait 1", "teammate Ann Weiss", "wait 1");
+        PhotonPlayer ann = PhotonNetwork.playerList.Single(player => player.name == "Ann");
+        Assert.IsType<Weiss>(ApplicationManager.Instance.Data.GetPlayerDataFromPhotonPlayer(ann).GetPlayerCharacter());
+
+        string screen = Run("leave Ann", "wait 0.5");
+
+        Assert.Null(ApplicationManager.Instance.Data.GetPlayerDataFromPhotonPlayer(ann));
+        Assert.Empty(GameManager.Instance.Entities.OfType<Weiss>());
+        Assert.Contains("PLAYER DISCONNECTED", screen);
+    }
+
+    [Fact]
     public void QuitAsksFirstAndYesReturnsToTheShell()
     {
         Run("wait 3", "click Ruby", "wait 1");

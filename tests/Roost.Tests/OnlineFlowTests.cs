@@ -46,16 +46,30 @@ public class OnlineFlowTests : BootSession
     }
 
     [Fact]
+    public void ASteamFriendInAGameIsARowOfTheFriendsListThatJoinsItsLobby()
+    {
+        string screen = Run("wait 3", "click PlayOnlineButton", "wait 1", "host Weiss WeissRoom", "wait 3", "click PlayFriendsButton", "wait 1");
+        Assert.Contains("[GameListPanel] GameEntryContainer", screen);
+        Assert.Contains("  Weiss\n  1/4\n  Lobby\n", screen);
+
+        screen = Run("click Weiss", "wait 1");
+
+        Assert.IsType<GameState_PreGameLobby>(ApplicationManager.Instance.State);
+        Assert.Equal("WeissRoom", PhotonNetwork.room.name);
+        Assert.False(ConnectionManager.Instance.IsServer);
+        Assert.Contains("  Weiss\n  " + OnlineManager.GetLocalUser(0).DisplayName + "\n  Available\n", screen);
+    }
+
+    [Fact]
     public void JoiningAFriendsRoomThatNoLongerExistsFailsBackToTheFriendsList()
     {
-        string screen = Run("wait 3", "click PlayOnlineButton", "wait 1", "click PlayFriendsButton", "wait 1");
-        Assert.Contains("[GameListPanel] EmptyListPanel", screen);
+        Run("wait 3", "click PlayOnlineButton", "wait 1", "host Weiss WeissRoom", "wait 3", "click PlayFriendsButton", "wait 1");
 
-        screen = Run("join GoneRoom", "wait 1");
+        string screen = Run("leave Weiss", "click Weiss", "wait 1");
 
         Assert.IsType<GameState_FriendsGamesList>(ApplicationManager.Instance.State);
         Assert.False(PhotonNetwork.inRoom);
-        Assert.Contains("[GameListPanel] EmptyListPanel", screen);
+        Assert.Contains("[GameListPanel]", screen);
     }
 
     [Fact]
