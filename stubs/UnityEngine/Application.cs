@@ -1,5 +1,6 @@
 // Stand-in for Unity's Application, Time, Screen, Cursor and QualitySettings: plain values the game sets and reads
-// back (nothing is drawn); scenes and quitting go through EngineHost, and time advances one fixed step per frame.
+// back (nothing is drawn; the screen mode is kept in PlayerPrefs across runs); scenes and quitting go through
+// EngineHost, and time advances one fixed step per frame.
 using System;
 using System.IO;
 
@@ -97,8 +98,14 @@ namespace UnityEngine
         }
     }
 
+    // The screen mode (size and fullscreen) lives in PlayerPrefs, under the keys the engine keeps it under, so the
+    // mode set last is the one the next run starts in; the display runs at 60 Hz.
     public static class Screen
     {
+        const string WidthKey = "Screenmanager Resolution Width";
+        const string HeightKey = "Screenmanager Resolution Height";
+        const string FullscreenKey = "Screenmanager Is Fullscreen mode";
+
         static readonly Resolution[] modes =
         {
             new Resolution { width = 1280, height = 720, refreshRate = 60 },
@@ -106,16 +113,22 @@ namespace UnityEngine
             new Resolution { width = 1920, height = 1080, refreshRate = 60 }
         };
 
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static bool fullScreen { get; set; } = true;
+        public static int width { get { return PlayerPrefs.GetInt(WidthKey, 1920); } }
+        public static int height { get { return PlayerPrefs.GetInt(HeightKey, 1080); } }
+
+        public static bool fullScreen
+        {
+            get { return PlayerPrefs.GetInt(FullscreenKey, 1) != 0; }
+            set { PlayerPrefs.SetInt(FullscreenKey, value ? 1 : 0); }
+        }
+
         public static Resolution[] resolutions { get { return (Resolution[])modes.Clone(); } }
-        public static Resolution currentResolution { get { return modes[modes.Length - 1]; } }
+        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
-            Screen.width = width;
-            Screen.height = height;
+            PlayerPrefs.SetInt(WidthKey, width);
+            PlayerPrefs.SetInt(HeightKey, height);
             fullScreen = fullscreen;
         }
 

@@ -52,6 +52,20 @@ public class BootTests : BootSession
     }
 
     [Fact]
+    public void TheScreenModeAppliedInOptionsIsTheOneTheNextRunStartsIn()
+    {
+        string screen = Run("wait 3", "click OptionsButton", "click ResolutionButton", "click FullscreenButton", "click ApplyGraphicsButton");
+        Assert.DoesNotContain("ApplyGraphicsButton", screen);
+
+        Start();
+        screen = Run("wait 3", "click OptionsButton");
+
+        Assert.Contains("RESOLUTION: 1280x720@60hz", screen);
+        Assert.Contains("FullscreenToggle[off]", screen);
+        Assert.DoesNotContain("ApplyGraphicsButton", screen);
+    }
+
+    [Fact]
     public void ExitAsksFirstNoReturnsToTheMenuAndYesQuits()
     {
         string screen = Run("wait 3", "click ExitButton");
