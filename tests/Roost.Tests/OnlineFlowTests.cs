@@ -59,6 +59,24 @@ public class OnlineFlowTests : BootSession
     }
 
     [Fact]
+    public void ClicksAreInputSoTheInactivityLogoutComesOnlyTheTimeoutAfterTheLast()
+    {
+        string settings = File.ReadAllText(Path.Combine(BootData.FindDataFolder(), "RWBY.txt"));
+        File.WriteAllText("RWBY.txt", settings.Replace("InactivityTimeoutSeconds=300", "InactivityTimeoutSeconds=30"));
+        EngineHost.Reset();
+        Boot.Start();
+
+        string screen = Run("wait 3", "click PlayOnlineButton", "wait 10", "click PlayFriendsButton", "wait 10", "click BackButton", "wait 15");
+        Assert.IsType<GameState_PlayOnlineMenu>(ApplicationManager.Instance.State);
+        Assert.Contains("Photon: Connected", screen);
+
+        screen = Run("wait 20");
+
+        Assert.Contains("You were automatically logged out due to inactivity.", screen);
+        Assert.Contains("Photon: Disconnected", screen);
+    }
+
+    [Fact]
     public void DeveloperSoloGoesStraightIntoAPrivateMatch()
     {
         UseGameSetup("DeveloperSolo");

@@ -11,8 +11,9 @@ namespace UnityEngine
     public static class UIHost
     {
         // Clicks the first interactable Button (or other clickable Selectable, e.g. a Toggle) whose GameObject name,
-        // else whose child Text, matches: pointer enter, pointer down (selects it) and click, as a mouse click does.
-        // A parent CanvasGroup with blocksRaycasts off keeps the pointer from reaching it.
+        // else whose child Text, matches, as a mouse click does: pointer enter and pointer down (selects it) with the
+        // left mouse button down for one frame, then, if it is still there to take it, the click as the button is
+        // released. A parent CanvasGroup with blocksRaycasts off keeps the pointer from reaching it.
         public static bool ClickButton(string nameOrLabel)
         {
             Selectable target = Find(InScene<Selectable>().FindAll(s => s is IPointerClickHandler && s.IsInteractable() && Reachable(s)), nameOrLabel);
@@ -20,11 +21,23 @@ namespace UnityEngine
             {
                 return false;
             }
+            if (PressOn(target))
+            {
+                ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            }
+            return true;
+        }
+
+        // Pointer enter and down on the target with the left mouse button down, then that frame is run; true if the
+        // target is still active, interactable and reachable after it.
+        static bool PressOn(Selectable target)
+        {
             PointerEventData data = new PointerEventData(EventSystem.current);
             ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.pointerEnterHandler);
             ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.pointerDownHandler);
-            ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.pointerClickHandler);
-            return true;
+            EngineHost.TapKey(KeyCode.Mouse0);
+            EngineHost.Step();
+            return target != null && target.IsActive() && target.IsInteractable() && Reachable(target);
         }
 
         public static bool SetToggle(string nameOrLabel, bool isOn)
