@@ -1,6 +1,7 @@
 // The start: boots the game (see Boot) and reads typed lines from standard input, one command a line:
 //   click NAME       click the on-screen button (or toggle) of that name (the panel's field name, e.g. OptionsButton)
 //   type NAME TEXT   types TEXT into the input field NAME (e.g. the chat box's m_input) and presses Return
+//   drag NAME VALUE  drags the scrollbar NAME (e.g. MusicVolumeScrollbar) to VALUE, 0 to 1, as the mouse does
 //   teammate NAME CHARACTER   in a match, a second player NAME joins and plays CHARACTER (Weiss ...); no one steers it
 //   host NAME ROOM   a friend NAME opens a public pre-game lobby in room ROOM on the Photon server
 //   join ROOM        on the friends' games list, selects a friend's game in room ROOM
@@ -56,6 +57,7 @@ public static class Program
         string argument = words.Length > 1 ? words[1].Trim() : string.Empty;
         KeyCode key;
         float seconds;
+        float value;
         if (command == "quit")
         {
             return false;
@@ -77,6 +79,14 @@ public static class Program
             if (!UIHost.ClickButton(argument))
             {
                 output.WriteLine("No button '" + argument + "' on screen.");
+            }
+            EngineHost.Step();
+        }
+        else if (command == "drag" && argument.Split(' ').Length == 2 && float.TryParse(argument.Split(' ')[1], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+        {
+            if (!UIHost.DragScrollbar(argument.Split(' ')[0], value))
+            {
+                output.WriteLine("No scrollbar '" + argument.Split(' ')[0] + "' on screen.");
             }
             EngineHost.Step();
         }
@@ -119,7 +129,7 @@ public static class Program
         }
         else
         {
-            output.WriteLine("Commands: click NAME | type NAME TEXT | host NAME ROOM | join ROOM | teammate NAME CHARACTER | press KEY | hold KEY | release KEY | wait SECONDS | print | profile | quit");
+            output.WriteLine("Commands: click NAME | drag NAME VALUE | type NAME TEXT | host NAME ROOM | join ROOM | teammate NAME CHARACTER | press KEY | hold KEY | release KEY | wait SECONDS | print | profile | quit");
         }
         return true;
     }

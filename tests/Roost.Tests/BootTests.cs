@@ -36,8 +36,9 @@ public class BootTests : BootSession
     [Fact]
     public void AnOptionsChangeIsSavedInTheProfileAndShownAfterARestart()
     {
-        string screen = Run("wait 3", "click OptionsButton", "click SubtitlesButton", "click QualityButton", "click ApplyGraphicsButton", "wait 6");
+        string screen = Run("wait 3", "click OptionsButton", "click SubtitlesButton", "drag MusicVolumeScrollbar 0.3", "click QualityButton", "click ApplyGraphicsButton", "wait 6");
         Assert.Contains("SubtitlesToggle[on]", screen);
+        Assert.Contains("MusicVolumeScrollbar[0.30]", screen);
         Assert.Contains("QUALITY: BEAUTIFUL", screen);
         Assert.IsType<GameState_Settings>(ApplicationManager.Instance.State);
 
@@ -46,6 +47,7 @@ public class BootTests : BootSession
 
         Assert.IsType<GameState_Settings>(ApplicationManager.Instance.State);
         Assert.Contains("SubtitlesToggle[on]", screen);
+        Assert.Contains("MusicVolumeScrollbar[0.30]", screen);
         Assert.Contains("QUALITY: BEAUTIFUL", screen);
         Run("click BackButton");
         Assert.IsType<GameState_MainMenu>(ApplicationManager.Instance.State);

@@ -1,5 +1,5 @@
 // Stand-in host helper for Unity's UI (no Unity counterpart): lets the host program and tests act on the UI as a
-// player would (click a button, type into an input field, set a toggle), read what is on screen, and drive IMGUI
+// player would (click a button, drag a scrollbar, type into an input field, set a toggle), read what is on screen, and drive IMGUI
 // controls. Objects are searched in hierarchy order among active objects and enabled components.
 using System;
 using System.Collections.Generic;
@@ -24,6 +24,22 @@ namespace UnityEngine
             if (PressOn(target))
             {
                 ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            }
+            return true;
+        }
+
+        // Drags the handle of the first interactable Scrollbar whose GameObject name matches to that value, as the
+        // mouse does: pressed on it for one frame, then the value set, which sends onValueChanged.
+        public static bool DragScrollbar(string name, float value)
+        {
+            Scrollbar target = Find(InScene<Scrollbar>().FindAll(s => s.IsInteractable() && Reachable(s)), name);
+            if (target == null)
+            {
+                return false;
+            }
+            if (PressOn(target))
+            {
+                target.value = value;
             }
             return true;
         }
