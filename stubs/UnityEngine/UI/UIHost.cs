@@ -1,5 +1,5 @@
 // Stand-in host helper for Unity's UI (no Unity counterpart): lets the host program and tests act on the UI as a
-// player would (click a button, type into an input field, set a toggle), read what is on screen, and drive IMGUI
+// player would (click a button, drag a scrollbar, type into an input field, set a toggle), read what is on screen, and drive IMGUI
 // controls. Objects are searched in hierarchy order among active objects and enabled components.
 using System;
 using System.Collections.Generic;
@@ -11,8 +11,9 @@ namespace UnityEngine
     public static class UIHost
     {
         // Clicks the first interactable Button (or other clickable Selectable, e.g. a Toggle) whose GameObject name,
-        // else whose child Text, matches: pointer enter, pointer down (selects it) and click, as a mouse click does.
-        // A parent CanvasGroup with blocksRaycasts off keeps the pointer from reaching it.
+        // else whose child Text, matches, as a mouse click does: pointer enter and pointer down (selects it) with the
+        // left mouse button down for one frame, then, if it is still there to take it, the click as the button is
+        // released. A parent CanvasGroup with blocksRaycasts off keeps the pointer from reaching it.
         public static bool ClickButton(string nameOrLabel)
         {
             Selectable target = Find(InScene<Selectable>().FindAll(s => s is IPointerClickHandler && s.IsInteractable() && Reachable(s)), nameOrLabel);
@@ -20,11 +21,39 @@ namespace UnityEngine
             {
                 return false;
             }
+            if (PressOn(target))
+            {
+                ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            }
+            return true;
+        }
+
+        // Drags the handle of the first interactable Scrollbar whose GameObject name matches to that value, as the
+        // mouse does: pressed on it for one frame, then the value set, which sends onValueChanged.
+        public static bool DragScrollbar(string name, float value)
+        {
+            Scrollbar target = Find(InScene<Scrollbar>().FindAll(s => s.IsInteractable() && Reachable(s)), name);
+            if (target == null)
+            {
+                return false;
+            }
+            if (PressOn(target))
+            {
+                target.value = value;
+            }
+            return true;
+        }
+
+        // Pointer enter and down on the target with the left mouse button down, then that frame is run; true if the
+        // target is still active, interactable and reachable after it.
+        static bool PressOn(Selectable target)
+        {
             PointerEventData data = new PointerEventData(EventSystem.current);
             ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.pointerEnterHandler);
             ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.pointerDownHandler);
-            ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.pointerClickHandler);
-            return true;
+            EngineHost.TapKey(KeyCode.Mouse0);
+            EngineHost.Step();
+            return target != null && target.IsActive() && target.IsInteractable() && Reachable(target);
         }
 
         public static bool SetToggle(string nameOrLabel, bool isOn)
