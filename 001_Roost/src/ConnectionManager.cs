@@ -484,8 +484,7 @@ public class ConnectionManager : Singleton_MonoBehaviour<ConnectionManager>
             ++friendIndex;
         }
         
-        // With an empty list no query is sent and the in-progress flag is never cleared here.
-        // Later refreshes then stay blocked.
+        // With an empty list no query is sent; the in-progress flag is cleared below all the same.
         if (0 < friendsToFind.Length)
         {
             NetworkListener.PlayerListUpdateEvent onFriendListUpdated = delegate (IList<OnlineUserData> friendsList)
@@ -511,6 +510,7 @@ public class ConnectionManager : Singleton_MonoBehaviour<ConnectionManager>
             // delegate.
             Listener.event_FriendsListUpdated -= onFriendListUpdated;
         }
+        m_friendsListQueryInProgress = false;
 
 
         yield break;
