@@ -366,7 +366,8 @@ public static class BootMatch
                 {
                     if (array.GetValue(i) as Object == null)
                     {
-                        array.SetValue(Blank(type.GetElementType(), field.Name + i, owner), i);
+                        // A move's clips are numbered from 01, as the characters' code plays them by name ("ComboLand02").
+                        array.SetValue(Blank(type.GetElementType(), field.Name + (type == typeof(AnimationClip[]) ? (i + 1).ToString("00") : i.ToString()), owner), i);
                     }
                     Complete(array.GetValue(i), intoAssets);
                 }
