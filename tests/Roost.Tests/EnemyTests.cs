@@ -34,7 +34,7 @@ public class EnemyTests : BootSession
         Assert.Same(ruby, ((RWBYAI.CombatState)ai.State).Target);
 
         Run("wait 3");
-        Assert.True(ruby.Stats.m_stats.curHealth < ruby.Stats.m_stats.maxHealth);   // one of its attacks hit
+        Assert.True(ruby.Stats.m_stats.currentShield < ruby.Stats.m_stats.maxShield);   // one of its attacks hit (the shield first)
 
         string screen = Run("press Mouse0", "wait 0.4", "press Mouse0", "wait 0.4");
         Assert.True(beowolf.Stats.m_stats.curHealth < beowolf.Stats.m_stats.maxHealth);   // Ruby's combo hit it

@@ -53,7 +53,8 @@ public class LevelScriptTests : BootSession
     public void ABrokenCrateDropsAPickupThePlayerCollects()
     {
         PlayerCharacter ruby = GameManager.Instance.LocalPlayer;
-        Run("press X", "wait 1");   // the debug key: damage the player (no health comes back by itself)
+        Run("press X", "wait 1");   // the debug key: a hit (the shield takes it), which knocks her back from the crate
+        ruby.Stats.AddHealth(-30);
         int health = ruby.Stats.m_stats.curHealth;
 
         string screen = Run("press Mouse0", "wait 0.4", "press Mouse0", "wait 0.4", "press Mouse0", "wait 1");

@@ -120,6 +120,35 @@ public class PlayerCharacterTests
         Assert.True(ruby.Animation.IsPlaying(LandStep1));
     }
 
+    [Fact]
+    public void AHitTakesTheShieldBeforeHealth()
+    {
+        Ruby ruby = World.SpawnRuby();
+        ruby.Stats.m_stats.maxShield = ruby.Stats.m_stats.currentShield = 100;   // as the characters' prefab data give it
+        HitInfo bite = (HitInfo)EngineHost.MakeBlankAsset(typeof(HitInfo));
+        bite.ID = "Bite";
+        bite.baseDamage = 40;
+        bite.knockBack = 0f;
+        bite.PartialShieldHealthDamage = 5;
+        bite.NoShieldHealthDamage = 10;
+        GameManager.Instance.GameplayDatabase.HitInfo.SetData(new[] { bite });
+
+        ruby.Damage(ruby, bite);
+        EngineHost.Step();
+        Assert.Equal(60, ruby.Stats.m_stats.currentShield);
+        Assert.Equal(250, ruby.Stats.m_stats.curHealth);
+
+        ruby.Damage(ruby, bite);
+        ruby.Damage(ruby, bite);   // empties a part-full shield
+        EngineHost.Step();
+        Assert.True(ruby.Stats.ShieldDepeleted);
+        Assert.Equal(245, ruby.Stats.m_stats.curHealth);
+
+        ruby.Damage(ruby, bite);   // no shield left
+        EngineHost.Step();
+        Assert.Equal(235, ruby.Stats.m_stats.curHealth);
+    }
+
     /// <summary>
     /// The least of a level the player needs: the managers it calls (the application manager with
     /// input, a playing state and a blank database; the game manager with its effect managers; the
