@@ -28,19 +28,21 @@ public class ProgressionCurve : ScriptableObject
     }
 
     /// <summary>
-    /// Progress (0 to 1) from the current level's start to the next level's; 1 at the last level,
-    /// where both bounds are the last level's start.
+    /// Progress (0 to 1) from the current level's start to the next level's, with the experience gained since the
+    /// level's start and the experience the level spans (as the HUD shows them, e.g. 30/100); 1 at the last level,
+    /// which spans nothing.
     /// </summary>
-    public float GetProgress(int experience, out int levelStartExperience, out int nextLevelExperience)
+    public float GetProgress(int experience, out int levelExperience, out int levelSpan)
     {
         int level = GetLevel(experience);
-        levelStartExperience = ExperienceThresholds[level];
+        int levelStartExperience = ExperienceThresholds[level];
+        levelExperience = experience - levelStartExperience;
         if (level + 1 >= ExperienceThresholds.Length)
         {
-            nextLevelExperience = levelStartExperience;
+            levelSpan = 0;
             return 1f;
         }
-        nextLevelExperience = ExperienceThresholds[level + 1];
-        return Mathf.Clamp01((float)(experience - levelStartExperience) / (nextLevelExperience - levelStartExperience));
+        levelSpan = ExperienceThresholds[level + 1] - levelStartExperience;
+        return Mathf.Clamp01((float)levelExperience / levelSpan);
     }
 }

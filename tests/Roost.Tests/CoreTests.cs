@@ -202,23 +202,23 @@ public class CoreTests
 
     [Theory]
     [InlineData(0, 0, 0, 100, 0.0)]
-    [InlineData(50, 0, 0, 100, 0.5)]
-    [InlineData(100, 1, 100, 300, 0.0)]
-    [InlineData(200, 1, 100, 300, 0.5)]
-    [InlineData(300, 2, 300, 300, 1.0)]
-    [InlineData(5000, 2, 300, 300, 1.0)]
-    public void ProgressionCurveGivesLevelAndProgressWithinIt(int experience, int level, int levelStart, int nextLevel, double progress)
+    [InlineData(50, 0, 50, 100, 0.5)]
+    [InlineData(100, 1, 0, 200, 0.0)]
+    [InlineData(200, 1, 100, 200, 0.5)]
+    [InlineData(300, 2, 0, 0, 1.0)]
+    [InlineData(5000, 2, 4700, 0, 1.0)]
+    public void ProgressionCurveGivesLevelAndProgressWithinIt(int experience, int level, int levelExperience, int levelSpan, double progress)
     {
         EngineHost.Reset();
         ProgressionCurve curve = ScriptableObject.CreateInstance<ProgressionCurve>();
         curve.ExperienceThresholds = new int[] { 0, 100, 300 };
 
-        int start;
-        int next;
-        Assert.Equal(progress, curve.GetProgress(experience, out start, out next), 3);
+        int gained;
+        int span;
+        Assert.Equal(progress, curve.GetProgress(experience, out gained, out span), 3);
         Assert.Equal(level, curve.GetLevel(experience));
-        Assert.Equal(levelStart, start);
-        Assert.Equal(nextLevel, next);
+        Assert.Equal(levelExperience, gained);
+        Assert.Equal(levelSpan, span);
         Assert.Equal(3, curve.MaxLevel);
     }
 

@@ -245,6 +245,22 @@ public class GameplayTests
     Assert.Equal(30f, GameManager.Instance.LocalPlayer.transform.position.z, 1);
   }
 
+  [Fact]
+  public void TheHUDShowsTheExperienceGainedWithinTheLevel()
+  {
+    StartMatch(() => TestWorld.Database.DefaultProgressionCurve.ExperienceThresholds = new int[] { 0, 100, 250, 450 });
+    HUDPanel hud = Object.FindObjectOfType<HUDPanel>();
+
+    TestWorld.LocalPlayerData.Transient.Experience = 30;
+    EngineHost.Step();
+    Assert.Equal("EXPERIENCE (30/100)", hud.ExperienceLabel.text);
+
+    TestWorld.LocalPlayerData.Transient.Experience = 160;
+    EngineHost.Step();
+    Assert.Equal("EXPERIENCE (60/150)", hud.ExperienceLabel.text);
+    Assert.Equal("LEVEL 2", hud.LevelLabel.text);
+  }
+
   // ---- level scripting (TriggeredAction) ----
 
   [Fact]
