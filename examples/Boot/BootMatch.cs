@@ -19,6 +19,7 @@ using Object = UnityEngine.Object;
 public static class BootMatch
 {
     const int SkillNodesPerRow = 5;   // MicroprogressionController's kColumnWidth
+    const float SkillNodeSpacing = 60f;
     const int ArtSlots = 10;          // an empty list of clips, sounds or effect points gets this many blanks (moves index them)
 
     static readonly HashSet<object> s_filled = new HashSet<object>();
@@ -132,6 +133,13 @@ public static class BootMatch
         foreach (MicroprogressionColumn column in panels.MicroprogressionOverlay.Columns)
         {
             Slots(column, "NodeTransforms", rows * SkillNodesPerRow, i => "Node" + i);
+            // The columns stand side by side, each with its node slots in rows of five, so the arrow keys move
+            // from node to node.
+            column.transform.localPosition = new Vector3(Array.IndexOf(panels.MicroprogressionOverlay.Columns, column) * (SkillNodesPerRow + 1) * SkillNodeSpacing, 0f, 0f);
+            for (int i = 0; i < column.NodeTransforms.Length; i++)
+            {
+                column.NodeTransforms[i].localPosition = new Vector3(i % SkillNodesPerRow * SkillNodeSpacing, -(i / SkillNodesPerRow) * SkillNodeSpacing, 0f);
+            }
         }
         foreach (FieldInfo field in typeof(PanelDatabase).GetFields().Where(field => typeof(Panel).IsAssignableFrom(field.FieldType)))
         {
