@@ -157,6 +157,10 @@ public static class BootMatch
 
         Group(panels.HUDPanel);
         Group(panels.MicroprogressionOverlay);
+        // The HUD's knocked-out message (with its respawn countdown) and damage vignette start off: the game shows them
+        // when the player is down or hit.
+        panels.HUDPanel.KOdMessaage.SetActive(false);
+        panels.HUDPanel.DamagedVignette.gameObject.SetActive(false);
 
         // The world UI's widgets are prefabs of their own, instantiated per target.
         foreach (FieldInfo field in typeof(WorldUI).GetFields())
