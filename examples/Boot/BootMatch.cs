@@ -104,6 +104,9 @@ public static class BootMatch
             if (playerScript != null)
             {
                 Boot.Set(playerScript, "m_inputCurve", new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)));
+                // The rig's root bone, which the camera follows, is turned 90 degrees from the character, as RWBYCamera
+                // expects: the camera starts behind the character.
+                ((PlayerCharacter)prefab).HardPoints.rootBone.localRotation = Quaternion.Euler(0f, 90f, 0f);
             }
         }
     }

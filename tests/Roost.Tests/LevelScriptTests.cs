@@ -43,7 +43,7 @@ public class LevelScriptTests : BootSession
     {
         Assert.DoesNotContain(GameManager.Instance.Entities, entity => entity is Beowolf);
 
-        Run("hold W", "wait 1", "release W", "wait 0.5");   // through the trigger at x = -12
+        Run("hold W", "wait 1", "release W", "wait 0.5");   // through the trigger at z = 9
 
         Assert.True(Action<NavigationPointAction>("NavigationOn").IsComplete());   // passed the navigation point on the way
         Assert.Contains(GameManager.Instance.Entities, entity => entity is Beowolf && entity.IsAlive);
@@ -60,7 +60,7 @@ public class LevelScriptTests : BootSession
         Assert.Contains("<Crate> at (-3.0, 0.0, 2.5) health 0/40 DEAD", screen);
         Assert.Contains("<HealthPickup(Clone)>", screen);
 
-        screen = Run("hold D", "wait 0.3", "release D", "wait 0.2");
+        screen = Run("hold W", "wait 0.3", "release W", "wait 0.2");
         Assert.DoesNotContain("<HealthPickup(Clone)>", screen);
         Assert.True(health < ruby.Stats.m_stats.maxHealth);
         Assert.Equal(Mathf.Min(health + 25, ruby.Stats.m_stats.maxHealth), ruby.Stats.m_stats.curHealth);   // HealthSmall gives 25
