@@ -7,7 +7,8 @@
 // JSON number, string, bool, array or object as in GameplayDatabase.json; "@Name" is that level object (or an object
 // of the placeholder scene, e.g. "@EnemySpawnPoint0"): its GameObject, Transform or component of the field's type.
 // Another string names a database asset for an asset field, and for a component or GameObject field a prefab: the
-// database's prefab of that name (e.g. "Beowolf", the entity) or else a placeholder prefab of that component type.
+// database's prefab of that name (e.g. "Beowolf", the entity) or else a placeholder prefab of that component type; for
+// an AnimationClip, a blank clip of that name (missing art).
 // The component name "LevelData" sets fields of the scene's LevelData (e.g. its checkpoints' actions). "Prefab": true
 // makes the object a prefab of the level (kept inactive, "@Name" refers to it; Instantiate makes active copies).
 using System;
@@ -133,6 +134,12 @@ public static class BootLevel
             else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 found = Prefab(type, name);
+            }
+            else if (type == typeof(AnimationClip))
+            {
+                // Missing art: a blank clip of that name (e.g. a door's opening).
+                found = (Object)EngineHost.MakeBlankAsset(type);
+                found.name = name;
             }
             else
             {
