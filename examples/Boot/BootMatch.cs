@@ -18,6 +18,7 @@ using Object = UnityEngine.Object;
 public static class BootMatch
 {
     const int SkillNodesPerRow = 5;   // MicroprogressionController's kColumnWidth
+    const float SkillNodeSpacing = 60f;
     const int ArtSlots = 10;          // an empty list of clips, sounds or effect points gets this many blanks (moves index them)
 
     static readonly HashSet<object> s_filled = new HashSet<object>();
@@ -102,6 +103,9 @@ public static class BootMatch
             if (playerScript != null)
             {
                 Boot.Set(playerScript, "m_inputCurve", new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)));
+                // The rig's root bone, which the camera follows, is turned 90 degrees from the character, as RWBYCamera
+                // expects: the camera starts behind the character.
+                ((PlayerCharacter)prefab).HardPoints.rootBone.localRotation = Quaternion.Euler(0f, 90f, 0f);
             }
         }
     }
@@ -131,6 +135,13 @@ public static class BootMatch
         foreach (MicroprogressionColumn column in panels.MicroprogressionOverlay.Columns)
         {
             Slots(column, "NodeTransforms", rows * SkillNodesPerRow, i => "Node" + i);
+            // The columns stand side by side, each with its node slots in rows of five, so the arrow keys move
+            // from node to node.
+            column.transform.localPosition = new Vector3(Array.IndexOf(panels.MicroprogressionOverlay.Columns, column) * (SkillNodesPerRow + 1) * SkillNodeSpacing, 0f, 0f);
+            for (int i = 0; i < column.NodeTransforms.Length; i++)
+            {
+                column.NodeTransforms[i].localPosition = new Vector3(i % SkillNodesPerRow * SkillNodeSpacing, -(i / SkillNodesPerRow) * SkillNodeSpacing, 0f);
+            }
         }
         foreach (FieldInfo field in typeof(PanelDatabase).GetFields().Where(field => typeof(Panel).IsAssignableFrom(field.FieldType)))
         {
@@ -148,6 +159,10 @@ public static class BootMatch
 
         Group(panels.HUDPanel);
         Group(panels.MicroprogressionOverlay);
+        // The HUD's knocked-out message (with its respawn countdown) and damage vignette start off: the game shows them
+        // when the player is down or hit.
+        panels.HUDPanel.KOdMessaage.SetActive(false);
+        panels.HUDPanel.DamagedVignette.gameObject.SetActive(false);
 
         // The world UI's widgets are prefabs of their own, instantiated per target.
         foreach (FieldInfo field in typeof(WorldUI).GetFields())
