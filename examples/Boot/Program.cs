@@ -11,7 +11,7 @@
 //   print            the screen: visible panels with their active parts, then the visible texts
 //   profile          the player profile: its stats and unlocked achievements (kept in cloud/ across runs)
 //   quit             end (also when the input ends, or when the game quits)
-// Game time advances only by the commands (a frame after each), so a script of lines runs the same way every time.
+// Game time advances only by the commands (a frame after each, two after a click), so a script of lines runs the same way every time.
 // The game's files (profile, PlayerPrefs, cloud) go to the working folder, set to the user's data folder "Roost".
 using System;
 using System.Collections.Generic;
