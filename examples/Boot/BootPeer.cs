@@ -1,7 +1,8 @@
 // The other players' copies of the game, for Boot's commands: each sends only what that player's copy would send.
 // A friend (host NAME ROOM) opens a pre-game lobby on the Photon server as its room's master, is a Steam friend of the
 // local user with the rich presence its SteamInterface sets, and while the local player is in its room sends its
-// GameData (its slots filled as its ApplicationManager fills them) through the game's GameData.OnPhotonSerializeView.
+// GameData (its slots filled as its ApplicationManager fills them) through the game's GameData.OnPhotonSerializeView;
+// it starts the match (start NAME): the local player loads the level and chooses, as its GameMode tells it.
 // A teammate (teammate NAME CHARACTER) joins the local player's match and answers what the master sends it: it loads
 // each level it is told to load, chooses its character when asked, falls (down NAME) and gets up when revived. Either
 // leaves its room (leave NAME).
@@ -27,11 +28,7 @@ public class BootPeer : MonoBehaviour
     // game's lobby; its rich presence tells its room, as its SteamInterface sets it in a room (no Photon lobby name).
     public static string Host(string name, string room)
     {
-        ConnectionManager.CustomRoomProperties properties = new ConnectionManager.CustomRoomProperties();
-        properties.Privacy = ConnectionManager.RoomPrivacy.Public;
-        properties.Status = ConnectionManager.GameStatus.Lobby;
-        properties.LevelDefinition = ApplicationManager.Instance.GetInitialLevelDefinition();
-        RoomOptions options = new RoomOptions() { maxPlayers = (byte)GlobalSettings.MaxPlayersInRoom, customRoomProperties = properties.GetCustomRoomPropertyHashtable() };
+        RoomOptions options = new RoomOptions() { maxPlayers = (byte)GlobalSettings.MaxPlayersInRoom, customRoomProperties = RoomProperties(ConnectionManager.GameStatus.Lobby) };
         options.customRoomPropertiesForLobby = options.customRoomProperties.Keys.Cast<string>().ToArray();
         if (Find(name) != null)
         {
@@ -47,6 +44,37 @@ public class BootPeer : MonoBehaviour
         friend.m_steamID = SteamFriends.SimulateFriend(name);
         friend.SetPresence("RWBY", room, ConnectionManager.GameStatus.Lobby.ToString(), "1/" + GlobalSettings.MaxPlayersInRoom);
         return null;
+    }
+
+    // The friend, master of the lobby the local player is in, starts the match as its GameMode does: it publishes the
+    // room's status, then tells the other players to load the level; it spawns no one, so the match goes on once the
+    // local copy takes over (leave NAME).
+    public static string StartMatch(string name)
+    {
+        BootPeer friend = Find(name);
+        if (friend == null || friend.m_data == null || PhotonNetwork.masterClient != friend.m_player || !ConnectionManager.Instance.InPreGameLobby)
+        {
+            return "No lobby of " + name + " to start.";
+        }
+        PhotonNetwork.room.SetCustomProperties(RoomProperties(ConnectionManager.GameStatus.InProgress_NotJoinable));
+        friend.SetPresence("RWBY", PhotonNetwork.room.name, ConnectionManager.GameStatus.InProgress_NotJoinable.ToString(), PhotonNetwork.room.playerCount + "/" + GlobalSettings.MaxPlayersInRoom);
+        friend.Tell(typeof(GameState_Load));
+        return null;
+    }
+
+    static ExitGames.Client.Photon.Hashtable RoomProperties(ConnectionManager.GameStatus status)
+    {
+        ConnectionManager.CustomRoomProperties properties = new ConnectionManager.CustomRoomProperties();
+        properties.Privacy = ConnectionManager.RoomPrivacy.Public;
+        properties.Status = status;
+        properties.LevelDefinition = ApplicationManager.Instance.GetInitialLevelDefinition();
+        return properties.GetCustomRoomPropertyHashtable();
+    }
+
+    // The master's ChangeState_RPC to the local player.
+    void Tell(System.Type state)
+    {
+        PhotonNetwork.SimulateRemoteRpc(m_player, ApplicationManager.Instance.GetComponent<PhotonView>(), "ChangeState_RPC", GameState.GetSerializationTypeID(state));
     }
 
     // A second player joins the match; its character spawns once its copy has loaded the level and chosen.
@@ -149,11 +177,22 @@ public class BootPeer : MonoBehaviour
         PhotonNetwork.SimulateRemoteSerialize(m_player, ApplicationManager.Instance.GetComponent<PhotonView>(), stream.ToArray());
     }
 
-    // A teammate's copy answers the master: told to load a level (or to take over one) it reports it loaded, told to
+    // A friend's copy, as master, records the local player's level loaded and character chosen. A teammate's copy
+    // answers the master: told to load a level (or to take over one) it reports it loaded, told to
     // choose it chooses its character, revived it gets up where it fell (GameState_Main.RevivePlayer's respawn).
     static void Receive(PhotonPlayer to, PhotonView view, string method, object[] args)
     {
         BootPeer peer = FindObjectsOfType<BootPeer>().FirstOrDefault(candidate => candidate.m_player == to);
+        PlayerData sender = peer != null && peer.m_data != null && args.Length > 0 && args[0] is int ? peer.m_data.GetPlayerDataFromPhotonPlayerID((int)args[0]) : null;
+        if (sender != null && method == "SignalGameLoadedAndReady_RPC")
+        {
+            sender.LoadedAndReady = true;   // a friend's copy, as master, records it and has the player choose
+            peer.Tell(typeof(GameState_CharacterSelection));
+        }
+        else if (sender != null && method == "SelectCharacterDefinition_RPC")
+        {
+            sender.CharacterDefinitionID = (string)args[1];
+        }
         if (peer == null || peer.m_character == null)
         {
             return;

@@ -4,6 +4,7 @@
 //   drag NAME VALUE  drags the scrollbar NAME (e.g. MusicVolumeScrollbar) to VALUE, 0 to 1, as the mouse does
 //   teammate NAME CHARACTER   in a match, a second player NAME joins and plays CHARACTER (Weiss ...); no one steers it
 //   host NAME ROOM   a Steam friend NAME opens a public pre-game lobby in room ROOM on the Photon server
+//   start NAME       the friend NAME, master of your lobby, starts the match
 //   down NAME        the player NAME's character falls        leave NAME   the player NAME leaves its room
 //   press KEY        key down for one frame (a UnityEngine.KeyCode name: Escape, Return, W, Mouse0 ...)
 //   hold KEY         key down until released          release KEY   key up
@@ -98,11 +99,11 @@ public static class Program
             }
             EngineHost.Run(2);
         }
-        else if ((command == "host" || command == "teammate") && argument.Split(' ').Length == 2 || (command == "down" || command == "leave") && argument.Length > 0)
+        else if ((command == "host" || command == "teammate") && argument.Split(' ').Length == 2 || (command == "down" || command == "leave" || command == "start") && argument.Length > 0)
         {
             string[] names = argument.Split(' ');
             string problem = command == "host" ? BootPeer.Host(names[0], names[1]) : command == "teammate" ? BootPeer.Teammate(names[0], names[1])
-                : command == "down" ? BootPeer.Down(argument) : BootPeer.Leave(argument);
+                : command == "down" ? BootPeer.Down(argument) : command == "start" ? BootPeer.StartMatch(argument) : BootPeer.Leave(argument);
             if (problem != null)
             {
                 output.WriteLine(problem);
@@ -118,7 +119,7 @@ public static class Program
         }
         else
         {
-            output.WriteLine("Commands: click NAME | drag NAME VALUE | type NAME TEXT | host NAME ROOM | teammate NAME CHARACTER | down NAME | leave NAME | press KEY | hold KEY | release KEY | wait SECONDS | print | profile | quit");
+            output.WriteLine("Commands: click NAME | drag NAME VALUE | type NAME TEXT | host NAME ROOM | teammate NAME CHARACTER | start NAME | down NAME | leave NAME | press KEY | hold KEY | release KEY | wait SECONDS | print | profile | quit");
         }
         return true;
     }
