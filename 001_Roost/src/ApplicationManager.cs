@@ -313,6 +313,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
       {
         playerData.ValidPlayer = true;
         playerData.PhotonPlayerID = newPlayer.ID;
+        playerData.Transient = new PlayerData.TransientData(); // the starting experience and skill points as read at start
         Singleton_MonoBehaviour<GameManager>.Instance.ShowTitleMessage("PLAYER CONNECTED", String.Format("{0} has joined the fight.", playerData.DisplayName));
       }
       else

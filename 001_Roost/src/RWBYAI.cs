@@ -53,13 +53,14 @@ public class RWBYAI : BaseCharacterController
       m_enemySpotted = enemySpotted;
     }
 
-    public override void Enter()
-    {
-      m_ai.m_base.Target = null;
-    }
-
     public override void Update()
     {
+      // An attack still running keeps its target until it ends.
+      if (!m_ai.m_base.InAction)
+      {
+        m_ai.m_base.Target = null;
+      }
+
       // The callback hands the AI back to the manager, which gives it its next state.
       if (m_done)
       {

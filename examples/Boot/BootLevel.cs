@@ -58,7 +58,9 @@ public static class BootLevel
             {
                 go.layer = LayerMask.NameToLayer((string)spec["Layer"]);
             }
-            foreach (JProperty component in ((JObject)spec["Components"] ?? new JObject()).Properties())
+            // A prefab holds its components at once: the engine's (a collider) are added first, so a script's
+            // [RequireComponent] finds them and adds no blank one.
+            foreach (JProperty component in ((JObject)spec["Components"] ?? new JObject()).Properties().OrderBy(component => level.GameType(component.Name).Assembly != typeof(Collider).Assembly))
             {
                 Type type = level.GameType(component.Name);
                 Component target = type == typeof(LevelData) ? Object.FindObjectOfType<LevelData>() : go.GetComponent(type) ?? go.AddComponent(type);

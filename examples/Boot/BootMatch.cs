@@ -159,6 +159,10 @@ public static class BootMatch
 
         Group(panels.HUDPanel);
         Group(panels.MicroprogressionOverlay);
+        // The skill overlay selects its own nodes (the last one, or the first); a blank FirstSelected would stand among
+        // them, where the arrow keys could move to it.
+        Object.DestroyImmediate(panels.MicroprogressionOverlay.FirstSelected.gameObject);
+        panels.MicroprogressionOverlay.FirstSelected = null;
         // The HUD's knocked-out message (with its respawn countdown) and damage vignette start off: the game shows them
         // when the player is down or hit.
         panels.HUDPanel.KOdMessaage.SetActive(false);

@@ -80,6 +80,32 @@ public class MatchTests : BootSession
     }
 
     [Fact]
+    public void TheSkillOverlaysArrowKeysLeadBackToTheFirstColumnsNode()
+    {
+        Run("wait 3", "click Weiss", "wait 1", "press L", "wait 0.2", "press L", "wait 0.2", "press L", "wait 0.2", "press C", "wait 0.5");
+        Assert.Contains("Wide Nova", Run("press RightArrow", "wait 0.2"));
+
+        string screen = Run("press LeftArrow", "wait 0.2", "press Return", "wait 0.3");
+
+        Assert.Contains("POINTS: 1", screen);
+        Assert.Contains("WeissSharpBarrage", LocalPlayerData.Transient.PurchasedCharacterUpgrades);
+    }
+
+    [Fact]
+    public void TheStartingExperienceAndSkillPointsSettingsApplyInADeveloperStart()
+    {
+        File.AppendAllText("RWBY.txt", "\nStartingExperience=130\nStartingSkillPoints=2\n");
+        EngineHost.Reset();
+        Boot.Start();
+
+        string screen = Run("wait 3", "click Ruby", "wait 1");
+
+        Assert.Contains("LEVEL 2", screen);
+        Assert.Contains("EXPERIENCE (30/150)", screen);
+        Assert.Equal(2, LocalPlayerData.Transient.SkillPoints);
+    }
+
+    [Fact]
     public void HoldingInteractBesideAFallenTeammateRevivesIt()
     {
         Run("wait 3", "click Ruby", "wait 1", "teammate Ann Weiss", "wait 1", "down Ann", "wait 0.5");
