@@ -231,7 +231,7 @@ public abstract class BaseCharacter : BaseEntity
             // Make sure m_isGrounded will stop resetting gravity if the collision flags suddenly disappear. This should stop the player
             // from "climbing" onto ceilings, because when that happens the character controller loses its collisions flags while 
             // CapsuleCast is still detecting the terrain.
-            m_isGrounded = m_characterController.collisionFlags == CollisionFlags.Below;
+            m_isGrounded = (m_characterController.collisionFlags & CollisionFlags.Below) != 0;
             if (m_isGrounded)
                 m_gravity = -10.0F;
         }
@@ -435,7 +435,7 @@ public abstract class BaseCharacter : BaseEntity
                     }
                     else if (m_characterMods.CanBeSmashed && hitInfo.isSmash && CurrentHitState == HitState.None)
                     {
-                        StartCoroutine(Smash());
+                        StartCoroutine("Smash");
                     }
                     else
                     {
@@ -661,8 +661,7 @@ public abstract class BaseCharacter : BaseEntity
 
     private void StopCoroutines()
     {
-        // Only the string-started Smash can be stopped by name; Smash is started from an
-        // IEnumerator elsewhere.
+        // Only a coroutine started by name can be stopped by name, so Smash is started by name.
         StopCoroutine("Smash");
     }
     #endregion
@@ -738,8 +737,7 @@ public abstract class BaseCharacter : BaseEntity
 
     public static List<BaseEntity> GetTargetsInRadius(BaseEntity attacker, Vector3 spherePosition, float radius)
     {
-        // Every collider in the sphere is checked, so an entity with several colliders may be
-        // listed and damaged more than once.
+        // Every collider in the sphere is checked; an entity with several colliders is listed once.
         Collider[] colliders = Physics.OverlapSphere(spherePosition, radius);
         List<BaseEntity> entities = new List<BaseEntity>();
 
@@ -747,7 +745,7 @@ public abstract class BaseCharacter : BaseEntity
         {
             // Check if the colliding object is a BaseEntity that is hostile and vulnerable
             BaseEntity target = col.gameObject.GetComponent<BaseEntity>();
-            if (target != null && attacker.IsHostileTowards(target) && target.IsVulnerableToAttack())
+            if (target != null && !entities.Contains(target) && attacker.IsHostileTowards(target) && target.IsVulnerableToAttack())
             {
                 // All checks have succeeded, mark this enemy to be hit.
                 entities.Add(target);

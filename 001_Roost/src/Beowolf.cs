@@ -204,7 +204,7 @@ public class Beowolf : GrimmCharacter
         // A negative push moves the character backward during the spin.
         Push(PushState.Forward, -35f);
         m_gravity = 10f;
-        m_canLand = true;
+        m_canLand = false;
 
         yield return new WaitForSeconds(0.2f);
         Push(PushState.Forward, -5f);

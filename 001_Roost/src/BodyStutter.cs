@@ -30,5 +30,10 @@ public class BodyStutter : MonoBehaviour
 			yield return new WaitForEndOfFrame();
 			timer += Time.deltaTime;
 		}
+
+		// The pulse ends at full size.
+		var endScale = transform.localScale;
+		endScale.x = endScale.y = 1f;
+		transform.localScale = endScale;
 	}
 }

@@ -198,7 +198,6 @@ public class CharacterFX : EntityComponent<BaseEntity>
             material.SetColor(MaterialProperty_OverlayColor,
                 Color.Lerp(curColor, color, timer / FlashTime));
             yield return new WaitForEndOfFrame();
-            timer += Time.deltaTime;
         }
     }
     

@@ -23,7 +23,7 @@ public class CharacterMessageAction : TriggeredAction
             {
                 // Interrupt only applies to the first message; the later ones queue after it. Null
                 // entries are skipped and add no time.
-                GameManager.Instance.ShowCharacterMessage(message, m_interrupt && message == m_messages.First());
+                GameManager.Instance.ShowCharacterMessage(message, m_interrupt && message == m_messages.First(item => item != null));
                 waitDurationSeconds += message.LengthSeconds;
             }
         }

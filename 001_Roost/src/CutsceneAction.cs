@@ -19,7 +19,7 @@ public class CutsceneAction : TriggeredAction
     }
 
     /// <summary>
-    /// Complete is never called, so other actions waiting on this one do not move on.
+    /// Completes once the cutscene is over, so the actions waiting on this one move on.
     /// </summary>
     System.Collections.IEnumerator DoCutscene()
     {
@@ -34,5 +34,6 @@ public class CutsceneAction : TriggeredAction
 
         // Transition everyone back to the real world camera.
         GameManager.Instance.GameData.CutsceneTransformViewID = -1;
+        Complete();
     }
 }

@@ -33,6 +33,12 @@ public class GameChallengeBoss : GameChallenge
         Debug.Assert(gameData != null);
         gameData.ShowBossUI = false;
 
+        m_bossChallengeAction.BossSpawner.event_EntitySpawned -= OnBossSpawned;
+        if (m_bossEntity != null)
+        {
+            m_bossEntity.event_OnKilled -= OnBossDefeated;
+        }
+
         base.CleanUp();
     }
 

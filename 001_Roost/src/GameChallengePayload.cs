@@ -159,7 +159,7 @@ public class GameChallengePayload : GameChallenge
         // segments), index 2 and 0.5 between gives 2.5 / 4 = 62.5%.
         gameData.PayloadProgress = Mathf.Clamp01(((float)m_trackPointIndex + percentCompletedBetweenPoints) / (m_payloadChallengeAction.TrackPoints.Length - 1));
         string progressString = String.Format("PROGRESS {0:#00}%", gameData.PayloadProgress * 100.0f);
-        string fuelString = "FUEL: " + (m_fuelSupply > 0 ? m_fuelSupply.ToString("###") : "EMPTY");
+        string fuelString = "FUEL: " + (m_fuelSupply > 0 ? m_fuelSupply.ToString("##0") : "EMPTY");
         gameData.PayloadLabel = progressString + " " + fuelString;
     }
 

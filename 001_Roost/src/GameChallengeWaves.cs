@@ -16,6 +16,10 @@ public class GameChallengeWaves : GameChallenge
     /// Per-player score at wave start, used to find the wave MVP.
     /// </summary>
     private Dictionary<PlayerData, int> m_scoreAtWaveStart = new Dictionary<PlayerData, int>();
+    /// <summary>
+    /// The spawned handlers added for the current wave, removed when the next wave starts.
+    /// </summary>
+    private List<KeyValuePair<Spawner, System.Action<BaseEntity>>> m_spawnedHandlers = new List<KeyValuePair<Spawner, System.Action<BaseEntity>>>();
 
 
     public GameChallengeWaves(GameMode gameMode, WaveChallengeAction waveChallengeAction)
@@ -78,8 +82,8 @@ public class GameChallengeWaves : GameChallenge
                 }
             }
 
-            // Unlike the loop above, this does not skip null encounters.
-            while (waveDefinition.Encounters.Any(encounter => !encounter.IsComplete()))
+            // As in the loop above, null encounters are skipped.
+            while (waveDefinition.Encounters.Any(encounter => encounter != null && !encounter.IsComplete()))
             {
                 yield return new WaitForEndOfFrame();
             }
@@ -89,9 +93,9 @@ public class GameChallengeWaves : GameChallenge
                 waveDefinition.OnWaveComplete.Activate(null);
             }
 
-            // No delay after the last wave; this compares the wave reference, so a repeated
-            // definition would also skip its delay.
-            if (m_waveChallengeAction.Waves.LastOrDefault() != waveDefinition)
+            // No delay after the last wave; this compares the wave's index, so a repeated
+            // definition keeps its delay.
+            if (m_currentWave != m_waveChallengeAction.Waves.Length - 1)
             {
                 yield return new WaitForSeconds(m_waveChallengeAction.TimeBetweenWavesSeconds);
             }
@@ -109,6 +113,11 @@ public class GameChallengeWaves : GameChallenge
     {
         m_totalEnemiesInWave = 0;
         m_enemiesDefeatedInWave = 0;
+        foreach (KeyValuePair<Spawner, System.Action<BaseEntity>> handler in m_spawnedHandlers)
+        {
+            handler.Key.event_EntitySpawned -= handler.Value;
+        }
+        m_spawnedHandlers.Clear();
         foreach (Encounter encounter in encounters.Where(item => item != null))
         {
             Debug.Assert(encounter != null);
@@ -116,13 +125,15 @@ public class GameChallengeWaves : GameChallenge
             {
                 Debug.Assert(spawner != null);
                 m_totalEnemiesInWave++;
-                spawner.event_EntitySpawned += delegate(BaseEntity spawnedEntity)
+                System.Action<BaseEntity> onSpawned = delegate(BaseEntity spawnedEntity)
                 {
                     spawnedEntity.event_OnKilled += delegate(BaseEntity victim, BaseEntity attacker, HitInfo hitInfo) 
                     {
                         m_enemiesDefeatedInWave++; 
                     };
                 };
+                spawner.event_EntitySpawned += onSpawned;
+                m_spawnedHandlers.Add(new KeyValuePair<Spawner, System.Action<BaseEntity>>(spawner, onSpawned));
             }
         }
     }

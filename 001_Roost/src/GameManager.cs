@@ -307,14 +307,16 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
         Debug.Assert(entity != null);
         Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
 
-        // Cache the entity view ID
+        // Cache the entity view ID, and its hit points' ones
         var viewID = entity.photonView.viewID;
+        var hitPointViewIDs = entity.HitPoints.Select(hitPoint => hitPoint.photonView.viewID).ToList();
 
         // Destroys the entity on the server (and all clients), and the ViewID will be un-allocated
         PhotonNetwork.Destroy(entity.gameObject);
 
-        // Remove the view lock on this ID
+        // Remove the view lock on these IDs
         PhotonNetwork.UnAllocateViewID(viewID);
+        hitPointViewIDs.ForEach(PhotonNetwork.UnAllocateViewID);
     }
 
     void RegisterHitPoints(BaseEntity entity)

@@ -576,6 +576,10 @@ public class GameState_Main : GameState
 
         Singleton_MonoBehaviour<UIManager>.Instance.DestroyPanel(m_hudPanel);
         this.CancelCharacterMessage();
+        if (this.InCutscene)
+        {
+            CancelCutscene();
+        }
 
         m_characterMessageCoroutineKeeper.Release();
         m_characterMessageCoroutineKeeper = null;

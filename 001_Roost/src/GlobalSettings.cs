@@ -172,7 +172,7 @@ public static class GlobalSettings
     static float ParseFloat(string key, float defaultValue)
     {
         float result;
-        if (float.TryParse(Config.FindGlobal(key), out result))
+        if (float.TryParse(Config.FindGlobal(key), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result))
         {
             return result;
         }

@@ -132,7 +132,7 @@ public class InGameMenuPanelController : PanelController
     {
         base.UpdateController();
 
-        // While a child screen is open it gets the input exclusively; Menu and MenuClose are not
+        // While a child screen or the exit prompt is open it gets the input exclusively; Menu is not
         // read here.
         if (m_settingsController != null)
         {
@@ -142,7 +142,7 @@ public class InGameMenuPanelController : PanelController
         {
             m_helpMenuController.Update();
         }
-        else if (ApplicationManager.Instance.PlayerInput.Menu.WasPressed)
+        else if (m_yesNoPrompt == null && ApplicationManager.Instance.PlayerInput.Menu.WasPressed)
         {
             // Opening also requires the owner's permission; closing through Menu is always
             // allowed.

@@ -19,10 +19,9 @@ public class LightFade : MonoBehaviour {
         while (!timer.HasElapsed)
         {
             light.intensity = Mathf.Lerp(startIntensity, 0.00F, timer.Progress01);
-            // Intensity stays just above zero when the timer elapses, as the loop exits before
-            // writing the final value.
             yield return new WaitForEndOfFrame();
         }
+        light.intensity = 0.00F;
     }
 	
 }

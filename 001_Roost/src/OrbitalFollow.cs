@@ -52,15 +52,11 @@ public class OrbitalFollow : MonoBehaviour
         transform.rotation = Quaternion.RotateTowards(transform.rotation, targetRotation, rotateSpeed * Time.deltaTime);
         transform.Translate(Vector3.forward * moveSpeed * Time.deltaTime);
 
-        // The sideways drift applies only while accurateInTime is positive; the countdown runs
-        // only when it is not.
+        // The sideways drift applies only while accurateInTime is positive, and counts it down.
         if (accurateInTime > 0.00F)
         {
             transform.position += transform.up * verticalOffset * Time.deltaTime;
             transform.position += transform.right * horizontalOffset * Time.deltaTime;
-        }
-        else
-        {
             accurateInTime -= Time.deltaTime;
         }
 	}

@@ -33,6 +33,12 @@ public class PayloadCart : BaseEntity
         }
     }
 
+    protected override void Start()
+    {
+        base.Start();
+        m_previousLocation = transform.position;
+    }
+
     protected override void Update()
     {
         base.Update();
@@ -60,9 +66,9 @@ public class PayloadCart : BaseEntity
         }
 
         var movingVector = transform.position - m_previousLocation;
-        // Any angle under 90 degrees from forward counts as forward motion; a cart at rest also
-        // reads as backward.
-        var directionSign = (Vector3.Angle(movingVector, transform.forward) < 90 ? 1 : -1);
+        // Any angle under 90 degrees from forward counts as forward motion; a cart at rest (no
+        // movement, which the angle would read as 0 degrees) reads as backward.
+        var directionSign = (movingVector != Vector3.zero && Vector3.Angle(movingVector, transform.forward) < 90 ? 1 : -1);
         var nowSpeed = movingVector.magnitude / Time.deltaTime;
         // Speed is averaged over the last 10 frames to smooth wheel spin against jittery networked
         // movement.

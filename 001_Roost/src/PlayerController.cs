@@ -184,10 +184,9 @@ public class PlayerController
 							m_reviveTarget = otherPlayerCharacter;
 						}
 
-						// m_reviveTarget may be another fallen player still in range. Holding then
-						// fills whichever one this loop is visiting, and the award goes to
-						// m_reviveTarget.
-						if(m_reviveTarget != null && isLongPressing)
+						// Holding fills only the chosen target; another fallen player in range keeps
+						// its indicator.
+						if(m_reviveTarget == otherPlayerCharacter && isLongPressing)
 						{
 							otherPlayerCharacter.ReviveIndicator.gameObject.SetActive(false);
 							// Progress is a 0..1 fraction, so the stat gives the seconds of
@@ -205,7 +204,7 @@ public class PlayerController
 								// Stored so the revived player is skipped for 2 seconds. This
 								// keeps the held button from starting a fresh revive on them at
 								// once.
-								m_recentlyRevivedCharacters[otherPlayerCharacter] = Time.time;
+								m_recentlyRevivedCharacters[m_reviveTarget] = Time.time;
 
 								CancelRevive();
 							}
@@ -324,9 +323,9 @@ public class PlayerController
 			// zero, or the integer remainder throws.
 			m_hudPanel.HitchainImage.fillAmount = ((m_hitCount % hitsPerAward) * 1.0f) / hitsPerAward * 1.0f;
 
-			// An award fires only when the running count lands exactly on a multiple. A frame that
-			// adds several hits and skips past the multiple (for example 9 to 11) grants nothing.
-			if(m_hitCount % hitsPerAward == 0)
+			// An award fires when the running count reaches or passes a multiple, also in a frame
+			// that adds several hits (for example 9 to 11).
+			if(m_hitCount / hitsPerAward != (m_hitCount - m_hitsThisFrame) / hitsPerAward)
 			{
 				m_hitsSustained = 0;
 				AddSpecial(m_playerCharacter.Stats.m_stats.specialPerAward);
@@ -338,8 +337,12 @@ public class PlayerController
 
 	public void CleanUp()
 	{
+		Singleton_MonoBehaviour<GameManager>.Instance.event_OnEntityKilled -= OnEntityKilled;
 		m_playerCharacter.event_OnHit -= OnHit;
 		m_playerCharacter.event_OnDamageReceived -= OnDamageReceived;
+		m_playerCharacter.event_OnKilled -= OnKilled;
+		m_playerCharacter.event_OnNotEnoughAura -= OnNotEnoughAura;
+		m_playerCharacter.event_OnAbilityChange -= SetupAbilitySliderUI;
 
 		// Released here so the respawn countdown and vignette pulse stop with this controller.
 		m_coroutineKeeper.Release();

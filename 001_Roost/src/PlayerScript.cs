@@ -295,6 +295,7 @@ public class PlayerScript : BaseCharacterController
 
         Vector3 cameraForward = Camera.main.transform.TransformDirection(Vector3.forward);
         cameraForward.y = 0f;
+        cameraForward.Normalize();
 
         Vector3 cameraRight = Camera.main.transform.TransformDirection(Vector3.right);
         cameraRight.y = 0f;

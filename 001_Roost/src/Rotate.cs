@@ -43,9 +43,9 @@ public class Rotate : MonoBehaviour {
 
         if (m_rotateUp)
         {
-            // Rotate takes the world-space axis as an Euler vector in local space by default, so
-            // combining it with transform.right mixes the spaces.
-            transform.Rotate(transform.right * m_rotationAmount * Time.deltaTime); // Rotate up
+            // Rotate takes an Euler vector in local space by default, so this turns about the
+            // object's own right axis.
+            transform.Rotate(Vector3.right * m_rotationAmount * Time.deltaTime); // Rotate up
         }
 
         if (m_rotateSide)
@@ -59,7 +59,7 @@ public class Rotate : MonoBehaviour {
 
         if(m_rotateAngle)
         {
-            transform.Rotate(transform.up * m_rotationAmount * Time.deltaTime); // Rotate angle to y(-90->90)
+            transform.Rotate(Vector3.up * m_rotationAmount * Time.deltaTime); // Rotate angle to y(-90->90)
         }
 
         if (m_rotateAlt)

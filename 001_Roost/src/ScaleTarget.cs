@@ -25,9 +25,8 @@ public class ScaleTarget : MonoBehaviour
         if (m_target)
         {
             // Rotate gameObject towards target
-            Vector3 targetDir = m_target.transform.position - transform.position;
-            // The facing uses the target's transform position while the length uses its centre, so
-            // the beam aims at one point and stretches to another.
+            Vector3 targetDir = m_target.Center() - transform.position;
+            // The facing and the length both use the target's centre, so the beam reaches it.
             Quaternion targetRotation = Quaternion.LookRotation(targetDir);
 
             //Get distance from this to target

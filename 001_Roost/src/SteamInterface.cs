@@ -553,6 +553,9 @@ public class SteamInterface : Singleton_MonoBehaviour<SteamInterface>, IOnlineSe
       m_creatingLobby = true;
       m_enteringLobby = true;
 
+      // the previous lobby is left before a new one is made
+      LeaveSteamLobby();
+
       // guard against no Photon lobby name specified
       m_lobbyData.photonLobby = string.IsNullOrEmpty( photonLobbyName ) ? kLobbyDataValue_PhotonLobbyNameDefault : photonLobbyName;
       m_lobbyData.photonRoom = photonRoomName;

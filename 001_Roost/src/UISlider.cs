@@ -38,6 +38,7 @@ public class UISlider : MonoBehaviour
         if (immediate)
         {
             m_currentValue = m_targetValue;
+            m_timer = null;
             SetPosition();
         }
         else

@@ -358,7 +358,7 @@ public class Weiss : PlayerCharacter {
 		// The next two waits give the final air hit a 0.7 s recovery in all, since there is no
 		// combo check.
 		yield return new WaitForSeconds(0.3f);
-		this.m_animation.Blend("ComboAir04", 0, 0.2f);
+		this.m_animation.Blend("ComboAir05", 0, 0.2f);
 		yield return new WaitForSeconds(0.3f);
 		this.Cancel();
 	}
@@ -567,7 +567,7 @@ public class Weiss : PlayerCharacter {
 				BaseCharacter hitCharacter = waveHit[i].GetComponent<BaseCharacter>();
 				if (hitCharacter && !hitCharacter.IsHostileTowards(this)) {
 					// replenish a portion of max health
-					float healthAmount = hitCharacter.Stats.MaxHealth * (m_abilityFullyCharged ? 0.25f : 0.5f);
+					float healthAmount = hitCharacter.Stats.MaxHealth * (m_abilityFullyCharged ? 0.5f : 0.25f);
 					// Convert.ToInt32 rounds to the nearest integer, with ties going to the even
 					// number. For example, 62.5 becomes 62.
 					hitCharacter.Stats.AddHealth(Convert.ToInt32(healthAmount));

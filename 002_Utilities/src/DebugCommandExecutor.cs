@@ -355,8 +355,11 @@ public class DebugCommandExecutor
 			if (typeMatch)
 			{
 				string[]			parameters		=	{ parseText };
+				// Numbers are read with a point, whatever the machine's locale (a comma separates arguments).
+				System.Globalization.CultureInfo	culture	=	System.Threading.Thread.CurrentThread.CurrentCulture;
 				try
 				{
+					System.Threading.Thread.CurrentThread.CurrentCulture	=	System.Globalization.CultureInfo.InvariantCulture;
 					result							=	method.Invoke(null, parameters);
 					success							=	true;
 				}
@@ -366,6 +369,10 @@ public class DebugCommandExecutor
 						string.Format("{0} exception while invoking type-parsing method {1}.{2}({3})",
 						              e.ToString(),
 						              pInfo[0].ParameterType.ToString(), methodName, parseText));
+				}
+				finally
+				{
+					System.Threading.Thread.CurrentThread.CurrentCulture	=	culture;
 				}
 			}
 			else

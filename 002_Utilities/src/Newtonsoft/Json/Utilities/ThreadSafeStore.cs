@@ -45,8 +45,10 @@ namespace Newtonsoft.Json.Utilities
             {
                 if (_store == null)
                 {
-                     _store = new Dictionary<TKey, TValue>();
-                    _store[key] = value;
+                    // Filled before it is published, so lock-free readers in Get never see it change.
+                    Dictionary<TKey, TValue> store = new Dictionary<TKey, TValue>();
+                    store[key] = value;
+                    _store = store;
                 }
                 else
                 {
