@@ -44,6 +44,29 @@ public class ChallengeTests
     }
 
     [Fact]
+    public void AWaveSkipsAnEmptySlotAndARepeatedWaveKeepsItsPause()
+    {
+        WaveChallengeAction challenge = null;
+        PlayerCharacter ruby = StartMatch(() => TestWorld.LevelObjects = () =>
+        {
+            challenge = LevelObject<WaveChallengeAction>("WaveChallenge", Vector3.zero, null);
+            WaveDefinition wave = Wave("Wave1");
+            wave.Encounters = new[] { wave.Encounters[0], null };   // an empty slot
+            challenge.Waves = new[] { wave, wave };   // the same definition again, last
+            challenge.TimeBetweenWavesSeconds = 1f;
+        });
+        challenge.Activate(null);
+        EngineHost.Run(3);
+
+        Kill(ruby);
+        EngineHost.RunSeconds(0.5f);
+        Assert.Equal("Wave 1 of 2", GameManager.Instance.GameData.WaveInfo);   // the pause after the first wave
+
+        EngineHost.RunSeconds(1f);
+        Assert.True(challenge.IsComplete());   // the second wave's encounter is complete already
+    }
+
+    [Fact]
     public void PayloadProgressRisesWhileAPlayerIsNear()
     {
         PayloadChallengeAction challenge = null;

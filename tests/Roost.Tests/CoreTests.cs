@@ -86,10 +86,23 @@ public class CoreTests
             GlobalSettings.DebugPlayerCount = 4;
             GlobalSettings.MaxSFXdB = 0f;
             GlobalSettings.DebugEnemyID = "Beowolf";
-            InFolder("", "RWBY.txt",
-                "GodMode=true\nStartingSkillPoints=3\nCameraHeight=2.5\nWatermarkMessage=Hello\nGameSetup=developersolo\n" +
-                "OneHitKillMode=maybe\nDebugPlayerCount=lots\nMaxSFXdB=loud\nDebugEnemyID=\n",
-                () => { Config.Initialize(); GlobalSettings.Initialize(); });
+            // A machine whose locale writes decimals with a comma (and groups thousands with a point).
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            System.Globalization.CultureInfo.CurrentCulture = comma;
+            try
+            {
+                InFolder("", "RWBY.txt",
+                    "GodMode=true\nStartingSkillPoints=3\nCameraHeight=2.5\nWatermarkMessage=Hello\nGameSetup=developersolo\n" +
+                    "OneHitKillMode=maybe\nDebugPlayerCount=lots\nMaxSFXdB=loud\nDebugEnemyID=\n",
+                    () => { Config.Initialize(); GlobalSettings.Initialize(); });
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.True(GlobalSettings.GodMode);
             Assert.Equal(3, GlobalSettings.StartingSkillPoints);
@@ -126,6 +139,55 @@ public class CoreTests
         Assert.True(timer.HasElapsed);
         Assert.Equal(1f, timer.Progress01);
         Assert.Equal(0f, timer.SecondsRemaining);
+    }
+
+    [Fact]
+    public void RotateTurnsAnObjectAboutItsOwnAxes()
+    {
+        EngineHost.Reset();
+        GameObject wheel = new GameObject("Wheel", typeof(MeshRenderer));
+        wheel.transform.rotation = Quaternion.Euler(0f, 90f, 0f);   // its axle along the world's z
+        Vector3 axle = wheel.transform.right;
+        wheel.AddComponent<Rotate>();   // rotates up by default
+        GameObject tilted = new GameObject("Tilted", typeof(MeshRenderer));
+        tilted.transform.rotation = Quaternion.Euler(30f, 0f, 0f);
+        Vector3 up = tilted.transform.up;
+        Rotate spinner = tilted.AddComponent<Rotate>();
+        Boot.Set(spinner, "m_rotateUp", false);
+        Boot.Set(spinner, "m_rotateAngle", true);
+
+        EngineHost.RunSeconds(0.5f);
+
+        Assert.True(Vector3.Angle(axle, wheel.transform.right) < 0.1f);
+        Assert.True(Vector3.Angle(Vector3.up, wheel.transform.up) > 10f);
+        Assert.True(Vector3.Angle(up, tilted.transform.up) < 0.1f);
+        Assert.True(Vector3.Angle(Vector3.forward, tilted.transform.forward) > 10f);
+    }
+
+    [Fact]
+    public void AQuickStutterEndsAtFullSize()
+    {
+        EngineHost.Reset();
+        BodyStutter body = new GameObject("Body").AddComponent<BodyStutter>();
+
+        body.QuickStutter();
+        EngineHost.RunSeconds(0.5f);
+
+        Assert.Equal(new Vector3(1f, 1f, 1f), body.transform.localScale);
+    }
+
+    [Fact]
+    public void AnOrbitalFollowerDriftsOnlyUntilItIsAccurate()
+    {
+        EngineHost.Reset();
+        OrbitalFollow follower = new GameObject("Beam").AddComponent<OrbitalFollow>();
+        EngineHost.RunSeconds(1f);   // past its half second of drift
+
+        Vector3 position = follower.transform.position;
+        EngineHost.Step();
+
+        // Straight on at its move speed (5), no sideways drift.
+        Assert.True(Vector3.Distance(position + follower.transform.forward * 5f * Time.deltaTime, follower.transform.position) < 0.0001f);
     }
 
     [Fact]

@@ -407,6 +407,35 @@ public class GameplayTests
     Assert.InRange(secondAttack - firstAttack, 2f, 2.1f);
   }
 
+  [Fact]
+  public void AnEnemyWithSeveralCollidersIsOneTargetOfAnAttack()
+  {
+    PlayerCharacter ruby = StartMatch();
+    RWBYAI ai = SpawnEnemy(new Vector3(0f, 0f, 20f));
+    EngineHost.RunSeconds(1.5f);   // past its spawn, which it is immune through
+    ai.gameObject.AddComponent<SphereCollider>();   // a body collider beside its character controller
+
+    Assert.Single(BaseCharacter.GetTargetsInRadius(ruby, ai.transform.position, 2f));
+  }
+
+  [Fact]
+  public void AnEntitysHitPointsGiveBackTheirViewIDsWhenItGoes()
+  {
+    StartMatch(() =>
+    {
+      GameObject stinger = new GameObject("Stinger", typeof(PhotonView), typeof(CharacterStats), typeof(SphereCollider));
+      stinger.transform.SetParent(TestWorld.Beowolf.Prefab.transform, false);
+      TestWorld.Beowolf.Prefab.HitPoints.Add(stinger.AddComponent<HitPoint>());
+    });
+
+    // Each spawn takes a view id for the entity and one for its hit point: more of them than a player has.
+    for (int spawn = 0; spawn < PhotonNetwork.MAX_VIEW_IDS; spawn++)
+    {
+      BaseEntity entity = GameManager.Instance.NetworkInstantiateEntity<BaseEntity>(TestWorld.Beowolf, new Vector3(0f, 0f, 20f), Quaternion.identity);
+      GameManager.Instance.NetworkDestroyEntity(entity);
+    }
+  }
+
   // ---- helpers ----
 
   // Boots, lets the test set up the data or the level, begins the match and runs until the player plays.

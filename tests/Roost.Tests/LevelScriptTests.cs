@@ -22,6 +22,27 @@ public class LevelScriptTests : BootSession
     }
 
     [Fact]
+    public void ACutsceneCompletesAndTheStateEndingDuringOneGivesTheCameraBack()
+    {
+        CutsceneAction cutscene = Action<CutsceneAction>("Cutscene");
+        Assert.True(cutscene.IsComplete());   // the intro's, after its 3 s
+
+        cutscene.CloneAndActivate();
+        Run("wait 0.5");
+        RWBYCamera camera = GameManager.Instance.PlayerCamera;
+        Transform cameraParent = GameObject.Find("CameraMain").transform;
+        Assert.False(camera.enabled);
+        Assert.Same(GameObject.Find("CutsceneCamera").transform, camera.transform.parent);
+
+        GameManager.Instance.Mode.GameOver();   // as a defeat does (the debug keys wait for the cutscene)
+        Run("wait 0.5");
+
+        Assert.IsType<GameState_GameOver>(ApplicationManager.Instance.State);
+        Assert.True(camera.enabled);
+        Assert.Same(cameraParent, camera.transform.parent);
+    }
+
+    [Fact]
     public void AnEncounterCompletesWhenItsEnemiesDie()
     {
         Encounter encounter = Action<Encounter>("Encounter1");

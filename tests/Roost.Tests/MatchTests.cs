@@ -62,6 +62,27 @@ public class MatchTests : BootSession
     }
 
     [Fact]
+    public void WithTheCameraPitchedDownRunningForwardIsAsFastAsSideways()
+    {
+        Run("wait 3", "click Ruby", "wait 1");
+        for (int frame = 0; frame < 10; frame++)
+        {
+            EngineHost.SetAxis("Mouse Y", -1f);   // the mouse pitches the camera down
+            EngineHost.Step();
+        }
+        Assert.True(Camera.main.transform.forward.y < -0.2f);
+        Transform ruby = GameManager.Instance.LocalPlayer.transform;
+
+        Vector3 start = ruby.position;
+        Run("hold W", "wait 1", "release W", "wait 0.3");
+        float forward = Vector3.Distance(start, ruby.position);
+        start = ruby.position;
+        Run("hold D", "wait 1", "release D", "wait 0.3");
+
+        Assert.Equal(Vector3.Distance(start, ruby.position), forward, 2);
+    }
+
+    [Fact]
     public void ExperienceLevelsUpAndASkillPointBuysAnUpgrade()
     {
         Run("wait 3", "click Ruby", "wait 1");
@@ -117,6 +138,36 @@ public class MatchTests : BootSession
         Assert.True(weiss.IsAlive);
         Assert.Equal(1, ApplicationManager.Instance.Profile.GetStat(Stat.Database.Stat_Revives_Total));
         Assert.Equal(GameManager.Instance.GameplayDatabase.AwardDefinitionDatabase.ReviveAward.Experience, LocalPlayerData.Transient.Experience);
+    }
+
+    [Fact]
+    public void BetweenTwoFallenTeammatesHoldingInteractRevivesTheChosenOneInTheFullTime()
+    {
+        Run("wait 3", "click Ruby", "wait 1", "teammate Ann Weiss", "teammate Bob Yang", "wait 1", "down Ann", "down Bob", "wait 0.5");
+        Weiss weiss = GameManager.Instance.Entities.OfType<Weiss>().Single();
+        Yang yang = GameManager.Instance.Entities.OfType<Yang>().Single();
+        GameManager.Instance.LocalPlayer.transform.position = (weiss.transform.position + yang.transform.position) * 0.5f;   // in reach of both
+
+        Run("hold E", "wait 2");
+        Assert.True(weiss.IsDead && yang.IsDead);   // a revive takes 3 s
+
+        Run("wait 1.5", "release E", "wait 0.5");
+        Assert.Single(new PlayerCharacter[] { weiss, yang }, character => character.IsAlive);
+        Assert.Equal(1, ApplicationManager.Instance.Profile.GetStat(Stat.Database.Stat_Revives_Total));
+    }
+
+    [Fact]
+    public void AKillAfterTheMatchStateEndedCountsNoMore()
+    {
+        BaseEntity beowolf = PlayRubyBesideABeowolf();
+        Run("press Comma", "wait 0.5");   // the debug key for a game over: the playing state ends
+        Assert.IsType<GameState_GameOver>(ApplicationManager.Instance.State);
+
+        beowolf.photonView.RPC("Die", PhotonTargets.All, GameManager.Instance.LocalPlayer.photonView.viewID, "Melee");
+        Run("wait 0.5");
+
+        Assert.True(beowolf.IsDead);
+        Assert.Equal(0, ApplicationManager.Instance.Profile.GetStat(Stat.Database.Stat_Enemy_Kills_Total));
     }
 
     [Fact]

@@ -149,6 +149,27 @@ public class PlayerCharacterTests
         Assert.Equal(235, ruby.Stats.m_stats.curHealth);
     }
 
+    [Fact]
+    public void ASmashCancelledDuringItsRecoveryStopsThere()
+    {
+        Ruby ruby = World.SpawnRuby();
+        HitInfo smash = (HitInfo)EngineHost.MakeBlankAsset(typeof(HitInfo));
+        smash.ID = "Smash";
+        smash.baseDamage = 1;
+        smash.isSmash = true;
+        GameManager.Instance.GameplayDatabase.HitInfo.SetData(new[] { smash });
+        ruby.Damage(ruby, smash);
+        EngineHost.RunSeconds(0.2f);
+        Assert.True(ruby.IsSmashed);
+
+        ruby.Cancel();   // as a newer hit or action does
+        Vector3 position = ruby.transform.position;
+        EngineHost.RunSeconds(1.5f);
+
+        Assert.Equal(position, ruby.transform.position);   // no more pushes from the smash
+        Assert.False(ruby.IsSmashed);
+    }
+
     /// <summary>
     /// The least of a level the player needs: the managers it calls (the application manager with
     /// input, a playing state and a blank database; the game manager with its effect managers; the
