@@ -337,7 +337,6 @@ public class PlayerController
 
 	public void CleanUp()
 	{
-		Singleton_MonoBehaviour<GameManager>.Instance.event_OnEntityKilled -= OnEntityKilled;
 		m_playerCharacter.event_OnHit -= OnHit;
 		m_playerCharacter.event_OnDamageReceived -= OnDamageReceived;
 		m_playerCharacter.event_OnKilled -= OnKilled;

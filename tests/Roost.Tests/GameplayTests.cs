@@ -223,12 +223,14 @@ public class GameplayTests
     EngineHost.Run(3);
     BaseEntity boss = GameManager.Instance.Entities.Single(entity => entity is Beowolf);
     Assert.True(GameManager.Instance.GameData.ShowBossUI);
+    int kills = ApplicationManager.Instance.Profile.GetStat(Stat.Database.Stat_Enemy_Kills_Total);
 
     boss.photonView.RPC("Die", PhotonTargets.All, ruby.photonView.viewID, TestWorld.Hit.ID);
     EngineHost.Step();
 
     Assert.True(challenge.IsComplete());
     Assert.False(GameManager.Instance.GameData.ShowBossUI);
+    Assert.True(ApplicationManager.Instance.Profile.GetStat(Stat.Database.Stat_Enemy_Kills_Total) > kills);   // the match's last kill counts
   }
 
   [Fact]

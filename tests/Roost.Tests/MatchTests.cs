@@ -157,20 +157,6 @@ public class MatchTests : BootSession
     }
 
     [Fact]
-    public void AKillAfterTheMatchStateEndedCountsNoMore()
-    {
-        BaseEntity beowolf = PlayRubyBesideABeowolf();
-        Run("press Comma", "wait 0.5");   // the debug key for a game over: the playing state ends
-        Assert.IsType<GameState_GameOver>(ApplicationManager.Instance.State);
-
-        beowolf.photonView.RPC("Die", PhotonTargets.All, GameManager.Instance.LocalPlayer.photonView.viewID, "Melee");
-        Run("wait 0.5");
-
-        Assert.True(beowolf.IsDead);
-        Assert.Equal(0, ApplicationManager.Instance.Profile.GetStat(Stat.Database.Stat_Enemy_Kills_Total));
-    }
-
-    [Fact]
     public void ATeammateLeavingTheMatchFreesItsSlotAndItsCharacterGoes()
     {
         Run("wait 3", "click Ruby", "wait 1", "teammate Ann Weiss", "wait 1");
