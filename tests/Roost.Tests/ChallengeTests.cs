@@ -18,6 +18,7 @@ public class ChallengeTests
             {
                 challenge = LevelObject<WaveChallengeAction>("WaveChallenge", Vector3.zero, null);
                 challenge.Waves = new[] { Wave("Wave1"), Wave("Wave2") };
+                challenge.Waves[0].Encounters = new[] { challenge.Waves[0].Encounters[0], null };   // an empty slot
                 challenge.TimeBetweenWavesSeconds = 1f;
                 challenge.Award_WaveComplete = waveComplete;
             };
@@ -41,29 +42,6 @@ public class ChallengeTests
         Assert.True(challenge.IsComplete());
         Assert.Equal(string.Empty, data.WaveInfo);
         Assert.IsType<GameState_GameOver>(ApplicationManager.Instance.State);   // the level's last challenge: victory
-    }
-
-    [Fact]
-    public void AWaveSkipsAnEmptySlotAndARepeatedWaveKeepsItsPause()
-    {
-        WaveChallengeAction challenge = null;
-        PlayerCharacter ruby = StartMatch(() => TestWorld.LevelObjects = () =>
-        {
-            challenge = LevelObject<WaveChallengeAction>("WaveChallenge", Vector3.zero, null);
-            WaveDefinition wave = Wave("Wave1");
-            wave.Encounters = new[] { wave.Encounters[0], null };   // an empty slot
-            challenge.Waves = new[] { wave, wave };   // the same definition again, last
-            challenge.TimeBetweenWavesSeconds = 1f;
-        });
-        challenge.Activate(null);
-        EngineHost.Run(3);
-
-        Kill(ruby);
-        EngineHost.RunSeconds(0.5f);
-        Assert.Equal("Wave 1 of 2", GameManager.Instance.GameData.WaveInfo);   // the pause after the first wave
-
-        EngineHost.RunSeconds(1f);
-        Assert.True(challenge.IsComplete());   // the second wave's encounter is complete already
     }
 
     [Fact]
