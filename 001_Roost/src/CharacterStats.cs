@@ -276,8 +276,6 @@ public class CharacterStats : EntityComponent<BaseEntity>
         }
 
         this.ShieldRecharging = true;
-        
-        this.m_stats.curHealth = this.m_stats.maxHealth;
 
         // This still handles the partial case properly because the timer
         // is scaled by the missing shield.

@@ -38,6 +38,10 @@ public static class BootMatch
             string side = prefab is PlayerCharacter ? "Character" : "Enemy";
             s_opponents = 1 << LayerMask.NameToLayer(prefab is PlayerCharacter ? "Enemy" : "Character");
             go.layer = LayerMask.NameToLayer(side);
+            if (prefab is PlayerCharacter)
+            {
+                go.tag = "Character";   // the tag Weiss's healing nova looks for
+            }
             foreach (Type type in new Type[] { typeof(PhotonView), typeof(CharacterController), typeof(Animation), typeof(CharacterStats), typeof(CharacterFX), controller })
             {
                 if (go.GetComponent(type) == null)

@@ -145,6 +145,7 @@ namespace UnityEngine
         // Angle in degrees (0..180) between two directions.
         public static float Angle(Vector3 from, Vector3 to)
         {
+            if (from == zero || to == zero) { return 0f; }   // no direction: the engine answers 0 degrees
             return (float)Math.Acos(Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f)) * Mathf.Rad2Deg;
         }
 

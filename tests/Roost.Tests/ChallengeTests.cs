@@ -61,6 +61,9 @@ public class ChallengeTests
         EngineHost.RunSeconds(1f);
         Assert.True(data.ShowPayloadUI);
         Assert.Equal(0f, data.PayloadProgress);
+        AudioSource[] sounds = Object.FindObjectOfType<PayloadCart>().GetComponents<AudioSource>();
+        Assert.False(sounds[0].enabled);   // at rest: the stationary sound, not the moving one
+        Assert.True(sounds[1].enabled);
 
         ruby.transform.position = new Vector3(8f, 0f, 0f);   // beside the cart, in reach of its fuel slot
         EngineHost.Step();
@@ -72,6 +75,7 @@ public class ChallengeTests
         Assert.Equal(0, ruby.Data.FuelCount);
         Assert.InRange(progress, 0.05f, 0.15f);   // 3 m/s along 30 m
         Assert.True(data.PayloadProgress > progress);
+        Assert.True(sounds[0].enabled);
         Assert.StartsWith("PROGRESS 20% FUEL:", data.PayloadLabel);
     }
 
@@ -130,6 +134,8 @@ public class ChallengeTests
         TestWorld.Set(activatable, "m_collider", reach);
         PayloadCart payloadCart = cart.AddComponent<PayloadCart>();
         TestWorld.Set(payloadCart, "m_activatableObject", activatable);
+        TestWorld.Set(payloadCart, "m_movingAudio", cart.AddComponent<AudioSource>());
+        TestWorld.Set(payloadCart, "m_stationaryAudio", cart.AddComponent<AudioSource>());
         EngineHost.MarkPrefab(cart);
         return payloadCart;
     }

@@ -50,6 +50,20 @@ public class MatchTests : BootSession
     }
 
     [Fact]
+    public void AFullyChargedHealingNovaHealsHalfOfMaxHealth()
+    {
+        Run("wait 3", "click Weiss", "wait 1");
+        Weiss weiss = (Weiss)GameManager.Instance.LocalPlayer;
+        WeissNovaData nova = (WeissNovaData)weiss.EquippedAbilities[0];
+        nova.CanBeCharged = nova.HealsAllies = true;   // as its upgrades make it
+        weiss.Stats.m_stats.curHealth = 50;
+
+        Run("hold Alpha1", "wait 1.5", "release Alpha1", "wait 1");   // held past its 1 s charge
+
+        Assert.Equal(50 + weiss.Stats.m_stats.maxHealth / 2, weiss.Stats.m_stats.curHealth);
+    }
+
+    [Fact]
     public void AComboHitLowersTheEnemysHealth()
     {
         BaseEntity beowolf = PlayRubyBesideABeowolf();

@@ -147,6 +147,10 @@ public class PlayerCharacterTests
         ruby.Damage(ruby, bite);   // no shield left
         EngineHost.Step();
         Assert.Equal(235, ruby.Stats.m_stats.curHealth);
+
+        EngineHost.RunSeconds(ruby.Stats.m_stats.ShieldDepletedTimeSeconds + ruby.Stats.m_stats.ShieldRechargeTimeSeconds + 0.5f);
+        Assert.Equal(100, ruby.Stats.m_stats.currentShield);   // the shield recharges, the health taken stays taken
+        Assert.Equal(235, ruby.Stats.m_stats.curHealth);
     }
 
     [Fact]
