@@ -108,7 +108,7 @@ public class BombCreep : Creep
 		ParticleSystem chargeEnergy = Util.InstantiatePrefab<ParticleSystem>(m_explosionChargeEnergy, transform.position, transform.rotation, transform);
 
 		// 0.5 s after Kaboom, otherwise 1.7 s.
-		yield return new WaitForSeconds(m_explodeImmediately ? 0.5f : NormalChargeTime);
+		yield return new WaitForSeconds(m_explodeImmediately ? DeathChargeTime : NormalChargeTime);
 
 		chargeDust.Stop();
 		chargeEnergy.Stop();

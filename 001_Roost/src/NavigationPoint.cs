@@ -17,7 +17,7 @@ public class NavigationPoint : Photon.MonoBehaviour
     /// <summary>
     /// One slot per player index from 0 to 3; an index of 4 or more would be out of range.
     /// </summary>
-    private bool[] m_perPlayerVisibility = new bool[4];
+    private bool[] m_perPlayerVisibility = new bool[GlobalSettings.MaxPlayersInRoom];
     /// <summary>
     /// This is invoked only on the server, with this point's index from Initialize.
     /// </summary>

@@ -21,7 +21,7 @@ public class OnlineGameData
         ID          = kInvalidID;
         LobbyName   = string.Empty;
         RoomName    = string.Empty;
-        Players     = new List<OnlineUserData>(4);
+        Players     = new List<OnlineUserData>(GlobalSettings.MaxPlayersInRoom);
     }
 
 
@@ -31,11 +31,11 @@ public class OnlineGameData
         LobbyName       = inLobbyName;
         RoomName        = inRoomName;
 
-        Players = new List<OnlineUserData>(4);
+        Players = new List<OnlineUserData>(GlobalSettings.MaxPlayersInRoom);
         if (null != inPlayers)
         {
             // Only the first four players are copied. Any others in inPlayers are dropped.
-            for (int i = 0; i < 4 && i < inPlayers.Length; ++i)
+            for (int i = 0; i < GlobalSettings.MaxPlayersInRoom && i < inPlayers.Length; ++i)
             {
                 Players.Add(inPlayers[i]);
             }

@@ -101,7 +101,7 @@ public class PayloadFuelPoint : Photon.MonoBehaviour
     {
         Roost.Debug.Assert( Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer );
         Roost.Debug.Assert( playerIndex >= 0 );
-        Roost.Debug.Assert( playerIndex < 4 );
+        Roost.Debug.Assert( playerIndex < GlobalSettings.MaxPlayersInRoom );
 
         // Guards against more than one pickup of a single packet; only the first player to reach
         // it gets the fuel.
