@@ -826,9 +826,7 @@ public abstract class BaseCharacter : BaseEntity
         // 30 on a character facing 90 gives 120.
         swipeRotation.eulerAngles += transform.rotation.eulerAngles;
 
-        Transform swipe = Util.InstantiatePrefab(swipeEffectToUse, swipePosition, swipeRotation, transform);
-
-        return swipe;
+        return Util.InstantiatePrefab(swipeEffectToUse, swipePosition, swipeRotation, transform);
     }
     #endregion
 }

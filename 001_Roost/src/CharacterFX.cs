@@ -105,7 +105,7 @@ public class CharacterFX : EntityComponent<BaseEntity>
             {
                 var fx = Instantiate(this.m_terrainFX.stepFX,
                     this.m_bodyParts.feet[footNumber].position,
-                    this.m_terrainFX.stepFX.transform.rotation) as GameObject;
+                    this.m_terrainFX.stepFX.transform.rotation);
                 Debug.Assert(fx != null);
                 fx.transform.parent =
                     this.m_bodyParts.feet[footNumber];
@@ -157,11 +157,11 @@ public class CharacterFX : EntityComponent<BaseEntity>
     public void EjectShell(Vector3 spawnPosition)
     {
         Debug.Assert(this.m_gunShellPrefab != null);
-        var s = Roost.Util.InstantiatePrefab<Rigidbody>(
+        var shell = Roost.Util.InstantiatePrefab<Rigidbody>(
             this.m_gunShellPrefab, spawnPosition,
             this.m_gunShellPrefab.transform.rotation, null);
-        Debug.Assert(s != null);
-        s.AddExplosionForce(UnityEngine.Random.Range(5, 15),
+        Debug.Assert(shell != null);
+        shell.AddExplosionForce(UnityEngine.Random.Range(5, 15),
             this.transform.position, 5f, 3f);
     }
     #endregion
@@ -313,8 +313,7 @@ public class CharacterFX : EntityComponent<BaseEntity>
     {
         foreach (var t in this.m_dashTrailParents)
         {
-            var dashTrail = this.m_dashTrail;
-            var trail = FXManager.Instance.SpawnEffect(dashTrail, t.position, t.rotation);
+            var trail = FXManager.Instance.SpawnEffect(this.m_dashTrail, t.position, t.rotation);
             trail.parent = t;
         }
     }

@@ -29,7 +29,7 @@ public class GameChallengePayload : GameChallenge
             m_payloadChallengeAction.TrackPoints.First().transform);
         Debug.Assert(m_payloadCart != null);
         // The cart reports deliveries through ConsumeFuel with the delivering player's index.
-        m_payloadCart.InitializePayloadCard(ConsumeFuel);
+        m_payloadCart.InitializePayloadCart(ConsumeFuel);
     }
 
 
@@ -206,9 +206,9 @@ public class GameChallengePayload : GameChallenge
     /// Prefers a random point that has never had fuel; otherwise uses the one that had fuel longest
     /// ago. Returns null when all points hold fuel or are missing.
     /// </summary>
-    private PayloadFuelPoint GetPayloadFuelPoint(PayloadFuelPoint[] payloadFuelPoint)
+    private PayloadFuelPoint GetPayloadFuelPoint(PayloadFuelPoint[] payloadFuelPoints)
     {
-        var validFuelPoints = payloadFuelPoint.Where(point => point != null && !point.HasFuel);
+        var validFuelPoints = payloadFuelPoints.Where(point => point != null && !point.HasFuel);
         PayloadFuelPoint[] neverUsedPoints = validFuelPoints.Where(point => point.LastFuelTime == 0.0f).ToArray();
         if (neverUsedPoints.Length > 0)
         {
@@ -225,7 +225,7 @@ public class GameChallengePayload : GameChallenge
     {
         Debug.Assert(playerIndex >= 0);
         // Player indices run from 0 to 3.
-        Debug.Assert(playerIndex < 4);
+        Debug.Assert(playerIndex < GlobalSettings.MaxPlayersInRoom);
         PlayerData playerData = Singleton_MonoBehaviour<GameManager>.Instance.GameData.Players[playerIndex];
         Debug.Assert(playerData != null);
         // A delivery adds all the player's carried units, then empties their count.

@@ -295,7 +295,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
     {
         EntityDefinition entityDefinition = GameplayDatabase.GetEntityDefinitionByID(id);
         Debug.Assert(entityDefinition != null);
-        var entity = Util.InstantiatePrefab<BaseEntity>((entityDefinition).Prefab, position, rotation);
+        var entity = Util.InstantiatePrefab<BaseEntity>(entityDefinition.Prefab, position, rotation);
         entity.photonView.viewID = networkID;
         entity.photonView.instantiationId = networkID;
         entity.photonView.ownerId = PhotonNetwork.masterClient.ID;

@@ -152,12 +152,12 @@ public class GameState_Main : GameState
         UpdateUI();
 
         //cutscene
-        int cutsceneINT = GameManager.Instance.GameData.CutsceneTransformViewID;
+        int cutsceneViewID = GameManager.Instance.GameData.CutsceneTransformViewID;
         // A cutscene starts or switches when the shared view ID differs from the view we hold; a
         // negative ID means no cutscene, so one held view plus a negative ID falls to the else
         // branch and ends it.
-        if ((m_cutscenePhotonView == null && cutsceneINT > -1) ||
-            (m_cutscenePhotonView != null && m_cutscenePhotonView.viewID != cutsceneINT))
+        if ((m_cutscenePhotonView == null && cutsceneViewID > -1) ||
+            (m_cutscenePhotonView != null && m_cutscenePhotonView.viewID != cutsceneViewID))
         {
             // When switching straight from one cutscene to another, the camera is restored first
             // so the cached parent and pose below come from gameplay, not from the previous
@@ -169,7 +169,7 @@ public class GameState_Main : GameState
 
             // The ID may not resolve yet on this client; m_cutscenePhotonView stays null then, so
             // the same ID is tried again next frame and InCutscene stays false meanwhile.
-            m_cutscenePhotonView = PhotonView.Find(cutsceneINT);
+            m_cutscenePhotonView = PhotonView.Find(cutsceneViewID);
             if (m_cutscenePhotonView != null)
             {
                 RWBYCamera camera = GameManager.Instance.PlayerCamera;
@@ -189,21 +189,21 @@ public class GameState_Main : GameState
                 camera.transform.localRotation = Quaternion.identity;
             }
         }
-        else if (m_cutscenePhotonView != null && cutsceneINT < 0)
+        else if (m_cutscenePhotonView != null && cutsceneViewID < 0)
         {
             CancelCutscene();
         }
 
         Compiler.Unused(m_cursorLock);
-        // Despite the name, this is the cursor-lock condition: the cursor is locked and hidden
+        // This is the cursor-lock condition: the cursor is locked and hidden
         // only for keyboard and mouse while the progress and menu controllers allow control.
         // Cutscenes and chat do not unlock it here, unlike AllowPlayerControl.
-        bool isSecretControlPressed = Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.IsUsingKeyboardAndMouse &&
-                                      m_microprogressionController.AllowPlayerControl &&
-                                      m_inGameMenuController.AllowPlayerControl &&
-                                      m_cursorLock;
-        Cursor.lockState = isSecretControlPressed ? CursorLockMode.Locked : CursorLockMode.None;
-        Cursor.visible = isSecretControlPressed == false;
+        bool lockCursor = Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.IsUsingKeyboardAndMouse &&
+                          m_microprogressionController.AllowPlayerControl &&
+                          m_inGameMenuController.AllowPlayerControl &&
+                          m_cursorLock;
+        Cursor.lockState = lockCursor ? CursorLockMode.Locked : CursorLockMode.None;
+        Cursor.visible = lockCursor == false;
     }
 
     public override void ShowTitleMessage(string title, string subtitle)
@@ -301,7 +301,7 @@ public class GameState_Main : GameState
 
         // This reads the handle just created above; CancelCharacterMessage always clears it, so a
         // clip-less message cannot inherit the previous message's length.
-        float displayLength = m_currentCharacterMessageSFX != null ? m_currentCharacterMessageSFX.LengthSeconds : 6.0f;
+        float displayLength = m_currentCharacterMessageSFX != null ? m_currentCharacterMessageSFX.LengthSeconds : SoundEffect.DefaultLengthSeconds;
         if (charcterMessageDefinition.OverrideDisplayTimeSeconds > 0.0f)
         {
             displayLength = charcterMessageDefinition.OverrideDisplayTimeSeconds;
@@ -465,7 +465,7 @@ public class GameState_Main : GameState
         int teammateStatusWidgetIndex = 0;
         // Exactly four player slots are read from gameData.Players; the local player is skipped,
         // so the widgets list only other players, packed in slot order.
-        for (int i = 0; i < 4; ++i)
+        for (int i = 0; i < GlobalSettings.MaxPlayersInRoom; ++i)
         {
             PlayerData playerData = gameData.Players[i];
             PlayerCharacter teammate = playerData.GetPlayerCharacter();

@@ -215,7 +215,7 @@ public class GameState_PreGameLobby : GameState_OfflineShellUI
 		Debug.Assert(null != playerData);
 
 		// Update each player's entry (player name, server status, character).
-		PhotonPlayer p = playerData.GetPhotonPlayer();
+		PhotonPlayer photonPlayer = playerData.GetPhotonPlayer();
 		
 		// Hide voice status.
 		playerItem.VoiceStatusImage.canvasRenderer.SetAlpha(0.0f);
@@ -223,13 +223,13 @@ public class GameState_PreGameLobby : GameState_OfflineShellUI
 		// Hide socket status in case the player left or became the server.
 		playerItem.ServerStatusImage.canvasRenderer.SetAlpha(0.0f);
 
-		if (null != p)
+		if (null != photonPlayer)
 		{
 			playerItem.SessionPlayerNameText.text = playerData.DisplayName;
 			
 
 			// Show if the client socket is connected.
-			if (p.isMasterClient)
+			if (photonPlayer.isMasterClient)
 			{
 				playerItem.ServerStatusImage.canvasRenderer.SetAlpha(1.0f);
 			}

@@ -106,8 +106,8 @@ public abstract class GrimmCharacter : BaseCharacter {
         base.OnDeath();
 
         MinimapBlipTarget[] blipTargets = GetComponents<MinimapBlipTarget>();
-        foreach (MinimapBlipTarget b in blipTargets) {
-            b.enabled = false;
+        foreach (MinimapBlipTarget blipTarget in blipTargets) {
+            blipTarget.enabled = false;
         }
 
         // Start the Grimm's death sequence.
@@ -178,9 +178,9 @@ public abstract class GrimmCharacter : BaseCharacter {
             }
 
             if (baseEntity is Prop) {
-                Prop p = baseEntity as Prop;
+                Prop prop = baseEntity as Prop;
 
-                if (p != null && p.PropType == Prop.PropTypeEnum.Objective) {
+                if (prop != null && prop.PropType == Prop.PropTypeEnum.Objective) {
                     return true;
                 }
             }
@@ -202,7 +202,7 @@ public abstract class GrimmCharacter : BaseCharacter {
     public void IndicateAttack() {
         // The indicator spawns at the health bar anchor and is parented to this Grimm so it moves
         // with it.
-        ParticleSystem attackIndicator = (ParticleSystem) Instantiate(m_attackIndicator, m_healthBarTransform.position, transform.rotation);
+        ParticleSystem attackIndicator = Instantiate(m_attackIndicator, m_healthBarTransform.position, transform.rotation);
         attackIndicator.transform.SetParent(transform);
     }
 

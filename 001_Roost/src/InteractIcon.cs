@@ -20,13 +20,13 @@ public class InteractIcon : MonoBehaviour
     {
         if (targetInteract != null)
         {
-            Vector3 observerPosition = Camera.main.WorldToScreenPoint(targetInteract.GetPivot().position);
+            Vector3 screenPosition = Camera.main.WorldToScreenPoint(targetInteract.GetPivot().position);
             // Converts screen pixels into the root canvas space: subtract the root origin and
             // divide by its scale, e.g. x 800 at scale 2 gives 400.
-            observerPosition -= this.transform.root.position;
-            observerPosition.x /= this.transform.root.localScale.x;
-            observerPosition.y /= this.transform.root.localScale.y;
-            m_rectTransform.anchoredPosition = observerPosition;
+            screenPosition -= this.transform.root.position;
+            screenPosition.x /= this.transform.root.localScale.x;
+            screenPosition.y /= this.transform.root.localScale.y;
+            m_rectTransform.anchoredPosition = screenPosition;
 
             m_infoUI.text = targetInteract.GetInfoText();
 

@@ -12,8 +12,7 @@ public static class OnlineManager
 	public static bool Connected ()
 	{
 		// Unlike the other members, this does not check Ready before asking the interface.
-		bool result=((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Connected();
-		return result;
+		return ((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Connected();
 	}
 	
 	public static OnlineUserData GetLocalUser(int userIndex)

@@ -25,7 +25,7 @@ public class PayloadCart : BaseEntity
     /// <summary>
     /// The callback receives whatever int the activatable object passes when fuel is deposited.
     /// </summary>
-    public void InitializePayloadCard(Action<int> onFuelDeposited)
+    public void InitializePayloadCart(Action<int> onFuelDeposited)
     {
         if (m_activatableObject != null)
         {

@@ -514,11 +514,11 @@ public class PlayerController
 	{
 		Debug.Assert(playerCharacter != null);
 
-		float value;
-		if (m_recentlyRevivedCharacters.TryGetValue(playerCharacter, out value))
+		float revivedTime;
+		if (m_recentlyRevivedCharacters.TryGetValue(playerCharacter, out revivedTime))
 		{
 			// Strict comparison: at exactly 2 seconds the player counts as no longer recent.
-			return (Time.time - value) < RecentRevivalThresholdSeconds; 
+			return (Time.time - revivedTime) < RecentRevivalThresholdSeconds; 
 		}
 
 		// Default return value if there is no key, thus never revived

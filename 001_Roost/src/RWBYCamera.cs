@@ -182,7 +182,7 @@ public class RWBYCamera : Singleton_MonoBehaviour<RWBYCamera>
 			if (m_canSpeedSet == false && Physics.Linecast(start, targetPos, out hit, m_layerMask))
 			{
 				float distance = Vector3.Distance(start, hit.point) + m_realignOffset;
-				Quaternion r = Quaternion.Euler(m_y, m_x + m_addX, 0);
+				Quaternion lockedRotation = Quaternion.Euler(m_y, m_x + m_addX, 0);
 			    
 				if (m_lockTarget == null)
 				{
@@ -190,7 +190,7 @@ public class RWBYCamera : Singleton_MonoBehaviour<RWBYCamera>
 				}
 				else
 				{
-					position = r * new Vector3(0, m_height + m_addHeight, -distance) + followPosition;
+					position = lockedRotation * new Vector3(0, m_height + m_addHeight, -distance) + followPosition;
 					// These slow slerps run before the main slerp below, which moves the camera
 					// again in the same frame.
 					transform.rotation = Quaternion.Slerp(transform.rotation, rotation, 0.5f * Time.deltaTime);

@@ -32,13 +32,13 @@ public class RandomCharacterMessage : ScriptableObject
 		Roost.Debug.Assert(randomCharacterMessage != null);
 
 		// The lowest roll is float.Epsilon, so a chance of 0 never gives no message.
-		float value = Random.Range(float.Epsilon, 1.0f);
-		if (value <= randomCharacterMessage.ChanceForNoMessage)
+		float roll = Random.Range(float.Epsilon, 1.0f);
+		if (roll <= randomCharacterMessage.ChanceForNoMessage)
 		{
 			return null;
 		}
 
-		var message = randomCharacterMessage.CharacterMessages
+		var messages = randomCharacterMessage.CharacterMessages
 			.Where(entry =>
 			{
 				// Entries with no message are always skipped.
@@ -74,17 +74,17 @@ public class RandomCharacterMessage : ScriptableObject
 			})
 			.Select(entry => entry.Message).ToList();
 
-		if (message == null || message.Count == 0)
+		if (messages == null || messages.Count == 0)
 		{
 			UnityEngine.Debug.LogError("No character messages hooked up to RandomCharacterMessage " + randomCharacterMessage.name, randomCharacterMessage);
 			return null;
 		}
 
-		Roost.Debug.Assert(message.Count > 0);
-		Roost.Debug.Assert(message.All(definition => definition != null));
+		Roost.Debug.Assert(messages.Count > 0);
+		Roost.Debug.Assert(messages.All(definition => definition != null));
 
 		// The integer Range excludes its upper bound, so the index stays in the list.
-		return message[Random.Range(0, message.Count)];
+		return messages[Random.Range(0, messages.Count)];
 	}
 
 }

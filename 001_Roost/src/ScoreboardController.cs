@@ -19,7 +19,7 @@ public class ScoreboardController
 
         // Only valid players are ranked; ties keep their original order because OrderByDescending
         // is stable.
-        var playerData = data.Players.Where(player => player.ValidPlayer).OrderByDescending(player => player.Transient.Score).ToArray();
+        var rankedPlayers = data.Players.Where(player => player.ValidPlayer).OrderByDescending(player => player.Transient.Score).ToArray();
 
         int i = 0;
         int playerIndex = 0;
@@ -29,32 +29,32 @@ public class ScoreboardController
             // resolved character, stay hidden.
             m_scoreboardOverlay.Entries[i].gameObject.SetActive(false);
 
-            PlayerData data2 = null;
+            PlayerData playerData = null;
             PlayerCharacter character = null;
-            if (playerIndex < playerData.Length)
+            if (playerIndex < rankedPlayers.Length)
             {
-                data2 = playerData[playerIndex];
-                if (data2 != null)
+                playerData = rankedPlayers[playerIndex];
+                if (playerData != null)
                 {
-                    character = Util.GetComponentFromPhotonViewID<PlayerCharacter>(data2.CharacterPhotonViewID);
+                    character = Util.GetComponentFromPhotonViewID<PlayerCharacter>(playerData.CharacterPhotonViewID);
                 }
                 // The index advances even when no character is found, so that player's row stays
                 // hidden instead of shifting later players up.
                 ++playerIndex;
             }
 
-            if (data2 != null && character != null)
+            if (playerData != null && character != null)
             {
                 Debug.Assert(m_scoreboardOverlay.Entries[i] != null);
                 var entry = m_scoreboardOverlay.Entries[i];
                 entry.gameObject.SetActive(true);
                 // The highlight marks the local player's own row.
                 entry.Highlight.SetActive(character == Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer);
-                entry.PlayerName.text = data2.DisplayName;
+                entry.PlayerName.text = playerData.DisplayName;
                 entry.CharacterPortrait.sprite = character.GetCharacterPortraitSprite();
-                entry.Score.text = data2.Transient.Score.ToString();
-                entry.Kills.text = data2.Transient.Kills.ToString();
-                entry.Deaths.text = data2.Transient.Deaths.ToString();
+                entry.Score.text = playerData.Transient.Score.ToString();
+                entry.Kills.text = playerData.Transient.Kills.ToString();
+                entry.Deaths.text = playerData.Transient.Deaths.ToString();
             }
         }
     }

@@ -560,7 +560,7 @@ public class SteamInterface : Singleton_MonoBehaviour<SteamInterface>, IOnlineSe
       m_lobbyData.photonLobby = string.IsNullOrEmpty( photonLobbyName ) ? kLobbyDataValue_PhotonLobbyNameDefault : photonLobbyName;
       m_lobbyData.photonRoom = photonRoomName;
 
-      SteamAPICall_t createLobby = SteamMatchmaking.CreateLobby( ELobbyType.k_ELobbyTypeFriendsOnly, 4 );
+      SteamAPICall_t createLobby = SteamMatchmaking.CreateLobby( ELobbyType.k_ELobbyTypeFriendsOnly, GlobalSettings.MaxPlayersInRoom );
       Compiler.Unused( createLobby );
 
       SteamLog( string.Format( "Called SteamMatchmaking.CreateLobby() '{0}' '{1}]", photonLobbyName, photonRoomName ) );
@@ -787,11 +787,11 @@ private IEnumerator OnlineWorkPump()
       {
       if ( false == string.IsNullOrEmpty( m_lobbyData.photonLobby ) && false == string.IsNullOrEmpty( m_lobbyData.photonRoom ) )
         {
-        bool status1 = SteamMatchmaking.SetLobbyData( m_lobbyData.id, kLobbyDataKey_PhotonLobbyName, m_lobbyData.photonLobby );
-        bool status2 = SteamMatchmaking.SetLobbyData( m_lobbyData.id, kLobbyDataKey_PhotonRoomName, m_lobbyData.photonRoom );
+        bool lobbyNameSet = SteamMatchmaking.SetLobbyData( m_lobbyData.id, kLobbyDataKey_PhotonLobbyName, m_lobbyData.photonLobby );
+        bool roomNameSet = SteamMatchmaking.SetLobbyData( m_lobbyData.id, kLobbyDataKey_PhotonRoomName, m_lobbyData.photonRoom );
 
-        SteamLog( string.Format( "Steam lobby data [{0} => {1}] set {2}successfully", kLobbyDataKey_PhotonLobbyName, m_lobbyData.photonLobby, status1 ? string.Empty : "un" ) );
-        SteamLog( string.Format( "Steam lobby data [{0} => {1}] set {2}successfully", kLobbyDataKey_PhotonRoomName, m_lobbyData.photonRoom, status2 ? string.Empty : "un" ) );
+        SteamLog( string.Format( "Steam lobby data [{0} => {1}] set {2}successfully", kLobbyDataKey_PhotonLobbyName, m_lobbyData.photonLobby, lobbyNameSet ? string.Empty : "un" ) );
+        SteamLog( string.Format( "Steam lobby data [{0} => {1}] set {2}successfully", kLobbyDataKey_PhotonRoomName, m_lobbyData.photonRoom, roomNameSet ? string.Empty : "un" ) );
         }
       else
         {

@@ -252,8 +252,7 @@ public class UIManager : Singleton_MonoBehaviour<UIManager>
 
         public void Play()
         {
-            var volume = m_soundEffect.Volume;
-            m_audioSource.volume = volume;
+            m_audioSource.volume = m_soundEffect.Volume;
             m_audioSource.loop = m_soundEffect.Looping;
             m_audioSource.clip = m_soundEffect.Clip;
             m_audioSource.outputAudioMixerGroup = m_soundEffect.MixerGroup;

@@ -99,7 +99,7 @@ public class Ursa : GrimmCharacter
     private IEnumerator StartGroundPillars()
     {
         Vector3 pillarPosition = transform.position;
-        Vector3 forwardPosition = transform.forward;
+        Vector3 forwardDirection = transform.forward;
         // Pillars spawn one unit below the Ursa's position.
         pillarPosition.y -= 1;
 
@@ -112,8 +112,8 @@ public class Ursa : GrimmCharacter
 
             // Pillars are spaced 3.5 units apart along the forward direction captured at the
             // start, so with 6 the last sits 17.5 units out even if the Ursa turns meanwhile.
-            Vector3 newPillarPosition = pillarPosition + forwardPosition * (3.5f * i);
-            Projectile newGroundPillar = (Projectile)Instantiate(m_groundPillar, newPillarPosition, m_groundPillar.transform.rotation);
+            Vector3 newPillarPosition = pillarPosition + forwardDirection * (3.5f * i);
+            Projectile newGroundPillar = Instantiate(m_groundPillar, newPillarPosition, m_groundPillar.transform.rotation);
 
             // Owner is set so the projectile can attribute hits to this Ursa.
             newGroundPillar.SetOwner(this);

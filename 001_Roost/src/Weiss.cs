@@ -743,7 +743,7 @@ public class Weiss : PlayerCharacter {
 	private Transform CreateGlyph(int effectIndex, int spawnIndex) {
 		// effectIndex and spawnIndex index the Inspector arrays directly, so both arrays must be
 		// sized to cover every index used in this class (spawns up to 7, effects up to 8).
-		Transform newGlyph = (Transform)Instantiate(effects[effectIndex], spawns[spawnIndex].position, spawns[spawnIndex].rotation);
+		Transform newGlyph = Instantiate(effects[effectIndex], spawns[spawnIndex].position, spawns[spawnIndex].rotation);
 		// The glyph follows its spawn point. Callers that want it fixed in the world detach it
 		// afterwards.
 		newGlyph.SetParent(spawns[spawnIndex]);
@@ -756,7 +756,7 @@ public class Weiss : PlayerCharacter {
 	}
 
 	private void CreateBeam(Transform beamSpawn, Transform beamToUse, BaseEntity beamTarget) {
-		var beam = (Transform)Instantiate(beamToUse, beamSpawn.position, beamSpawn.rotation);
+		var beam = Instantiate(beamToUse, beamSpawn.position, beamSpawn.rotation);
 		OrbitalFollow newBeamController = beam.GetComponent<OrbitalFollow>();
 		Roost.Debug.Assert(newBeamController != null);
 

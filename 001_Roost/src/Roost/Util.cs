@@ -15,7 +15,7 @@ namespace Roost
 
         public static T InstantiatePrefab<T>(T prefab, Vector3 position, Quaternion rotation) where T : Component
         {
-            return (T)Object.Instantiate(prefab, position, rotation);
+            return Object.Instantiate(prefab, position, rotation);
         }
 
         /// <summary>
