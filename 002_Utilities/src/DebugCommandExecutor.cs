@@ -69,11 +69,11 @@ public class DebugCommandExecutor
 				{
 					// The assembly prefix is used only when the first segment holds exactly one
 					// ':'. For "Asm:A.B.M", typeName becomes "A.B, Asm" and methodName "M".
-					string[]		t				=	namedMethod[0].Split(new char[] { kAssemblyNameSeparator });
-					if ((null != t) && (2 == t.Length))
+					string[]		assemblyParts	=	namedMethod[0].Split(new char[] { kAssemblyNameSeparator });
+					if ((null != assemblyParts) && (2 == assemblyParts.Length))
 					{
-						assemblyName				=	t[0];
-						namedMethod[0]				=	t[1];
+						assemblyName				=	assemblyParts[0];
+						namedMethod[0]				=	assemblyParts[1];
 					}
 				}
 
@@ -199,11 +199,11 @@ public class DebugCommandExecutor
 				List<string>	args													=	new List<string>();
 				for (int i = 0; i < parsedArgs.Length; i++)
 				{
-					string	att														=	parsedArgs[i].
+					string	arg														=	parsedArgs[i].
 																							TrimStart(kCommandArgsSeparatorChar).
 																							TrimEnd(kCommandArgsSeparatorChar);
-					if (!string.IsNullOrEmpty(att))
-						args.Add(att);
+					if (!string.IsNullOrEmpty(arg))
+						args.Add(arg);
 				}
 
 				parsedArgs														=	args.ToArray();

@@ -200,13 +200,13 @@ public class GUIDebugMenuEntryValueType<T> : GUIDebugMenuEntry where T:IComparab
     private bool OnGUIEnum(float top, float left, float width, float height)
     {
         string[] choiceStrings = GetEnumStrings();
-        int coiceCount = 0;
-        int currentValueIndex = GetEnumCurrentValueIndex(ref coiceCount);
+        int choiceCount = 0;
+        int currentValueIndex = GetEnumCurrentValueIndex(ref choiceCount);
         bool valueChanged = false;
 
         // If the value is not one of the declared enum values, such as combined flags, the whole
         // entry is skipped, label included.
-        if ((0 <= currentValueIndex) && (currentValueIndex < coiceCount))
+        if ((0 <= currentValueIndex) && (currentValueIndex < choiceCount))
         {
             GUIDebugMenu menu = GetParentMenu();
             float labelTop = top;
@@ -242,7 +242,7 @@ public class GUIDebugMenuEntryValueType<T> : GUIDebugMenuEntry where T:IComparab
         if (oldValue != newValue)
         {
             // A toggle only flips, so the negated old value equals the new one.
-            OnChange(!(bool)oldValue);
+            OnChange(!oldValue);
             valueChanged = true;
         }
         return valueChanged;
@@ -517,7 +517,7 @@ public class GUIDebugMenuEntryValueType<T> : GUIDebugMenuEntry where T:IComparab
                 {
                     char charTypedMinVal = (char)minimumValue;
                     char charTypedMaxVal = (char)maximumValue;
-                    result = (char)(nearZero
+                    result = (nearZero
                                 ? charTypedMinVal
                                 : (nearOne
                                         ? charTypedMaxVal
