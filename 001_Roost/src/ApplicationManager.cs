@@ -113,12 +113,12 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
 
   void Start()
   {
-    Debug.Assert(Singleton_MonoBehaviour<SteamInterface>.Instance != null);
-    Debug.Assert(Singleton_MonoBehaviour<RWBYCamera>.Instance != null);
-    Debug.Assert(Singleton_MonoBehaviour<UIManager>.Instance != null);
-    Debug.Assert(Singleton_MonoBehaviour<WorldUI>.Instance != null);
-    Debug.Assert(Singleton_MonoBehaviour<MusicManager>.Instance != null);
-    Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance != null);
+    Debug.Assert(SteamInterface.Instance != null);
+    Debug.Assert(RWBYCamera.Instance != null);
+    Debug.Assert(UIManager.Instance != null);
+    Debug.Assert(WorldUI.Instance != null);
+    Debug.Assert(MusicManager.Instance != null);
+    Debug.Assert(ConnectionManager.Instance != null);
 
     Debug.Assert(m_mode == null);
     // While this object has a PhotonView, we use it mostly for RPC's rather than DataSnapshots
@@ -139,10 +139,10 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
     m_state = new GameState_Null();
     m_state.Initialize(null);
 
-    Singleton_MonoBehaviour<ConnectionManager>.Instance.Listener.event_PlayerConnected += this.OnNetworkPlayerJoined;
-    Singleton_MonoBehaviour<ConnectionManager>.Instance.Listener.event_PlayerDisconnected += this.OnNetworkPlayerDisconnected;
-    Singleton_MonoBehaviour<ConnectionManager>.Instance.Listener.event_NewMasterClient += OnMasterClientChanged;
-    Singleton_MonoBehaviour<ConnectionManager>.Instance.PublishLocalPlayerNetworkProperties();
+    ConnectionManager.Instance.Listener.event_PlayerConnected += this.OnNetworkPlayerJoined;
+    ConnectionManager.Instance.Listener.event_PlayerDisconnected += this.OnNetworkPlayerDisconnected;
+    ConnectionManager.Instance.Listener.event_NewMasterClient += OnMasterClientChanged;
+    ConnectionManager.Instance.PublishLocalPlayerNetworkProperties();
 
     StartCoroutine(MaintainFriendsGamesList());
     ChatLogReset();
@@ -179,14 +179,14 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
     m_state.Update();
 
     // Abort to safe state - unexpectedly not connected or no longer being the server
-    if (m_state.RequireConnectedAndReady() && !Singleton_MonoBehaviour<ConnectionManager>.Instance.Connected)
+    if (m_state.RequireConnectedAndReady() && !ConnectionManager.Instance.Connected)
     {      
       AbortStateAndRecover();
     }
 
     if (m_mode != null) // currently in an application mode that may or may not be component mode
     {
-      if (!Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer)
+      if (!ConnectionManager.Instance.IsServer)
       {
         Debug.LogWarning("The game instance has lost it's identity as the session server!");
         AbortStateAndRecover();
@@ -200,12 +200,12 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
     // Use player name synched to steam username
     if (OnlineManager.Connected())
     {
-      string oldPlayerName = Config.Find(Singleton_MonoBehaviour<ApplicationManager>.Instance.LocalPlayerProperties, "PlayerName", string.Empty);
+      string oldPlayerName = Config.Find(ApplicationManager.Instance.LocalPlayerProperties, "PlayerName", string.Empty);
       OnlineUserData localUser = OnlineManager.GetLocalUser(0);
       if (!string.IsNullOrEmpty(localUser.DisplayName) && string.Compare(oldPlayerName, localUser.DisplayName) != 0)
       {
-        Config.Set(Singleton_MonoBehaviour<ApplicationManager>.Instance.LocalPlayerProperties, "PlayerName", localUser.DisplayName);
-        Singleton_MonoBehaviour<ConnectionManager>.Instance.PublishLocalPlayerNetworkProperties();
+        Config.Set(ApplicationManager.Instance.LocalPlayerProperties, "PlayerName", localUser.DisplayName);
+        ConnectionManager.Instance.PublishLocalPlayerNetworkProperties();
       }
     }
 
@@ -215,7 +215,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
       m_inactivityTimer = new Timer(GlobalSettings.InactivityTimeoutSeconds);
     }
 
-    if (Singleton_MonoBehaviour<ConnectionManager>.Instance.Connected && m_inactivityTimer != null && m_inactivityTimer.HasElapsed)
+    if (ConnectionManager.Instance.Connected && m_inactivityTimer != null && m_inactivityTimer.HasElapsed)
     {
       m_inactivityTimer = null;
       AbortStateAndRecover(true);
@@ -228,14 +228,14 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   #region GameData Accessors
   public void SignalGameLoadedAndReady()
   {
-    Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.Connected);
+    Debug.Assert(ConnectionManager.Instance.Connected);
     Debug.Assert(Data.GetPlayerDataFromPhotonPlayer(PhotonNetwork.player) != null);
     m_photonView.RPC("SignalGameLoadedAndReady_RPC", PhotonTargets.MasterClient, PhotonNetwork.player.ID);
   }
   [PunRPC]
   void SignalGameLoadedAndReady_RPC(int clientPhotonPlayerID)
   {
-    Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+    Debug.Assert(ConnectionManager.Instance.IsServer);
     PlayerData player = Data.GetPlayerDataFromPhotonPlayerID(clientPhotonPlayerID);
     if (player != null)
     {
@@ -257,7 +257,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   {
     // NOTE - sent to MasterClient only
 
-    Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+    Debug.Assert(ConnectionManager.Instance.IsServer);
 
     PlayableCharacterDefinition characterDefinition = GameplayDatabase.PlayableCharacters.Find(characterDefinitionID);
     if (characterDefinition == null)
@@ -280,7 +280,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   #region PreGame to Game Lobbys
   public void ReturnToLobby()
   {
-    Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+    Debug.Assert(ConnectionManager.Instance.IsServer);
     PhotonNetwork.DestroyAll();
 
     bool hostMigration = false;  // this is an orchestrated event triggered by the session host
@@ -306,15 +306,15 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
     Debug.Log(String.Format("ApplicationManager.OnNetworkPlayerJoined({0})", newPlayer.name));
 
     // notify server we have a new player
-    if (Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer && Singleton_MonoBehaviour<GameManager>.Instance.GameData.GetPlayerDataFromPhotonPlayer(newPlayer) == null)
+    if (ConnectionManager.Instance.IsServer && GameManager.Instance.GameData.GetPlayerDataFromPhotonPlayer(newPlayer) == null)
     {
-      PlayerData playerData = Singleton_MonoBehaviour<GameManager>.Instance.GameData.GetFirstUnallocatedPlayerData();
+      PlayerData playerData = GameManager.Instance.GameData.GetFirstUnallocatedPlayerData();
       if (playerData != null)
       {
         playerData.ValidPlayer = true;
         playerData.PhotonPlayerID = newPlayer.ID;
         playerData.Transient = new PlayerData.TransientData(); // the starting experience and skill points as read at start
-        Singleton_MonoBehaviour<GameManager>.Instance.ShowTitleMessage("PLAYER CONNECTED", String.Format("{0} has joined the fight.", playerData.DisplayName));
+        GameManager.Instance.ShowTitleMessage("PLAYER CONNECTED", String.Format("{0} has joined the fight.", playerData.DisplayName));
       }
       else
       {
@@ -329,7 +329,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
     Debug.Log(String.Format("ApplicationManager.OnNetworkPlayerDisconnected({0}) ({1})", disconnectedPlayer.name, disconnectedPlayer.ID == PhotonNetwork.player.ID ? "local" : "remote"));
 
     // the nice thing about PUN disconnection callbacks, is that the ID will still be valid (for comparison and lookup)
-    if (Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer)
+    if (ConnectionManager.Instance.IsServer)
     {
       PlayerData playerData = Data.GetPlayerDataFromPhotonPlayer(disconnectedPlayer);
       if (playerData != null)
@@ -340,7 +340,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
           Util.NetworkDestroy(playerCharacter.gameObject);
         }
         Data.ResetPlayerData(playerData);
-        Singleton_MonoBehaviour<GameManager>.Instance.ShowTitleMessage("PLAYER DISCONNECTED", "Adjusting difficulty...");
+        GameManager.Instance.ShowTitleMessage("PLAYER DISCONNECTED", "Adjusting difficulty...");
       }
     }
   }
@@ -363,10 +363,10 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
     yield return new WaitForEndOfFrame();
 
     // when assuming control, keep everyone in the game to receive room property changes
-    Singleton_MonoBehaviour<ConnectionManager>.Instance.RoomProperties.SetCustomRoomProperties(PhotonNetwork.room.customProperties);
+    ConnectionManager.Instance.RoomProperties.SetCustomRoomProperties(PhotonNetwork.room.customProperties);
 
     bool hostMigration = true;  // if we're assuming authority at this point, it means the host left... or we did
-    if (Singleton_MonoBehaviour<ConnectionManager>.Instance.InPreGameLobby)
+    if (ConnectionManager.Instance.InPreGameLobby)
     {
       Debug.Log("Assuming authority into LobbyMode...");
       BeginLobbyMode(hostMigration);
@@ -392,12 +392,12 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   IEnumerator MaintainFriendsGamesList()
   {
     NetworkListener.PlayerListUpdateEvent onFriendListUpdated = (IList<OnlineUserData> friendsList) => { m_photonFriendsList = friendsList; };
-    Singleton_MonoBehaviour<ConnectionManager>.Instance.Listener.event_FriendsListUpdated += onFriendListUpdated;
+    ConnectionManager.Instance.Listener.event_FriendsListUpdated += onFriendListUpdated;
 
     while (true)
     {
       IList<OnlineUserData> friendsToQuery = OnlineManager.GetLocalUserFriends(0);
-      Singleton_MonoBehaviour<ConnectionManager>.Instance.RefreshFriendsList(friendsToQuery);
+      ConnectionManager.Instance.RefreshFriendsList(friendsToQuery);
       Timer updateCooldown = new Timer(60);
 
       while(!updateCooldown.HasElapsed && !m_forceFullFriendRefresh)
@@ -477,10 +477,10 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   public T ChangeGlobalClientState<T>(GameState newState) where T : GameState
   {
     // NOTE: SERVER RESTRICTED, ONLY CALL ON SERVER
-    Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+    Debug.Assert(ConnectionManager.Instance.IsServer);
     Debug.Assert(newState != null);
 
-    foreach (PlayerData player in Singleton_MonoBehaviour<GameManager>.Instance.GameData.ValidPlayers)
+    foreach (PlayerData player in GameManager.Instance.GameData.ValidPlayers)
     {
       PhotonPlayer photonPlayer = player.GetPhotonPlayer();
       Debug.Assert(photonPlayer != null);
@@ -501,7 +501,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   public void ChangeIndividualClientState(PhotonPlayer targetPlayer, System.Type stateType)
   {
     // NOTE: SERVER RESTRICTED, ONLY CALL ON SERVER
-    Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+    Debug.Assert(ConnectionManager.Instance.IsServer);
     Debug.Assert(targetPlayer != null);
     Debug.Assert(stateType != null);
 
@@ -555,23 +555,23 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
     if (newState.RequireConnectedAndReady())
     {
       // initialize connection if we are not already connected
-      if (!Singleton_MonoBehaviour<ConnectionManager>.Instance.Connected)
+      if (!ConnectionManager.Instance.Connected)
       {
         bool finishedConnecting = false;
-        Singleton_MonoBehaviour<ConnectionManager>.Instance.InitializeMasterServerConnection(GlobalSettings.Version, (success) => { finishedConnecting = true; }); // async
+        ConnectionManager.Instance.InitializeMasterServerConnection(GlobalSettings.Version, (success) => { finishedConnecting = true; }); // async
         while (!finishedConnecting)
         {
           yield return new WaitForEndOfFrame();
         }
       }
 
-      while (Singleton_MonoBehaviour<ConnectionManager>.Instance.Connected && !Singleton_MonoBehaviour<ConnectionManager>.Instance.Ready)
+      while (ConnectionManager.Instance.Connected && !ConnectionManager.Instance.Ready)
       {
         yield return new WaitForEndOfFrame();
       }
 
       // Abort to safe state if not connected or ready
-      if (!Singleton_MonoBehaviour<ConnectionManager>.Instance.Connected || !Singleton_MonoBehaviour<ConnectionManager>.Instance.Ready)
+      if (!ConnectionManager.Instance.Connected || !ConnectionManager.Instance.Ready)
       {
 				m_changingState = false;
         yield break;
@@ -618,7 +618,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
     ChangeLocalState(new GameState_ReturnToShell());
 
     bool finishedDisconnecting = false;
-    Singleton_MonoBehaviour<ConnectionManager>.Instance.Disconnect(() => { finishedDisconnecting = true; }); // async
+    ConnectionManager.Instance.Disconnect(() => { finishedDisconnecting = true; }); // async
     while (!finishedDisconnecting)             // wait for disconnection callback to be triggered
     {
       yield return new WaitForEndOfFrame();
@@ -648,13 +648,13 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
     
     Debug.Log("LOADING LEVEL: " + levelDefinition.SceneName);
 
-    if (Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer)
+    if (ConnectionManager.Instance.IsServer)
     {
-      Debug.Assert(null != Singleton_MonoBehaviour<ConnectionManager>.Instance.TryGetServerLevelDefinition());
-      Debug.Assert(levelDefinition.ID.Equals(Singleton_MonoBehaviour<ConnectionManager>.Instance.GetServerLevelDefinition().ID));
+      Debug.Assert(null != ConnectionManager.Instance.TryGetServerLevelDefinition());
+      Debug.Assert(levelDefinition.ID.Equals(ConnectionManager.Instance.GetServerLevelDefinition().ID));
     }
 
-    Singleton_MonoBehaviour<RWBYCamera>.Instance.Reset();
+    RWBYCamera.Instance.Reset();
     Debug.Log(String.Format("Application.LoadLevel({0})", levelDefinition.SceneName));
     Application.LoadLevel(levelDefinition.SceneName);
   }
@@ -721,7 +721,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   #region ApplicationMode
   private void SetCurrentApplicationMode(ApplicationMode mode, bool hostMigration)
   {
-    Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+    Debug.Assert(ConnectionManager.Instance.IsServer);
 
     if (m_mode != null)
     {
@@ -767,8 +767,8 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   #region Shell UI Operations
   IEnumerator ReturnToShellUI_Coroutine()
   {
-    Singleton_MonoBehaviour<RWBYCamera>.Instance.DepthOfField.enabled = true;
-    Singleton_MonoBehaviour<RWBYCamera>.Instance.Reset();
+    RWBYCamera.Instance.DepthOfField.enabled = true;
+    RWBYCamera.Instance.Reset();
     
     LevelDefinition levelDefinition = GetRandomMenuLevelDefinition();
     if (levelDefinition != null)
@@ -915,13 +915,13 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   #region PreGame Lobby
   void PreGameLobbyScreen_OnStartGame()
   {
-    if (!Singleton_MonoBehaviour<ConnectionManager>.Instance.Connected)
+    if (!ConnectionManager.Instance.Connected)
     {
       Debug.LogWarning("PreGameLobbyScreen unable to start game - we lost our network connection!");
       return;
     }
 
-    if (!Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer)
+    if (!ConnectionManager.Instance.IsServer)
     {
       Debug.LogWarning("PreGameLobbyScreen unable to start game - we are not the server!");
       return;
@@ -936,7 +936,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
     {
       EndApplicationMode();
     }
-    Singleton_MonoBehaviour<ConnectionManager>.Instance.LeaveRoom();
+    ConnectionManager.Instance.LeaveRoom();
     MainMenuScreen_OnPlayOnline();
   }
 
@@ -998,7 +998,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   /// </summary>
   public void CacheGameData()
   {
-    Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+    Debug.Assert(ConnectionManager.Instance.IsServer);
 
     // cache local data from PlayerData.Transient to PlayerData.Stored
     Debug.Assert(m_gameData != null);
@@ -1013,7 +1013,7 @@ public class ApplicationManager : Singleton_MonoBehaviour<ApplicationManager>
   /// </summary>
   public void RestoreFromCachedGameData()
   {
-    Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+    Debug.Assert(ConnectionManager.Instance.IsServer);
 
     // restore cache to player data
     Debug.Assert(m_gameData != null);

@@ -7,9 +7,9 @@ public abstract class ApplicationMode
 
     #region Attributes
 
-    public GameplayDatabase GameplayDatabase { get { return Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase; } }
-    public LevelData LevelData { get { return Singleton_MonoBehaviour<GameManager>.Instance.LevelData; } }
-    public GameData GameData { get { return Singleton_MonoBehaviour<GameManager>.Instance.GameData; } }
+    public GameplayDatabase GameplayDatabase { get { return GameManager.Instance.GameplayDatabase; } }
+    public LevelData LevelData { get { return GameManager.Instance.LevelData; } }
+    public GameData GameData { get { return GameManager.Instance.GameData; } }
 
     #endregion
 

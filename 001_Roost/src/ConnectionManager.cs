@@ -73,7 +73,7 @@ public class ConnectionManager : Singleton_MonoBehaviour<ConnectionManager>
 
             object level = null;
             propertyHashtable.TryGetValue(kRoomPropertyKey_LevelDefinitionID, out level);
-            LevelDefinition = Singleton_MonoBehaviour<ApplicationManager>.Instance.GameplayDatabase.LevelDefinitionDatabase.FindOrGetDefault(level as string);
+            LevelDefinition = ApplicationManager.Instance.GameplayDatabase.LevelDefinitionDatabase.FindOrGetDefault(level as string);
         }
 
 
@@ -367,7 +367,7 @@ public class ConnectionManager : Singleton_MonoBehaviour<ConnectionManager>
             PhotonNetwork.playerName = name;
         }
 
-        PhotonNetwork.player.SetCustomProperties(Singleton_MonoBehaviour<ApplicationManager>.Instance.LocalPlayerProperties);
+        PhotonNetwork.player.SetCustomProperties(ApplicationManager.Instance.LocalPlayerProperties);
     }
 
 
@@ -397,7 +397,7 @@ public class ConnectionManager : Singleton_MonoBehaviour<ConnectionManager>
             if (PhotonNetwork.room.customProperties.TryGetValue(kRoomPropertyKey_LevelDefinitionID, out scene)) {
                 string sceneName = scene as string;
                 if (string.IsNullOrEmpty(sceneName) == false) {
-                    level = Singleton_MonoBehaviour<ApplicationManager>.Instance.GameplayDatabase.LevelDefinitionDatabase.Find(sceneName);
+                    level = ApplicationManager.Instance.GameplayDatabase.LevelDefinitionDatabase.Find(sceneName);
                 }
             }
         }

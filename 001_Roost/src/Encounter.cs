@@ -36,7 +36,7 @@ public class Encounter : TriggeredAction
     {
         // Get the total player count
 
-        int playerCount = Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.ActivePlayerCount;
+        int playerCount = GameManager.Instance.GameData.ActivePlayerCount;
         // The debug player count replaces the real one entirely, so balancing can be tested
         // without a full party.
         if( GlobalSettings.UseDebugPlayerCount )

@@ -45,7 +45,7 @@ public class EngagementManager
         {
             if (ValidTarget)
             {
-                var engagementData = Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.EngagementData;
+                var engagementData = GameManager.Instance.GameplayDatabase.EngagementData;
 
                 // Melee and ranged groups pace on independent timers, so one of each can attack in
                 // the same update.
@@ -203,10 +203,10 @@ public class EngagementManager
     public EngagementManager()
     {
         // Only the server coordinates AI.
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
 
         // Create an engagement for each player
-        foreach (PlayerData playerData in Singleton_MonoBehaviour<GameManager>.Instance.GameData.Players)
+        foreach (PlayerData playerData in GameManager.Instance.GameData.Players)
         {
             Debug.Assert(playerData != null);
             m_engagements.Add(new PlayerEngagement(playerData, this));

@@ -20,7 +20,7 @@ public class EntityPickupSpawner : EntityComponent<BaseEntity>
     {
         // Random.value is in [0,1], so a probability of 1 always drops and 0 drops only on an
         // exact 0 roll.
-        if (Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer && UnityEngine.Random.value <= m_probability)
+        if (ConnectionManager.Instance.IsServer && UnityEngine.Random.value <= m_probability)
         {
             Util.NetworkInstantiatePrefabOnSpawnPoint<Pickup>(m_pickupPrefab, transform, null);
         }

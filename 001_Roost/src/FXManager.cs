@@ -36,7 +36,7 @@ public class FXManager : Singleton_MonoBehaviour<FXManager>
     /// </summary>
     public void CombatText(Vector3 position, string text, Color startColor, Color endColor)
     {
-        Text combatText = Util.InstantiatePrefab(m_combatText, position, Quaternion.identity, Singleton_MonoBehaviour<WorldUI>.Instance.EnemyBarTransform);
+        Text combatText = Util.InstantiatePrefab(m_combatText, position, Quaternion.identity, WorldUI.Instance.EnemyBarTransform);
         combatText.text = text;
         combatText.color = startColor;
         StartCoroutine(AnimateCombatText(combatText, startColor, endColor));

@@ -11,7 +11,7 @@ public class ForcePlayerWalkAction : TriggeredAction
     protected override void OnActivated()
     {
         // This sets a shared game flag instead of acting on each player, and it completes at once.
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.ForcePlayerWalking = m_forcePlayerWalk;
+        GameManager.Instance.GameData.ForcePlayerWalking = m_forcePlayerWalk;
         Complete();
     }
 }

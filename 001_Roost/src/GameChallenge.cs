@@ -31,7 +31,7 @@ public abstract class GameChallenge
     {
         get
         {
-            return Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData;
+            return GameManager.Instance.GameData;
         }
     }
 
@@ -46,7 +46,7 @@ public abstract class GameChallenge
         {
             action.Activate(null);
         }
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.Mode.CompleteGameChallenge();
+        GameManager.Instance.Mode.CompleteGameChallenge();
     }
 
     public virtual void CleanUp()

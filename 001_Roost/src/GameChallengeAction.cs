@@ -30,14 +30,14 @@ public abstract class GameChallengeAction : TriggeredAction
     /// </summary>
     protected sealed override void OnActivated()
     {
-        Roost.Debug.Assert( Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer );
+        Roost.Debug.Assert( ConnectionManager.Instance.IsServer );
 
-        Roost.Debug.Assert( Roost.Singleton_MonoBehaviour<GameManager>.Instance.Mode != null );
+        Roost.Debug.Assert( GameManager.Instance.Mode != null );
 
         GameChallenge challenge = ConstructGameChallenge();
         Roost.Debug.Assert( challenge != null );
 
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.Mode.SetupGameChallenge( challenge );
+        GameManager.Instance.Mode.SetupGameChallenge( challenge );
 
         // When a begin action is set, it takes over starting the challenge; otherwise the
         // challenge starts right away.

@@ -29,7 +29,7 @@ public class GameChallengeBoss : GameChallenge
 
     public override void CleanUp()
     {
-        GameData gameData = Singleton_MonoBehaviour<GameManager>.Instance.GameData;
+        GameData gameData = GameManager.Instance.GameData;
         Debug.Assert(gameData != null);
         gameData.ShowBossUI = false;
 
@@ -49,7 +49,7 @@ public class GameChallengeBoss : GameChallenge
     /// </summary>
     public override void Update()
     {
-        GameData gameData = Singleton_MonoBehaviour<GameManager>.Instance.GameData;
+        GameData gameData = GameManager.Instance.GameData;
         Debug.Assert(gameData != null);
 
         bool showBossUI = m_bossEntity != null && m_bossEntity.IsAlive;
@@ -83,6 +83,6 @@ public class GameChallengeBoss : GameChallenge
     private void OnBossDefeated(BaseEntity victim, BaseEntity attacker, HitInfo hitInfo)
     {
         m_bossChallengeAction.Complete();
-        Singleton_MonoBehaviour<GameManager>.Instance.Mode.CompleteGameChallenge();
+        GameManager.Instance.Mode.CompleteGameChallenge();
     }
 }

@@ -44,7 +44,7 @@ public class GameChallengePayload : GameChallenge
     /// </summary>
     public override void CleanUp()
     {
-        GameData gameData = Singleton_MonoBehaviour<GameManager>.Instance.GameData;
+        GameData gameData = GameManager.Instance.GameData;
         Debug.Assert(gameData != null);
         gameData.ShowPayloadUI = false;
         gameData.ShowTimer = false;
@@ -59,7 +59,7 @@ public class GameChallengePayload : GameChallenge
 
     public override void Update()
     {
-        GameData gameData = Singleton_MonoBehaviour<GameManager>.Instance.GameData;
+        GameData gameData = GameManager.Instance.GameData;
         Debug.Assert(gameData != null);
 
 
@@ -113,7 +113,7 @@ public class GameChallengePayload : GameChallenge
                 {
                     Util.NetworkDestroy(m_payloadCart.gameObject);
                     m_payloadChallengeAction.Complete();
-                    Singleton_MonoBehaviour<GameManager>.Instance.Mode.CompleteGameChallenge();
+                    GameManager.Instance.Mode.CompleteGameChallenge();
                 }
             }
 
@@ -126,7 +126,7 @@ public class GameChallengePayload : GameChallenge
                     m_payloadChallengeAction.RandomOutOfFuelMessage, null);
                 if (charMessage != null)
                 {
-                    Singleton_MonoBehaviour<GameManager>.Instance.ShowCharacterMessage(charMessage, false);
+                    GameManager.Instance.ShowCharacterMessage(charMessage, false);
                 }
             }
         }
@@ -226,7 +226,7 @@ public class GameChallengePayload : GameChallenge
         Debug.Assert(playerIndex >= 0);
         // Player indices run from 0 to 3.
         Debug.Assert(playerIndex < GlobalSettings.MaxPlayersInRoom);
-        PlayerData playerData = Singleton_MonoBehaviour<GameManager>.Instance.GameData.Players[playerIndex];
+        PlayerData playerData = GameManager.Instance.GameData.Players[playerIndex];
         Debug.Assert(playerData != null);
         // A delivery adds all the player's carried units, then empties their count.
         m_fuelSupply += playerData.FuelCount * m_payloadChallengeAction.FuelAmountPerUnit;
@@ -235,6 +235,6 @@ public class GameChallengePayload : GameChallenge
 
     private int NumPlayersWithFuel()
     {
-        return Singleton_MonoBehaviour<GameManager>.Instance.GameData.ValidPlayers.Where(player => player.FuelCount > 0).Count();
+        return GameManager.Instance.GameData.ValidPlayers.Where(player => player.FuelCount > 0).Count();
     }
 }

@@ -49,7 +49,7 @@ public class GameChallengePointDefense : GameChallengeWaves
             if (Time.time - m_lastDamageAlertTime >= PointDamageAlertIntervalSeconds)
             {
                 m_lastDamageAlertTime = Time.time;
-                Singleton_MonoBehaviour<GameManager>.Instance.ShowTopAlertMessage(m_alertMessage);
+                GameManager.Instance.ShowTopAlertMessage(m_alertMessage);
             }
         }
 
@@ -100,7 +100,7 @@ public class GameChallengePointDefense : GameChallengeWaves
             m_pointStatuses[substation] = new PointStatusData(substation, m_pointDefenseChallengeAction.SubstationUnderAttackAlert);
         }
         // The point defense UI stays on until CleanUp.
-        Singleton_MonoBehaviour<GameManager>.Instance.GameData.ShowPointDefenseUI = true;
+        GameManager.Instance.GameData.ShowPointDefenseUI = true;
     }
 
 
@@ -115,8 +115,8 @@ public class GameChallengePointDefense : GameChallengeWaves
         base.Update();
 
         // Wave and point tracking run only on the server.
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
-        GameData gameData = Singleton_MonoBehaviour<GameManager>.Instance.GameData;
+        Debug.Assert(ConnectionManager.Instance.IsServer);
+        GameData gameData = GameManager.Instance.GameData;
         Debug.Assert(gameData != null);
         gameData.PointHealth = m_generator.Stats.HealthPercentage;
         gameData.PointLabel = m_pointDefenseChallengeAction.PointLabel;
@@ -130,7 +130,7 @@ public class GameChallengePointDefense : GameChallengeWaves
         {
             if (m_pointDefenseChallengeAction.GeneratorLowHealthMessage != null)
             {
-                Singleton_MonoBehaviour<GameManager>.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.GeneratorLowHealthMessage, true);
+                GameManager.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.GeneratorLowHealthMessage, true);
             }
             // Unsubscribes so the low health message is shown once per generator.
             m_generator.event_OnDamageReceived -= OnGeneratorDamaged;
@@ -148,7 +148,7 @@ public class GameChallengePointDefense : GameChallengeWaves
     {
         if (victim.Stats.HealthPercentage < m_pointDefenseChallengeAction.SubstationLowHealthThreshold)
         {
-            Singleton_MonoBehaviour<GameManager>.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.SubstationLowHealthMessage, true);
+            GameManager.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.SubstationLowHealthMessage, true);
             // Unsubscribes only this substation, so each one can warn once.
             victim.event_OnDamageReceived -= OnSubstationDamaged;
         }
@@ -158,14 +158,14 @@ public class GameChallengePointDefense : GameChallengeWaves
     {
         // Counted after the kill, so the destroyed substation should already report dead.
         int numSubstationsAlive = m_substations.Count(substation => !substation.IsDead);
-        Singleton_MonoBehaviour<GameManager>.Instance.ShowTitleMessage("SUBSTATION DESTROYED", string.Empty);
+        GameManager.Instance.ShowTitleMessage("SUBSTATION DESTROYED", string.Empty);
         if (numSubstationsAlive == 0)
         {
-            Singleton_MonoBehaviour<GameManager>.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.AllSubstationsDestroyedMessage, true);
+            GameManager.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.AllSubstationsDestroyedMessage, true);
         }
         else if (numSubstationsAlive == 1)
         {
-            Singleton_MonoBehaviour<GameManager>.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.OneSubstationLeftMessage, true);
+            GameManager.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.OneSubstationLeftMessage, true);
         }
     }
 
@@ -186,7 +186,7 @@ public class GameChallengePointDefense : GameChallengeWaves
             // Flawless means the generator ended the wave at or above its health at wave start.
             if (m_generator.Stats.m_stats.curHealth >= m_startWavePointHealth)
             {
-                Singleton_MonoBehaviour<GameManager>.Instance.ApplyAwardAll(m_pointDefenseChallengeAction.Award_FlawlessWave, null);
+                GameManager.Instance.ApplyAwardAll(m_pointDefenseChallengeAction.Award_FlawlessWave, null);
             }
         }
     }

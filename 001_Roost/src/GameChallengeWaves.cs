@@ -48,8 +48,8 @@ public class GameChallengeWaves : GameChallenge
 
     public override void Update()
     {
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
-        GameData gameData = Singleton_MonoBehaviour<GameManager>.Instance.GameData;
+        Debug.Assert(ConnectionManager.Instance.IsServer);
+        GameData gameData = GameManager.Instance.GameData;
         Debug.Assert(gameData != null);
         // Shown as one-based, e.g. "Wave 1 of 3" while m_currentWave is 0.
         gameData.WaveInfo = string.Format("Wave {0} of {1}", 
@@ -103,7 +103,7 @@ public class GameChallengeWaves : GameChallenge
         }
 
         m_waveChallengeAction.Complete();
-        Singleton_MonoBehaviour<GameManager>.Instance.Mode.CompleteGameChallenge();
+        GameManager.Instance.Mode.CompleteGameChallenge();
     }
 
     /// <summary>
@@ -142,7 +142,7 @@ public class GameChallengeWaves : GameChallenge
     protected virtual void ResetWaveAwardTracking()
     {
         m_scoreAtWaveStart.Clear();
-        foreach (PlayerData playerData in Singleton_MonoBehaviour<GameManager>.Instance.GameData.ValidPlayers)
+        foreach (PlayerData playerData in GameManager.Instance.GameData.ValidPlayers)
         {
             m_scoreAtWaveStart[playerData] = playerData.Transient.Score;
         }
@@ -153,7 +153,7 @@ public class GameChallengeWaves : GameChallenge
         // complete bonus is given to all player
         if (m_waveChallengeAction.Award_WaveComplete != null)
         {
-            Singleton_MonoBehaviour<GameManager>.Instance.ApplyAwardAll(m_waveChallengeAction.Award_WaveComplete, null);
+            GameManager.Instance.ApplyAwardAll(m_waveChallengeAction.Award_WaveComplete, null);
         }
 
         // MVP bonus is given to one or many players that got the highest score, needs more than one player
@@ -184,7 +184,7 @@ public class GameChallengeWaves : GameChallenge
 
             foreach (PlayerData player in mvps)
             {
-                Singleton_MonoBehaviour<GameManager>.Instance.ApplyAward(player, m_waveChallengeAction.Award_WaveMVP, true);
+                GameManager.Instance.ApplyAward(player, m_waveChallengeAction.Award_WaveMVP, true);
             }
         }
     }

@@ -60,17 +60,17 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
     #region Attributes
 
     public PlayerCharacter   LocalPlayer              { get; private set; }
-    public RWBYCamera        PlayerCamera             { get { return Singleton_MonoBehaviour<RWBYCamera>.Instance; } }
+    public RWBYCamera        PlayerCamera             { get { return RWBYCamera.Instance; } }
     public List<BaseEntity>  Entities                 { get; private set; }
     
     public LayerDefinitions  Layers                   { get { return m_layerDefinitions; } }
-    public GameplayDatabase  GameplayDatabase         { get { return Singleton_MonoBehaviour<ApplicationManager>.Instance.GameplayDatabase; } }
+    public GameplayDatabase  GameplayDatabase         { get { return ApplicationManager.Instance.GameplayDatabase; } }
     public LevelData         LevelData                { get { return m_levelData; } }
-    public GameData          GameData                 { get { return Singleton_MonoBehaviour<ApplicationManager>.Instance.Data; } }
+    public GameData          GameData                 { get { return ApplicationManager.Instance.Data; } }
     public bool              AllowPlayerControl       { get { Debug.Assert(State != null); return State.AllowPlayerControl(); } }
     public bool              AllowEntityControl       { get { Debug.Assert(State != null); return State.AllowEntityControl(); } }
-    public GameState         State                    { get { return Singleton_MonoBehaviour<ApplicationManager>.Instance.State; } }
-    public GameMode          Mode                     { get { return Singleton_MonoBehaviour<ApplicationManager>.Instance.Mode as GameMode; } }
+    public GameState         State                    { get { return ApplicationManager.Instance.State; } }
+    public GameMode          Mode                     { get { return ApplicationManager.Instance.Mode as GameMode; } }
 
     #endregion
 
@@ -115,7 +115,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
     
     public void StopMusic()
     {
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
         GameData.MusicTrackID = string.Empty;
     }
     
@@ -123,7 +123,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
 
     public void TransferCharacterControlToClient(PhotonPlayer client, BaseCharacter character)
     {
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
         Debug.Assert(client != null);
         Debug.Assert(character != null);
         UnityEngine.Debug.Log("GameManager.TransferCharacterControlToClient(): '" + client.name + "' : " + character.photonView.viewID);
@@ -155,8 +155,8 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
     [PunRPC]
     void KickPlayer_RPC()
     {
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsClient);
-        Singleton_MonoBehaviour<ApplicationManager>.Instance.AbortStateAndRecover(false);
+        Debug.Assert(ConnectionManager.Instance.IsClient);
+        ApplicationManager.Instance.AbortStateAndRecover(false);
     }
 
     public void PutCameraInMenuMode()
@@ -223,7 +223,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
     [PunRPC]
     void Debug_SpawnEntity_RPC(string entityID, Vector3 position, Quaternion rotation)
     {
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
         EntityDefinition entityDefinition = GameplayDatabase.GetEntityDefinitionByID(entityID);
         Debug.Assert(entityDefinition != null);
         NetworkInstantiateEntity<BaseEntity>(entityDefinition, position, rotation);
@@ -231,7 +231,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
 
     public void ShowTopAlertMessage(AlertMessage alertMessage)
     {
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
         Debug.Assert(alertMessage != null);
         m_photonView.RPC("ShowTopAlertMessage_RPC", PhotonTargets.All, alertMessage.ID);
     }
@@ -249,7 +249,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
 
     public void CameraShake(Vector3 center, CameraShakeDefinition cameraShakeDefinition)
     {
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
         Debug.Assert(cameraShakeDefinition != null);
         m_photonView.RPC("CameraShake_RPC", PhotonTargets.All, center, cameraShakeDefinition.ID);
     }
@@ -305,7 +305,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
     public void NetworkDestroyEntity(BaseEntity entity)
     {
         Debug.Assert(entity != null);
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
 
         // Cache the entity view ID, and its hit points' ones
         var viewID = entity.photonView.viewID;
@@ -379,7 +379,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
 
     public void LevelUp(PlayerData player, int numLevels)
     {
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
         Debug.Assert(player != null);
         Debug.Assert(player.ValidPlayer);
         var photonPlayer = player.GetPhotonPlayer();
@@ -398,7 +398,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
 
     public void AcquireCharacterUpgrade(PlayerData playerData, CharacterUpgrade characterUpgrade)
     {
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.Connected);
+        Debug.Assert(ConnectionManager.Instance.Connected);
         Debug.Assert(playerData != null);
         Debug.Assert(characterUpgrade != null);
         m_photonView.RPC("AcquireCharacterUpgrade_RPC", PhotonTargets.MasterClient, playerData.PhotonPlayerID, characterUpgrade.ID);
@@ -407,7 +407,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
     [PunRPC]
     void AcquireCharacterUpgrade_RPC(int playerID, string characterUpgradeID)
     {
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
 
         PlayerData playerData = GameData.GetPlayerDataFromPhotonPlayerID(playerID);
         CharacterUpgrade characterUpgrade = GameplayDatabase.CharacterUpgradeDatabase.Find(characterUpgradeID);
@@ -427,7 +427,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
     [PunRPC]
     void Debug_GrantAward_RPC(int photonPlayerID, string awardDefinitionID)
     {
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
         Debug.Assert(Mode != null);
         PlayerData awardedPlayer    = GameData.GetPlayerDataFromPhotonPlayerID(photonPlayerID);
         AwardDefinition award       = GameplayDatabase.AwardDefinitionDatabase.Find(awardDefinitionID);
@@ -441,7 +441,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
     public void ApplyAwardAll(AwardDefinition awardDefinition, PlayerCharacter primaryRecipient)
     {
         Debug.Assert((bool)awardDefinition);
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
         Debug.Assert(Mode != null);
         foreach (PlayerData player in GameData.ValidPlayers)
         {
@@ -454,7 +454,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
     {
         Debug.Assert(awardedPlayer != null);
         Debug.Assert(awardDefinition != null);
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
         Debug.Assert(Mode != null);
 
         // Run any logic associated with this award server-side
@@ -478,7 +478,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
     public void AwardStat(PlayerData awardedPlayer, Stat awardedStat, int amount)
     {
         Debug.Assert(awardedPlayer != null);
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
         Debug.Assert(amount >= 0);
         if (awardedStat != null)
         {
@@ -492,7 +492,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
         var stat = GameplayDatabase.StatDatabase.FindOrGetDefault(statID);
         if (stat != null)
         {
-            Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.AddStat(stat, amount);
+            ApplicationManager.Instance.Profile.AddStat(stat, amount);
         }
     }
 

@@ -132,9 +132,9 @@ public class GameState_Main : GameState
                                 parent.name,
                                 parent.transform.root.name));
 
-        Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.transform.SetParent(parent);
-        Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.SetFollowTarget(localPlayer.HardPoints.rootBone);
-        Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.DepthOfField.enabled = false;
+        GameManager.Instance.PlayerCamera.transform.SetParent(parent);
+        GameManager.Instance.PlayerCamera.SetFollowTarget(localPlayer.HardPoints.rootBone);
+        GameManager.Instance.PlayerCamera.DepthOfField.enabled = false;
 
         yield break;
     }
@@ -198,7 +198,7 @@ public class GameState_Main : GameState
         // This is the cursor-lock condition: the cursor is locked and hidden
         // only for keyboard and mouse while the progress and menu controllers allow control.
         // Cutscenes and chat do not unlock it here, unlike AllowPlayerControl.
-        bool lockCursor = Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.IsUsingKeyboardAndMouse &&
+        bool lockCursor = ApplicationManager.Instance.PlayerInput.IsUsingKeyboardAndMouse &&
                           m_microprogressionController.AllowPlayerControl &&
                           m_inGameMenuController.AllowPlayerControl &&
                           m_cursorLock;
@@ -286,7 +286,7 @@ public class GameState_Main : GameState
         Debug.Assert(m_currentCharacterMessage.Image != null);
         m_currentCharacterMessage.Image.sprite = charcterMessageDefinition.Thumbnail;
 
-        if (Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.Settings.Subtitles)
+        if (ApplicationManager.Instance.Profile.Settings.Subtitles)
         {
             m_currentCharacterMessageSubitle = UIManager.Instance.CreateWidget<Text>(UIManager.Instance.PanelPrefabs.SubtitleMessage,
                                                                                      m_hudPanel.SubtitleMessageTransform);
@@ -295,7 +295,7 @@ public class GameState_Main : GameState
 
         if (charcterMessageDefinition.Clip != null)
         {
-            m_currentCharacterMessageSFX = Roost.Singleton_MonoBehaviour<UIManager>.Instance.CreateSFXHandle(charcterMessageDefinition);
+            m_currentCharacterMessageSFX = UIManager.Instance.CreateSFXHandle(charcterMessageDefinition);
             m_currentCharacterMessageSFX.Play();
         }
 
@@ -516,13 +516,13 @@ public class GameState_Main : GameState
         }
 
         //chat
-        if (Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.Settings.EnableChat)
+        if (ApplicationManager.Instance.Profile.Settings.EnableChat)
         {
             if (!m_hudPanel.ChatBox.Initialized)
             {
                 // The close callback hides and disables input, then restarts the fade timer so the
                 // log stays visible for kChatRemainSeconds after typing ends.
-                m_hudPanel.ChatBox.Initialize(Singleton_MonoBehaviour<ApplicationManager>.Instance.SendChatMessage,
+                m_hudPanel.ChatBox.Initialize(ApplicationManager.Instance.SendChatMessage,
                 () =>
                 {
                     m_chatting = false;
@@ -536,7 +536,7 @@ public class GameState_Main : GameState
             // Chat opens only when the player has control, which also stops it opening over the
             // pause menu or a cutscene; once m_chatting is set, AllowPlayerControl turns false
             // until chat closes.
-            if (!m_chatting && Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.Chat.WasPressed && this.AllowPlayerControl())
+            if (!m_chatting && ApplicationManager.Instance.PlayerInput.Chat.WasPressed && this.AllowPlayerControl())
             {
                 m_chatting = true;
                 m_hudPanel.ChatBox.InputWidget.alpha = 1.0f;
@@ -546,7 +546,7 @@ public class GameState_Main : GameState
 
             // A true result is taken as new chat text, which keeps the box visible for another
             // kChatRemainSeconds.
-            if (m_hudPanel.ChatBox.UpdateChatText(Singleton_MonoBehaviour<ApplicationManager>.Instance.ChatLog, true))
+            if (m_hudPanel.ChatBox.UpdateChatText(ApplicationManager.Instance.ChatLog, true))
             {
                 m_chatTimer = new Timer(kChatRemainSeconds);
             }
@@ -574,7 +574,7 @@ public class GameState_Main : GameState
         m_minimapController.CleanUp();
         m_inGameMenuController.CleanUp();
 
-        Singleton_MonoBehaviour<UIManager>.Instance.DestroyPanel(m_hudPanel);
+        UIManager.Instance.DestroyPanel(m_hudPanel);
         this.CancelCharacterMessage();
         if (this.InCutscene)
         {
@@ -657,7 +657,7 @@ public class GameState_Main : GameState
 
             if (Input.GetKeyDown(KeyCode.F6))
             {
-                Singleton_MonoBehaviour<ApplicationManager>.Instance.CacheGameData();
+                ApplicationManager.Instance.CacheGameData();
             }
         }
 
@@ -690,13 +690,13 @@ public class GameState_Main : GameState
         //Print out profile stats
         if (Input.GetKeyDown(KeyCode.Z))
         {
-            Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.Debug_WriteStats();
+            ApplicationManager.Instance.Profile.Debug_WriteStats();
         }
 
         //Spawn an enemy 
         if (Input.GetKeyDown(KeyCode.B))
         {
-            EnemyDefinition enemyDefinition = Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.Enemies.FindOrGetDefault(GlobalSettings.DebugEnemyID);
+            EnemyDefinition enemyDefinition = GameManager.Instance.GameplayDatabase.Enemies.FindOrGetDefault(GlobalSettings.DebugEnemyID);
             Debug.Assert(enemyDefinition != null);
             Transform spawnLocation = null;
             

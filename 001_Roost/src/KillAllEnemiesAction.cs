@@ -10,9 +10,9 @@ public class KillAllEnemiesAction : TriggeredAction
     protected override void OnActivated()
     {
         // Only the server may kill enemies; the action completes in the same call.
-        Roost.Debug.Assert( Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer );
+        Roost.Debug.Assert( ConnectionManager.Instance.IsServer );
 
-        Singleton_MonoBehaviour<GameManager>.Instance.KillAllEnemies();
+        GameManager.Instance.KillAllEnemies();
         Complete();
     }
 }

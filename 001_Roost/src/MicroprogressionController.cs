@@ -30,7 +30,7 @@ public class MicroprogressionController
         m_playableCharacterDefinition = m_playerCharacter.PlayableCharacterDefinition;
         Debug.Assert(m_playableCharacterDefinition != null);
 
-        m_panel = Singleton_MonoBehaviour<UIManager>.Instance.CreateWidget<MicroprogressionOverlay>(Singleton_MonoBehaviour<UIManager>.Instance.PanelPrefabs.MicroprogressionOverlay, Singleton_MonoBehaviour<UIManager>.Instance.MicroprogressionPanelTransform);
+        m_panel = UIManager.Instance.CreateWidget<MicroprogressionOverlay>(UIManager.Instance.PanelPrefabs.MicroprogressionOverlay, UIManager.Instance.MicroprogressionPanelTransform);
         Debug.Assert(m_panel != null);
         m_panel.SetVisibility(false);
 
@@ -43,7 +43,7 @@ public class MicroprogressionController
             // kColumnWidth; X=2, Y=1 picks slot 7.
             Transform targetTransform = column.NodeTransforms[characterUpgrade.Y * kColumnWidth + characterUpgrade.X];
             Debug.Assert(targetTransform != null);
-            MicroprogressionNode node = Singleton_MonoBehaviour<UIManager>.Instance.CreateWidget<MicroprogressionNode>(Singleton_MonoBehaviour<UIManager>.Instance.PanelPrefabs.MicroprogressionNode, targetTransform);
+            MicroprogressionNode node = UIManager.Instance.CreateWidget<MicroprogressionNode>(UIManager.Instance.PanelPrefabs.MicroprogressionNode, targetTransform);
             node.Initialize(characterUpgrade, m_playableCharacterDefinition, OnSelectionChange);
             m_allNodes.Add(node);
         }
@@ -70,7 +70,7 @@ public class MicroprogressionController
         // frame until found; the new-skills flag is seeded once from banked points.
         if (m_playerData == null)
         {
-            m_playerData = Singleton_MonoBehaviour<GameManager>.Instance.GameData.GetPlayerData(m_playerCharacter);
+            m_playerData = GameManager.Instance.GameData.GetPlayerData(m_playerCharacter);
 
             if (m_playerData != null)
             {
@@ -81,7 +81,7 @@ public class MicroprogressionController
         // Opening requires the game state to allow control; closing accepts either the close or
         // the progression button. The else branch stops the same press that opened the panel from
         // closing it again this frame.
-        if (Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.ProgressionMenu.WasPressed && !m_showPanel && Singleton_MonoBehaviour<GameManager>.Instance.State.AllowPlayerControl())
+        if (ApplicationManager.Instance.PlayerInput.ProgressionMenu.WasPressed && !m_showPanel && GameManager.Instance.State.AllowPlayerControl())
         {
             TogglePanelOpen();
             // Clearing the selection lets the block below reselect the last node, or the first
@@ -90,7 +90,7 @@ public class MicroprogressionController
         }
         else if (m_showPanel)
         {
-            if (Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.MenuClose.WasPressed || Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.ProgressionMenu.WasPressed)
+            if (ApplicationManager.Instance.PlayerInput.MenuClose.WasPressed || ApplicationManager.Instance.PlayerInput.ProgressionMenu.WasPressed)
             {
                 TogglePanelOpen();
             }
@@ -100,7 +100,7 @@ public class MicroprogressionController
         {
             m_hudPanel.NewSkillsAvailable.SetActive(m_newSkills);
 
-            ProgressionCurve progressionCurve = Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.DefaultProgressionCurve;
+            ProgressionCurve progressionCurve = GameManager.Instance.GameplayDatabase.DefaultProgressionCurve;
             Debug.Assert(progressionCurve);
 
             int currentLevelValue;
@@ -175,7 +175,7 @@ public class MicroprogressionController
                         Achievement firstUnaccomplishedAchievement = GetFirstUnaccomplishedAchievement(characterUpgrade);
                         m_panel.ChallengeTitle.text = firstUnaccomplishedAchievement.Name;
                         m_panel.ChallengeDescription.text = firstUnaccomplishedAchievement.Description;
-                        int playerStat = Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.GetStat(firstUnaccomplishedAchievement.RequiredStatType);
+                        int playerStat = ApplicationManager.Instance.Profile.GetStat(firstUnaccomplishedAchievement.RequiredStatType);
                         // Shown as a percentage of the required stat, e.g. 3 of 12 gives 25%. It
                         // can exceed 100 if the stat outgrows the quantity before the achievement
                         // unlocks.
@@ -185,10 +185,10 @@ public class MicroprogressionController
 
                     // Eligibility is rechecked here because the display flags above were computed
                     // before this press.
-                    if (Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.MenuConfirm.WasPressed && IsPlayerEligibleForUpgrade(characterUpgrade))
+                    if (ApplicationManager.Instance.PlayerInput.MenuConfirm.WasPressed && IsPlayerEligibleForUpgrade(characterUpgrade))
                     {
-                        Singleton_MonoBehaviour<UIManager>.Instance.PlaySoundEffect(Singleton_MonoBehaviour<UIManager>.Instance.UISounds.UpgradeAcquired);
-                        Singleton_MonoBehaviour<GameManager>.Instance.AcquireCharacterUpgrade(m_playerData, characterUpgrade);
+                        UIManager.Instance.PlaySoundEffect(UIManager.Instance.UISounds.UpgradeAcquired);
+                        GameManager.Instance.AcquireCharacterUpgrade(m_playerData, characterUpgrade);
                     }
 
                     m_lastSelectedNode = selectedNode;
@@ -273,7 +273,7 @@ public class MicroprogressionController
     {
         Debug.Assert(characterUpgrade != null);
         // Null entries in the requirement list are skipped rather than counting as unmet.
-        return characterUpgrade.Requirements.FirstOrDefault(requiredAchievement => requiredAchievement != null && !Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.DidPlayerUnlockAchievement(requiredAchievement));
+        return characterUpgrade.Requirements.FirstOrDefault(requiredAchievement => requiredAchievement != null && !ApplicationManager.Instance.Profile.DidPlayerUnlockAchievement(requiredAchievement));
     }
 
     private bool DoesPlayerMeetChallengeRequirements(CharacterUpgrade characterUpgrade)
@@ -300,15 +300,15 @@ public class MicroprogressionController
         // The HUD and the panel are always shown opposite to each other.
         m_hudPanel.SetVisibility(!m_showPanel);
         m_panel.SetVisibility(m_showPanel);
-        Singleton_MonoBehaviour<UIManager>.Instance.PlaySoundEffect(m_showPanel ? Singleton_MonoBehaviour<UIManager>.Instance.UISounds.MenuOpened : Singleton_MonoBehaviour<UIManager>.Instance.UISounds.MenuClosed);
+        UIManager.Instance.PlaySoundEffect(m_showPanel ? UIManager.Instance.UISounds.MenuOpened : UIManager.Instance.UISounds.MenuClosed);
 
         if (m_showPanel)
         {
-            Singleton_MonoBehaviour<MusicManager>.Instance.TransitionToInGameUISnapshot();
+            MusicManager.Instance.TransitionToInGameUISnapshot();
         }
         else
         {
-            Singleton_MonoBehaviour<MusicManager>.Instance.TransitionToNormalSnapshot();
+            MusicManager.Instance.TransitionToNormalSnapshot();
         }
     }
 

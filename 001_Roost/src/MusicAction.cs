@@ -12,7 +12,7 @@ public class MusicAction : TriggeredAction
     {
         if( m_music != null )
         {
-            Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayMusic( m_music );
+            GameManager.Instance.PlayMusic( m_music );
         }
 
         Complete();

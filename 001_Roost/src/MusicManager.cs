@@ -158,7 +158,7 @@ public class MusicManager : Singleton_MonoBehaviour<MusicManager>
 	#region monobehaviour
 	private void Awake()
 	{
-		Singleton_MonoBehaviour<MusicManager>.InitializeSingletonInstance(this);
+		MusicManager.InitializeSingletonInstance(this);
 	}
 
 	/// <summary>

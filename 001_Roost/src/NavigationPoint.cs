@@ -67,7 +67,7 @@ public class NavigationPoint : Photon.MonoBehaviour
         Roost.Debug.Assert( other != null );
         Roost.Debug.Assert( other.gameObject != null );
 
-        if( Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer )
+        if( ConnectionManager.Instance.IsServer )
         {
             var character = other.GetComponent<PlayerCharacter>();
             if( character != null && character.Data != null && m_onPlayerEnter != null )
@@ -83,10 +83,10 @@ public class NavigationPoint : Photon.MonoBehaviour
     /// </summary>
     void Update()
     {
-        if( Roost.Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer != null &&
-            Roost.Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer.PlayerIndex != -1 )
+        if( GameManager.Instance.LocalPlayer != null &&
+            GameManager.Instance.LocalPlayer.PlayerIndex != -1 )
         {
-            bool visibility = m_perPlayerVisibility[Roost.Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer.PlayerIndex];
+            bool visibility = m_perPlayerVisibility[GameManager.Instance.LocalPlayer.PlayerIndex];
             if( visibility != m_previousVisibility )
             {
                 foreach( Transform child in transform )

@@ -44,7 +44,7 @@ public class NavigationPointSystem : MonoBehaviour
 
         while( !IsCompleteForAllPlayers() )
         {
-            foreach( PlayerData playerData in Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.Players )
+            foreach( PlayerData playerData in GameManager.Instance.GameData.Players )
             {
                 // Invalid players are dropped, and new valid players start at point 0 with it made
                 // visible.
@@ -85,7 +85,7 @@ public class NavigationPointSystem : MonoBehaviour
     {
         // This needs an entry for every active player with each one past the last point. With zero
         // points, every entry equals 0, so the system finishes on the first pass.
-        return m_playerProgress.Count == Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.ActivePlayerCount &&
+        return m_playerProgress.Count == GameManager.Instance.GameData.ActivePlayerCount &&
                m_playerProgress.Values.All( i => i == m_navigationPoints.Length );
     }
 

@@ -12,14 +12,14 @@ public static class OnlineManager
 	public static bool Connected ()
 	{
 		// Unlike the other members, this does not check Ready before asking the interface.
-		return ((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Connected();
+		return ((IOnlineService)SteamInterface.Instance).Connected();
 	}
 	
 	public static OnlineUserData GetLocalUser(int userIndex)
 	{
 		OnlineUserData result = null;
-		if (((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Ready())
-			result = ((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).GetLocalUser(userIndex);
+		if (((IOnlineService)SteamInterface.Instance).Ready())
+			result = ((IOnlineService)SteamInterface.Instance).GetLocalUser(userIndex);
 		return result;
 	}
 	
@@ -27,12 +27,12 @@ public static class OnlineManager
 	{
 		// Only public and invite-only rooms are advertised; every other privacy setting falls to
 		// default and advertises nothing.
-		switch (Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.RoomProperties.Privacy)
+		switch (ConnectionManager.Instance.RoomProperties.Privacy)
 		{
 			case ConnectionManager.RoomPrivacy.Public:
 			case ConnectionManager.RoomPrivacy.InviteOnly:
-				if (((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Ready())
-					((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).AdvertiseOnlineGame(lobbyName,roomName,currentPlayers);
+				if (((IOnlineService)SteamInterface.Instance).Ready())
+					((IOnlineService)SteamInterface.Instance).AdvertiseOnlineGame(lobbyName,roomName,currentPlayers);
 				break;
 			default:
 				break;
@@ -42,7 +42,7 @@ public static class OnlineManager
 	public static OnlineGameData GetLocalGameInfo ()
 	{
 		OnlineGameData result = null;
-		if (((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Ready()) result = ((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).GetLocalGameInfo();
+		if (((IOnlineService)SteamInterface.Instance).Ready()) result = ((IOnlineService)SteamInterface.Instance).GetLocalGameInfo();
 		return result;
 	}
 	
@@ -53,7 +53,7 @@ public static class OnlineManager
 	public static IList<OnlineUserData> GetLocalUserFriends (int userIndex)
 	{
 		IList<OnlineUserData> result = null;
-		if (((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Ready()) result = ((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).GetLocalUserFriends(userIndex);
+		if (((IOnlineService)SteamInterface.Instance).Ready()) result = ((IOnlineService)SteamInterface.Instance).GetLocalUserFriends(userIndex);
 		return result;
 	}
 	
@@ -63,17 +63,17 @@ public static class OnlineManager
 	/// </summary>
 	public static void InviteFriendToSession(int userIndex, OnlineUserData targetFriend, OnlineGameData targetGame)
 	{
-		if (((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Ready()) ((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).InviteFriendToSession(userIndex,targetFriend,targetGame);
+		if (((IOnlineService)SteamInterface.Instance).Ready()) ((IOnlineService)SteamInterface.Instance).InviteFriendToSession(userIndex,targetFriend,targetGame);
 	}
 	
 	public static bool CloudStorageAvailableForUser(int userIndex)
 	{
-		return ((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Ready()?((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).CloudStorageAvailableForUser(userIndex):false;
+		return ((IOnlineService)SteamInterface.Instance).Ready()?((IOnlineService)SteamInterface.Instance).CloudStorageAvailableForUser(userIndex):false;
 	}
 	
 	public static bool CloudStorageWrite(string key,string data, int userIndex)
 	{
-		return ((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Ready()?((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).CloudStorageWrite(key,data,userIndex):false;
+		return ((IOnlineService)SteamInterface.Instance).Ready()?((IOnlineService)SteamInterface.Instance).CloudStorageWrite(key,data,userIndex):false;
 	}
 	
 	/// <summary>
@@ -82,6 +82,6 @@ public static class OnlineManager
 	/// </summary>
 	public static bool CloudStorageRead(string key, int userIndex, ref string data)
 	{
-		return ((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).Ready()?((IOnlineService)Roost.Singleton_MonoBehaviour<SteamInterface>.Instance).CloudStorageRead(key,userIndex,ref data):false;
+		return ((IOnlineService)SteamInterface.Instance).Ready()?((IOnlineService)SteamInterface.Instance).CloudStorageRead(key,userIndex,ref data):false;
 	}
 }

@@ -45,9 +45,9 @@ public class PayloadCart : BaseEntity
 
         bool hasFuel = false;
 
-        if (Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer != null && Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer.Data != null)
+        if (GameManager.Instance.LocalPlayer != null && GameManager.Instance.LocalPlayer.Data != null)
         {
-            hasFuel = Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer.Data.FuelCount > 0;
+            hasFuel = GameManager.Instance.LocalPlayer.Data.FuelCount > 0;
         }
         
         if (m_poiTarget != null)

@@ -40,9 +40,9 @@ public class PayloadChallengeAction : GameChallengeAction
 
     protected override GameChallenge ConstructGameChallenge()
     {
-        Roost.Debug.Assert( Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer );
+        Roost.Debug.Assert( ConnectionManager.Instance.IsServer );
         // Passes itself so the challenge reads the prefabs, track points and tuning fields below.
-        GameChallengePayload gameChallenge = new GameChallengePayload( Roost.Singleton_MonoBehaviour<GameManager>.Instance.Mode, this );
+        GameChallengePayload gameChallenge = new GameChallengePayload( GameManager.Instance.Mode, this );
 
         return gameChallenge;
     }

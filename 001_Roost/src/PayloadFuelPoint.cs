@@ -41,7 +41,7 @@ public class PayloadFuelPoint : Photon.MonoBehaviour
     /// 
     public void AddFuel( System.Action onPlayerAcquiredFuelCallback )
     {
-        Roost.Debug.Assert( Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer );
+        Roost.Debug.Assert( ConnectionManager.Instance.IsServer );
         // Adding fuel to a point that already holds fuel is asserted against and is not guarded.
         Roost.Debug.Assert( m_hasFuel == false );
 
@@ -63,7 +63,7 @@ public class PayloadFuelPoint : Photon.MonoBehaviour
     {
         Util.SetupPhotonView(this, photonView, ViewSynchronization.Unreliable );
         // Only the server listens for pickups; clients learn of them through m_hasFuel.
-        if( Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer )
+        if( ConnectionManager.Instance.IsServer )
         {
             if ( m_activatableObject != null )
             {
@@ -86,10 +86,10 @@ public class PayloadFuelPoint : Photon.MonoBehaviour
 
         // Hide the visual cue if the player is already carrying fuel
         bool hideVisuals = false;
-        if( Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer != null &&
-            Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer.Data != null )
+        if( GameManager.Instance.LocalPlayer != null &&
+            GameManager.Instance.LocalPlayer.Data != null )
         {
-            hideVisuals = Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer.Data.FuelCount > 0;
+            hideVisuals = GameManager.Instance.LocalPlayer.Data.FuelCount > 0;
         }
 
         // There is no null check here, unlike the Start path, so a missing ActivatableObject fails
@@ -99,7 +99,7 @@ public class PayloadFuelPoint : Photon.MonoBehaviour
 
     private void OnPlayerAcquiredFuel( int playerIndex )
     {
-        Roost.Debug.Assert( Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer );
+        Roost.Debug.Assert( ConnectionManager.Instance.IsServer );
         Roost.Debug.Assert( playerIndex >= 0 );
         Roost.Debug.Assert( playerIndex < GlobalSettings.MaxPlayersInRoom );
 
@@ -107,7 +107,7 @@ public class PayloadFuelPoint : Photon.MonoBehaviour
         // it gets the fuel.
         if( m_hasFuel == true )
         {
-            var player = Singleton_MonoBehaviour<GameManager>.Instance.GameData.Players[playerIndex];
+            var player = GameManager.Instance.GameData.Players[playerIndex];
             player.FuelCount += m_fuelUnits;
 
             m_hasFuel = false;

@@ -50,7 +50,7 @@ public class PlayerController
 		Debug.Assert(playerCharacter != null);
 		Debug.Assert(hudPanel != null);
 
-		Singleton_MonoBehaviour<GameManager>.Instance.event_OnEntityKilled += OnEntityKilled;
+		GameManager.Instance.event_OnEntityKilled += OnEntityKilled;
 
 		m_playerCharacter = playerCharacter;
 		m_playerCharacter.event_OnHit += OnHit;
@@ -75,8 +75,8 @@ public class PlayerController
 			abilitySlider.SetTargetValue(0f, immediate: true);
 		}
 
-		m_shieldRechargingSFX = Singleton_MonoBehaviour<UIManager>.Instance.CreateSFXHandle(Singleton_MonoBehaviour<UIManager>.Instance.UISounds.ShieldRechargeLoop);
-		m_shieldDepletedSFX = Singleton_MonoBehaviour<UIManager>.Instance.CreateSFXHandle(Singleton_MonoBehaviour<UIManager>.Instance.UISounds.ShieldDepletedLoop);
+		m_shieldRechargingSFX = UIManager.Instance.CreateSFXHandle(UIManager.Instance.UISounds.ShieldRechargeLoop);
+		m_shieldDepletedSFX = UIManager.Instance.CreateSFXHandle(UIManager.Instance.UISounds.ShieldDepletedLoop);
 
 		m_playerCharacter.Stats.event_shieldDepeleted += delegate ()
 		{
@@ -100,23 +100,23 @@ public class PlayerController
 					}
 				}
 
-				Singleton_MonoBehaviour<UIManager>.Instance.PlaySoundEffect(Singleton_MonoBehaviour<UIManager>.Instance.UISounds.ShieldDepleted);
+				UIManager.Instance.PlaySoundEffect(UIManager.Instance.UISounds.ShieldDepleted);
 			}
 		};
 
 		m_playerCharacter.Stats.event_shieldRechargeBegin += delegate ()
 		{
 			if (!m_playerCharacter.IsDead)
-				Singleton_MonoBehaviour<UIManager>.Instance.PlaySoundEffect(Singleton_MonoBehaviour<UIManager>.Instance.UISounds.ShieldRechargeBegin);
+				UIManager.Instance.PlaySoundEffect(UIManager.Instance.UISounds.ShieldRechargeBegin);
 		};
 
 		m_playerCharacter.Stats.event_shieldRechargeComplete += delegate ()
 		{
 			if (!m_playerCharacter.IsDead)
-				Singleton_MonoBehaviour<UIManager>.Instance.PlaySoundEffect(Singleton_MonoBehaviour<UIManager>.Instance.UISounds.ShieldRechargeComplete);
+				UIManager.Instance.PlaySoundEffect(UIManager.Instance.UISounds.ShieldRechargeComplete);
 		};
 
-		Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.event_OnInputMethodChanged += OnInputDeviceChanged;
+		ApplicationManager.Instance.PlayerInput.event_OnInputMethodChanged += OnInputDeviceChanged;
 		// Applied once now so the sliders match the device already in use.
 		OnInputDeviceChanged();
 	}
@@ -158,9 +158,9 @@ public class PlayerController
 			};
 
 			bool reviveThisFrame = false;
-			bool isReviving = Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.Interact.WasPressed;
-			bool isLongPressing = Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.Interact.IsPressed;
-			foreach(var playerData in Singleton_MonoBehaviour<GameManager>.Instance.GameData.Players)
+			bool isReviving = ApplicationManager.Instance.PlayerInput.Interact.WasPressed;
+			bool isLongPressing = ApplicationManager.Instance.PlayerInput.Interact.IsPressed;
+			foreach(var playerData in GameManager.Instance.GameData.Players)
 			{
 				PlayerCharacter otherPlayerCharacter = playerData.GetPlayerCharacter();
 				if(otherPlayerCharacter == null || otherPlayerCharacter == m_playerCharacter)
@@ -196,10 +196,10 @@ public class PlayerController
 
 							if(m_reviveProgress >= 1f)
 							{
-								Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.IncrementStat(Stat.Database.Stat_Revives_Total);
-								Singleton_MonoBehaviour<GameManager>.Instance.RevivePlayer(m_reviveTarget);
-								Singleton_MonoBehaviour<GameManager>.Instance.GrantAwardFromClient(m_playerCharacter.Data, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.AwardDefinitionDatabase.ReviveAward);
-								PlayFlavorMessage(Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CharacterMessages.RandomMessage_Revived, m_reviveTarget.PlayableCharacterDefinition);
+								ApplicationManager.Instance.Profile.IncrementStat(Stat.Database.Stat_Revives_Total);
+								GameManager.Instance.RevivePlayer(m_reviveTarget);
+								GameManager.Instance.GrantAwardFromClient(m_playerCharacter.Data, GameManager.Instance.GameplayDatabase.AwardDefinitionDatabase.ReviveAward);
+								PlayFlavorMessage(GameManager.Instance.GameplayDatabase.CharacterMessages.RandomMessage_Revived, m_reviveTarget.PlayableCharacterDefinition);
 
 								// Stored so the revived player is skipped for 2 seconds. This
 								// keeps the held button from starting a fresh revive on them at
@@ -232,7 +232,7 @@ public class PlayerController
 			if (m_reviveTarget != null && !reviveThisFrame)
 			{
 				// Still holding while nothing in range filled means the target was left behind.
-				if (Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.Interact.IsPressed)
+				if (ApplicationManager.Instance.PlayerInput.Interact.IsPressed)
 				{
 					hudMessage = "TOO FAR TO REVIVE";
 				}
@@ -265,7 +265,7 @@ public class PlayerController
 			if(m_playerCharacter.IsDead)
 			{
 				float reviveProgress = 0f;
-				foreach(var playerData in Singleton_MonoBehaviour<GameManager>.Instance.GameData.Players)
+				foreach(var playerData in GameManager.Instance.GameData.Players)
 				{
 					PlayerCharacter otherPlayerCharacter = playerData.GetPlayerCharacter();
 					if(otherPlayerCharacter == null || otherPlayerCharacter == m_playerCharacter)
@@ -284,20 +284,20 @@ public class PlayerController
 		}
 
 		//Keyboard-And-Mouse versus Gamepad UX Changes
-		if(Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.IsUsingGamepad)
+		if(ApplicationManager.Instance.PlayerInput.IsUsingGamepad)
 		{
-			bool isSpecialModifierInput = Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.SpecialModifier.IsPressed;
+			bool isSpecialModifierInput = ApplicationManager.Instance.PlayerInput.SpecialModifier.IsPressed;
 			// Sounds and slider movement happen only on the press and release edges, not every
 			// frame the modifier is held.
 			if (isSpecialModifierInput != m_previousSpecialModifierInput)
 			{
 				if (isSpecialModifierInput)
 				{
-					Singleton_MonoBehaviour<UIManager>.Instance.PlaySoundEffect(Singleton_MonoBehaviour<UIManager>.Instance.UISounds.AuraActivated);
+					UIManager.Instance.PlaySoundEffect(UIManager.Instance.UISounds.AuraActivated);
 				}
 				else
 				{
-					Singleton_MonoBehaviour<UIManager>.Instance.PlaySoundEffect(Singleton_MonoBehaviour<UIManager>.Instance.UISounds.AuraDeactivated);
+					UIManager.Instance.PlaySoundEffect(UIManager.Instance.UISounds.AuraDeactivated);
 				}
 
 				foreach (var abilitySlider in m_hudPanel.AbilitySliders)
@@ -353,7 +353,7 @@ public class PlayerController
 		m_shieldRechargingSFX.Release();
 		m_shieldRechargingSFX = null;
 
-		Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.event_OnInputMethodChanged -= OnInputDeviceChanged;
+		ApplicationManager.Instance.PlayerInput.event_OnInputMethodChanged -= OnInputDeviceChanged;
 	}
 
 	#region Callbacks
@@ -430,7 +430,7 @@ public class PlayerController
 		// loop early.
 		while(timeSeconds > 0f)
 		{
-			if(Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer.IsDead)
+			if(GameManager.Instance.LocalPlayer.IsDead)
 			{
 				m_hudPanel.KOdMessaage.SetActive(true);
 				// The cast truncates, so the label reads 44 while 44.9 seconds remain.
@@ -462,9 +462,9 @@ public class PlayerController
 			{
 				// The checkpoint spawn is the fallback, used only when no player is alive to spawn
 				// beside.
-				spawnPoint = Singleton_MonoBehaviour<GameManager>.Instance.LevelData.GetPlayerSpawnPoint(Singleton_MonoBehaviour<GameManager>.Instance.GameData.LastCheckpoint, m_playerCharacter.PlayerIndex);
+				spawnPoint = GameManager.Instance.LevelData.GetPlayerSpawnPoint(GameManager.Instance.GameData.LastCheckpoint, m_playerCharacter.PlayerIndex);
 
-				PlayerCharacter firstLivingPlayerCharacter = Singleton_MonoBehaviour<GameManager>.Instance.GetFirstLivingPlayerCharacter();
+				PlayerCharacter firstLivingPlayerCharacter = GameManager.Instance.GetFirstLivingPlayerCharacter();
 				if (firstLivingPlayerCharacter != null)
 				{
 					spawnPoint = firstLivingPlayerCharacter.transform;
@@ -485,7 +485,7 @@ public class PlayerController
 	
 	void OnNotEnoughAura()
 	{
-		Singleton_MonoBehaviour<GameManager>.Instance.State.ShowBottomAlertMessage(Singleton_MonoBehaviour<UIManager>.Instance.UIAlerts.NotEnoughSpecial);
+		GameManager.Instance.State.ShowBottomAlertMessage(UIManager.Instance.UIAlerts.NotEnoughSpecial);
 	}
 
 	void SetupAbilitySliderUI()
@@ -540,18 +540,18 @@ public class PlayerController
 		Debug.Assert(victim != null);
 		Debug.Assert(victim.Definition != null);
 
-		Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.IncrementStat(victim.Definition.Stat_Enemy_Kills);
-		Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.IncrementStat(Stat.Database.Stat_Enemy_Kills_Total);
-		Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.IncrementStat(m_playerCharacter.PlayableCharacterDefinition.Stat_Kills_Total);
+		ApplicationManager.Instance.Profile.IncrementStat(victim.Definition.Stat_Enemy_Kills);
+		ApplicationManager.Instance.Profile.IncrementStat(Stat.Database.Stat_Enemy_Kills_Total);
+		ApplicationManager.Instance.Profile.IncrementStat(m_playerCharacter.PlayableCharacterDefinition.Stat_Kills_Total);
 
 		foreach(var killStats in hitInfo.KillStats)
 		{
-			Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.IncrementStat(killStats);
+			ApplicationManager.Instance.Profile.IncrementStat(killStats);
 		}
 
 		if (victim.Definition.Award != null && GlobalSettings.ShowUI)
 		{
-			Text floatingText = Util.InstantiatePrefabAsChild<Text>(Singleton_MonoBehaviour<WorldUI>.Instance.WorldSpaceMessagePrefab, Singleton_MonoBehaviour<WorldUI>.Instance.EnemyBarTransform);
+			Text floatingText = Util.InstantiatePrefabAsChild<Text>(WorldUI.Instance.WorldSpaceMessagePrefab, WorldUI.Instance.EnemyBarTransform);
 			Debug.Assert(floatingText != null);
 			// Shows the sum of team and personal experience. For example, 20 team plus 5 personal
 			// displays "+25XP".
@@ -574,13 +574,13 @@ public class PlayerController
 
 		if(m_playerCharacter.Stats.ShieldDepeleted)
 		{
-			Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.IncrementStat(m_playerCharacter.PlayableCharacterDefinition.Stat_Kills_ShieldDepleted);
+			ApplicationManager.Instance.Profile.IncrementStat(m_playerCharacter.PlayableCharacterDefinition.Stat_Kills_ShieldDepleted);
 		}
 	}
 
 	void AddSpecial(int amount)
 	{
-		Singleton_MonoBehaviour<UIManager>.Instance.PlaySoundEffect(Singleton_MonoBehaviour<UIManager>.Instance.UISounds.AuraGained);
+		UIManager.Instance.PlaySoundEffect(UIManager.Instance.UISounds.AuraGained);
 		m_playerCharacter.Stats.AddSpecial(amount);
 	}
 
@@ -590,7 +590,7 @@ public class PlayerController
 		{
 			// Keyboard and mouse keeps the sliders open. On gamepad they stay closed until the
 			// special modifier is held.
-			abilitySlider.SetTargetValue(Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.IsUsingKeyboardAndMouse ? 1f : 0f, immediate: true);
+			abilitySlider.SetTargetValue(ApplicationManager.Instance.PlayerInput.IsUsingKeyboardAndMouse ? 1f : 0f, immediate: true);
 		}
 	}
 	#endregion // Callbacks
@@ -613,7 +613,7 @@ public class PlayerController
 				// The message may interrupt one already on screen rather than queue behind it.
 				bool waitForCurrentMessage = false;
 				bool showWorldSpaceUI = true;
-				Singleton_MonoBehaviour<GameManager>.Instance.ShowLocalCharacterMessage(selectedMessage, waitForCurrentMessage, showWorldSpaceUI);
+				GameManager.Instance.ShowLocalCharacterMessage(selectedMessage, waitForCurrentMessage, showWorldSpaceUI);
 			}
 		}
 	}

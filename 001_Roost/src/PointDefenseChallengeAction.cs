@@ -29,6 +29,6 @@ public class PointDefenseChallengeAction : WaveChallengeAction
 
   protected override GameChallenge ConstructGameChallenge()
   {
-    return new GameChallengePointDefense(Singleton_MonoBehaviour<GameManager>.Instance.Mode, this);
+    return new GameChallengePointDefense(GameManager.Instance.Mode, this);
   }
 }

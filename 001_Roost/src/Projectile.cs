@@ -119,7 +119,7 @@ public class Projectile : MonoBehaviour
 			
 			// Only the terrain layer counts as environment; every other layer on the mask is a
 			// character impact.
-			if(hit.gameObject.layer == Singleton_MonoBehaviour<GameManager>.Instance.Layers.TerrainLayer)
+			if(hit.gameObject.layer == GameManager.Instance.Layers.TerrainLayer)
 			{
 				impact(ImpactType.Environment);
 			}

@@ -60,7 +60,7 @@ public class RandomCharacterMessage : ScriptableObject
 					return entry.Character == characterFilter;
 				}
 
-				return Singleton_MonoBehaviour<GameManager>.Instance.GameData.ValidPlayers.Any(playerData =>
+				return GameManager.Instance.GameData.ValidPlayers.Any(playerData =>
 				{
 					PlayerCharacter playerCharacter = playerData.GetPlayerCharacter();
 					// Players who have not spawned a character are skipped.

@@ -49,7 +49,7 @@ public class ScoreboardController
                 var entry = m_scoreboardOverlay.Entries[i];
                 entry.gameObject.SetActive(true);
                 // The highlight marks the local player's own row.
-                entry.Highlight.SetActive(character == Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer);
+                entry.Highlight.SetActive(character == GameManager.Instance.LocalPlayer);
                 entry.PlayerName.text = playerData.DisplayName;
                 entry.CharacterPortrait.sprite = character.GetCharacterPortraitSprite();
                 entry.Score.text = playerData.Transient.Score.ToString();

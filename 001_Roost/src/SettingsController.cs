@@ -21,8 +21,8 @@ public class SettingsController : PanelController
         Debug.Assert(onBack != null);
         m_settingsPanel = settingsPanel;
         m_onBack = onBack;
-        m_settingsData = Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.Settings;
-        m_video = Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.Video;
+        m_settingsData = ApplicationManager.Instance.Profile.Settings;
+        m_video = ApplicationManager.Instance.Profile.Video;
     }
 
     public override void Initialize()
@@ -76,7 +76,7 @@ public class SettingsController : PanelController
             // Only one confirmation prompt may exist at a time; closePrompt clears the field
             // before another can open.
             Debug.Assert(m_yesNoPrompt == null);
-            m_yesNoPrompt = Singleton_MonoBehaviour<UIManager>.Instance.CreateWidget<YesNoPrompt>(Singleton_MonoBehaviour<UIManager>.Instance.PanelPrefabs.YesNoPrompt, Singleton_MonoBehaviour<UIManager>.Instance.ModalOverlayTransform);
+            m_yesNoPrompt = UIManager.Instance.CreateWidget<YesNoPrompt>(UIManager.Instance.PanelPrefabs.YesNoPrompt, UIManager.Instance.ModalOverlayTransform);
             Debug.Assert(m_yesNoPrompt != null);
             // The settings panel stays hidden while the modal prompt is up and is shown again when
             // it closes.
@@ -105,7 +105,7 @@ public class SettingsController : PanelController
         m_settingsPanel.RevertToDefaultsButton.onClick.AddListener(() =>
         {
             Debug.Assert(m_yesNoPrompt == null);
-            m_yesNoPrompt = Singleton_MonoBehaviour<UIManager>.Instance.CreateWidget<YesNoPrompt>(Singleton_MonoBehaviour<UIManager>.Instance.PanelPrefabs.YesNoPrompt, Singleton_MonoBehaviour<UIManager>.Instance.ModalOverlayTransform);
+            m_yesNoPrompt = UIManager.Instance.CreateWidget<YesNoPrompt>(UIManager.Instance.PanelPrefabs.YesNoPrompt, UIManager.Instance.ModalOverlayTransform);
             Debug.Assert(m_yesNoPrompt != null);
             m_settingsPanel.Hide();
             m_yesNoPrompt.Description.text = "This will revert game, camera, and audio settings to default.  Video settings and your player profile will be unaffected.";
@@ -208,7 +208,7 @@ public class SettingsController : PanelController
                 m_video.Fullscreen = currentFullscreenState;
                 m_video.Quality = currentQualitySettingIndex;
                 SaveProfile();
-                Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.ApplyVideoSettings(true);
+                ApplicationManager.Instance.Profile.ApplyVideoSettings(true);
 
                 // After applying, the staged values become the new baseline, which hides Apply
                 // again.
@@ -293,8 +293,8 @@ public class SettingsController : PanelController
             Debug.Assert(bar != null);
             if (EventSystem.current.currentSelectedGameObject == button.gameObject)
             {
-                var leftRightValue = (Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.AnalogCameraLeft.IsPressed ? -1f : 0f)
-                                       + (Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.AnalogCameraRight.IsPressed ? 1f : 0f);
+                var leftRightValue = (ApplicationManager.Instance.PlayerInput.AnalogCameraLeft.IsPressed ? -1f : 0f)
+                                       + (ApplicationManager.Instance.PlayerInput.AnalogCameraRight.IsPressed ? 1f : 0f);
                 bar.value += leftRightValue * Time.deltaTime * 0.5f;
             }
         };
@@ -304,7 +304,7 @@ public class SettingsController : PanelController
         adjustScrollbars(m_settingsPanel.VoiceVolumeButton, m_settingsPanel.VoiceVolumeScrollbar);
         adjustScrollbars(m_settingsPanel.SFXVolumeButton, m_settingsPanel.SFXVolumeScrollbar);
 
-        if (Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.MenuClose.WasPressed)
+        if (ApplicationManager.Instance.PlayerInput.MenuClose.WasPressed)
         {
             m_onBack();
         }
@@ -324,7 +324,7 @@ public class SettingsController : PanelController
 
     void SaveProfile()
     {
-        Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.SavePlayerProfile();
+        ApplicationManager.Instance.Profile.SavePlayerProfile();
     }
 
     SettingsPanel m_settingsPanel;

@@ -22,7 +22,7 @@ public class ShellUIButton : Button
         if (this.IsInteractable() &&
             EventSystem.current != null &&
             gameObject != null &&
-            Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.DidMouseMove)
+            ApplicationManager.Instance.PlayerInput.DidMouseMove)
         {
             EventSystem.current.SetSelectedGameObject(gameObject);
         }
@@ -35,7 +35,7 @@ public class ShellUIButton : Button
         {
             // The select sound plays only for interactable buttons, but the description is shown
             // either way.
-            Singleton_MonoBehaviour<UIManager>.Instance.PlaySoundEffect(Singleton_MonoBehaviour<UIManager>.Instance.UISounds.MenuSelect);
+            UIManager.Instance.PlaySoundEffect(UIManager.Instance.UISounds.MenuSelect);
         }
         if (m_descriptionText != null)
         {
@@ -65,7 +65,7 @@ public class ShellUIButton : Button
         {
             // Submit and click use the same sound: the override if one is set, otherwise
             // MenuOpened.
-            Singleton_MonoBehaviour<UIManager>.Instance.PlaySoundEffect(m_overrideSoundEffect != null ? m_overrideSoundEffect : Singleton_MonoBehaviour<UIManager>.Instance.UISounds.MenuOpened);
+            UIManager.Instance.PlaySoundEffect(m_overrideSoundEffect != null ? m_overrideSoundEffect : UIManager.Instance.UISounds.MenuOpened);
         }
         base.OnSubmit(eventData);
     }
@@ -74,7 +74,7 @@ public class ShellUIButton : Button
     {
         if (this.IsInteractable())
         {
-            Singleton_MonoBehaviour<UIManager>.Instance.PlaySoundEffect(m_overrideSoundEffect != null ? m_overrideSoundEffect : Singleton_MonoBehaviour<UIManager>.Instance.UISounds.MenuOpened);
+            UIManager.Instance.PlaySoundEffect(m_overrideSoundEffect != null ? m_overrideSoundEffect : UIManager.Instance.UISounds.MenuOpened);
         }
         base.OnPointerClick(eventData);
     }

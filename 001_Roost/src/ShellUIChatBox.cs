@@ -86,7 +86,7 @@ public class ShellUIChatBox : MonoBehaviour
         {
             if (m_chirpSoundEffect != null)
             {
-                Singleton_MonoBehaviour<UIManager>.Instance.PlaySoundEffect(m_chirpSoundEffect);
+                UIManager.Instance.PlaySoundEffect(m_chirpSoundEffect);
             }
 
             // This is sampled before the text is replaced, because the new content changes the

@@ -20,7 +20,7 @@ public class Spawner : MonoBehaviour
 
   public void Spawn(bool idle)
   {
-    Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+    Debug.Assert(ConnectionManager.Instance.IsServer);
     Debug.Assert(m_enemyDefinition != null);
 
     StartCoroutine(Spawn_Coroutine(idle));
@@ -30,7 +30,7 @@ public class Spawner : MonoBehaviour
   {
     yield return null;
 
-    BaseEntity entity = Singleton_MonoBehaviour<GameManager>.Instance.NetworkInstantiateEntity<BaseEntity>(m_enemyDefinition, transform.position, transform.rotation);
+    BaseEntity entity = GameManager.Instance.NetworkInstantiateEntity<BaseEntity>(m_enemyDefinition, transform.position, transform.rotation);
 
     RWBYAI ai = entity.GetComponent<RWBYAI>();
     if (ai != null)

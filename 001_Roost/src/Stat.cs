@@ -12,6 +12,6 @@ public class Stat : DatabaseScriptableObject
     /// </summary>
     public static StatDatabase Database
     {
-        get { return Singleton_MonoBehaviour<ApplicationManager>.Instance.GameplayDatabase.StatDatabase; }
+        get { return ApplicationManager.Instance.GameplayDatabase.StatDatabase; }
     }
 }

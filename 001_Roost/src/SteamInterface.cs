@@ -144,7 +144,7 @@ public class SteamInterface : Singleton_MonoBehaviour<SteamInterface>, IOnlineSe
 
     public bool IsPlayingRWBY()
     {
-      bool playingRWBY = SteamManager.Initialized ? ( Singleton_MonoBehaviour<SteamInterface>.Instance.RWBYGameID == GetFriendGameInfo().m_gameID ) : false;
+      bool playingRWBY = SteamManager.Initialized ? ( SteamInterface.Instance.RWBYGameID == GetFriendGameInfo().m_gameID ) : false;
 
       return playingRWBY;
     }
@@ -187,7 +187,7 @@ public class SteamInterface : Singleton_MonoBehaviour<SteamInterface>, IOnlineSe
 
       if ( SteamManager.Initialized )
       {
-        if ( Singleton_MonoBehaviour<SteamInterface>.Instance.GetCanViewCustomAvatars() )
+        if ( SteamInterface.Instance.GetCanViewCustomAvatars() )
           {
           switch ( size )
             {

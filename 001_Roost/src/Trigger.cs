@@ -22,7 +22,7 @@ public abstract class Trigger : MonoBehaviour
     }
 
     m_activated = true;
-    if (m_triggeredAction != null && Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer)
+    if (m_triggeredAction != null && ConnectionManager.Instance.IsServer)
     {
       m_triggeredAction.Activate(null);
     }

@@ -13,6 +13,6 @@ public class WaveChallengeAction : GameChallengeAction
 
   protected override GameChallenge ConstructGameChallenge()
   {
-    return new GameChallengeWaves(Singleton_MonoBehaviour<GameManager>.Instance.Mode, this);
+    return new GameChallengeWaves(GameManager.Instance.Mode, this);
   }
 }

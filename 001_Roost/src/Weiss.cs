@@ -456,7 +456,7 @@ public class Weiss : PlayerCharacter {
         this.StopAndCrossFadeAnimation(m_weissAnimations.DodgeBlast, 0.1f);
 		this.Push(PushState.Forward, 25);
 		// The camera smoothing is changed for the dash but is not restored in this method.
-		Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.SetSmoothSpeed(0.7f);
+		GameManager.Instance.PlayerCamera.SetSmoothSpeed(0.7f);
 		this.ScalePush(25, 10, 0.5f);
 		this.m_characterFX.SetDashTrail();
 
