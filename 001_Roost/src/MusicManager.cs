@@ -158,7 +158,7 @@ public class MusicManager : Singleton_MonoBehaviour<MusicManager>
 	#region monobehaviour
 	private void Awake()
 	{
-		MusicManager.InitializeSingletonInstance(this);
+		InitializeSingletonInstance(this);
 	}
 
 	/// <summary>
